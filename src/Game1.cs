@@ -13,12 +13,11 @@ using BpEngine;
 
 using Battlepaths.Sound;
 using Battlepaths.Items;
-using Battlepaths.Config;
 using Battlepaths.Screens;
 using Battlepaths.Creatures;
 using Battlepaths.Util;
-using Battlepaths.Log;
 using Battlepaths.Menu;
+using Battlepaths.Objects;
 
 namespace Battlepaths
 {
@@ -190,7 +189,7 @@ namespace Battlepaths
 
             PlayerState.Player.Inventory.AddItem(ItemGenerator.GetItemByName("Bat Essence"));
 
-            GameState.LevelChangeInfo=new LevelChangeInfo(realm, 0, mapId);
+            GameState.LevelChangeInfo=new LevelChangeInfo(realm, 0, mapId, null, false);
 
             InitializeGameStart();
         }
@@ -403,7 +402,7 @@ namespace Battlepaths
             // Ignored while loading, so a lingering Realm key cannot start a second load.
             if(!waitingForLoadingScreen_ && gameMenuNavigation_.Parameters.ContainsKey(MenuParameter.Realm))
             {
-                GameState.LevelChangeInfo=new LevelChangeInfo(gameMenuNavigation_.Parameters[MenuParameter.Realm], 0, 1);
+                GameState.LevelChangeInfo=new LevelChangeInfo(gameMenuNavigation_.Parameters[MenuParameter.Realm], 0, 1, null, false);
                 InitializeGameStart();
             }
             else if(gameMenuNavigation_.Parameters.ContainsKey(MenuParameter.ShowCredits))

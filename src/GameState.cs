@@ -3,7 +3,6 @@ using Battlepaths.Items;
 using Battlepaths.Screens;
 using BpEngine;
 using Battlepaths.Objects;
-using BpEngine.GraphicsDevices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using System;
@@ -352,6 +351,11 @@ namespace Battlepaths
 		{
 			blockingAnimations_.Remove( animation );
 		}
+
+		// The playfield view on screen, 13x9 tiles of 80 px; shop boxes and the tile selector are
+		// kept inside it.
+		public const int FieldWidth = Constants.ViewportWidth;
+		public const int FieldHeight = Constants.ViewportHeight;
 
 		public static int TotalHP
 		{

@@ -59,7 +59,7 @@ namespace Battlepaths
 
                 // Any other stash type leaves inventory null; the next line then throws and the
                 // empty catch swallows it.
-                if (type == Objects.StashType.Stash)
+                if (type == Objects.StashType.PlayerStash)
                     inventory = GameState.StashContent;
                 else if (type == Objects.StashType.SharedStash)
                     inventory = GameState.SharedStashContent;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 
-using BpXnaHelpers;
 #endregion
 
 namespace Battlepaths

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Battlepaths.Sprites;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Objects;

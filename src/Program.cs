@@ -17,6 +17,8 @@ namespace Battlepaths
         /// </summary>
         static void Main(string[] args)
         {
+            // The data files are opened relative to the working directory; they ship beside the executable.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 #if !DEBUG
             try
 #endif

@@ -368,7 +368,7 @@ namespace Battlepaths
             });
 
             // decrypt
-            fileContent = EncDec.Decrypt(fileContent, "");
+            fileContent = EncDec.Decrypt(fileContent, "SAVEGAME_KEY_PLACEHOLDER");
 
             // remove " μμ" sequence. This sequence is added to ensure that the xml document is not empty,
             // if the character has no items in the inventory
@@ -408,7 +408,7 @@ namespace Battlepaths
                 });
 
                 // decrypt
-                fileContent = EncDec.Decrypt(fileContent, "");
+                fileContent = EncDec.Decrypt(fileContent, "SAVEGAME_KEY_PLACEHOLDER");
 
                 // remove " μμ" sequence. This sequence is added to ensure that the xml document is not empty,
                 // if the character has no items in the inventory
@@ -513,7 +513,7 @@ namespace Battlepaths
                     });
 
                     // decrypt
-                    fileContent = EncDec.Decrypt(fileContent, "");
+                    fileContent = EncDec.Decrypt(fileContent, "SAVEGAME_KEY_PLACEHOLDER");
 
                     // create stream out of xml string with decripted data
                     Stream decryptedXmlStream = new MemoryStream(Encoding.Default.GetBytes(fileContent));

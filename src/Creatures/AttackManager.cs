@@ -87,7 +87,7 @@ namespace Battlepaths.Creatures
 			{
 				Enchantment attackerEnchantmentToReceice = null;
 
-				if (attackHit.Enchantment != null && attackHit.EnchantmentTarget == EnchantmentTarget.Defender)
+				if (attackHit.Enchantment != null && attackHit.EnchantmentTarget == EffectTarget.Attacker)
 				{
 					attackerEnchantmentToReceice = attackHit.Enchantment;
 					// The enchantment is taken off the hit before TakeHit, so the defender never

@@ -132,7 +132,7 @@ namespace Battlepaths.Creatures
 
         protected void SetupAnimationSprite()
         {
-            if (Size == Sizes.Normal)
+            if (Size == Sizes.Standard)
                 Animation = new Animatable(0, 0, 1, SpriteId, @"Spritesheets/creatures", false);
             else
                 Animation = new Animatable(0, 0, 1, SpriteId, @"Spritesheets/creaturesXL", false);

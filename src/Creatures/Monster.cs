@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Battlepaths.Util;
-using Battlepaths.Maps;
-using Battlepaths.Sprites;
 using Battlepaths.Items;
 
 namespace Battlepaths.Creatures

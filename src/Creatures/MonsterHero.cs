@@ -1,10 +1,8 @@
 using System;
 using Battlepaths.Items;
-using Battlepaths.Maps;
 using Battlepaths.Specials;
 using Battlepaths.Sound;
 using Battlepaths.Util;
-using Battlepaths.Weapons;
 
 namespace Battlepaths.Creatures
 {

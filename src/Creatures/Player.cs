@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Audio;
 using Battlepaths.Util;
 using Battlepaths.Items;
 using Battlepaths.Specials;
-using Battlepaths.Input;
 using Battlepaths.Sound;
 using Battlepaths.Screens;
 using Battlepaths.Npcs;

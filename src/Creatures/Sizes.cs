@@ -1,10 +1,7 @@
 using Battlepaths.Items;
-using BpEngine.Constants;
 using BpEngine;
 using Battlepaths.Util;
-using Battlepaths.Creatures.AI;
 using Battlepaths.Objects;
-using Battlepaths.PlayerClasses;
 
 namespace Battlepaths.Creatures
 {

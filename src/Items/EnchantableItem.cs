@@ -138,7 +138,7 @@ namespace Battlepaths.Items
 				EnchantmentRecipe enchantmentRecipe = magicAttribute.CreateEnchantmentRecipe();
 				AddEnchantmentRecipe(enchantmentRecipe);
 			}
-			else if (magicAttribute.Receiver == EnchantmentReceiver.Owner)
+			else if (magicAttribute.Receiver == MATarget.Creature)
 			{
 				AddEnchantment(magicAttribute.CreateEnchantment());
 			}

@@ -227,7 +227,7 @@ namespace Battlepaths.Items
                 {
                     case CombineEffect.Refine:
                         if ( (IsNormalQualityItem(targetItem) || IsEnhancedQualityItem(targetItem))
-                                    && (targetItem.Type != ItemType.Jewel) )
+                                    && (targetItem.Type != ItemType.Amulet) )
                         {
                             return true;
                         }
@@ -268,7 +268,7 @@ namespace Battlepaths.Items
         {
             bool refinable = false;
 
-            if (item.Rarity == ItemRarity.Normal || item.Rarity == ItemRarity.Enhanced
+            if (item.Rarity == ItemRarity.Common || item.Rarity == ItemRarity.Enhanced
                 || item.Rarity == ItemRarity.Masterpiece)
             {
                 refinable = true;

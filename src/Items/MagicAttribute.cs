@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Battlepaths.Util;
-using BpXnaHelpers;
 
 namespace Battlepaths.Items
 {

@@ -21,7 +21,7 @@ namespace Battlepaths.Items
             // Anything not marked Prefix counts as a postfix, so the two sums together always
             // cover the whole pool.
             foreach (var m in MagicAttributesPool) {
-                if (m.Position == MagicPosition.Prefix) {
+                if (m.Position == MAPosition.Prefix) {
                     prefixAttributes.Add(m);
                     sumChancesPrefixes += m.Weight;
                 }

@@ -6,13 +6,8 @@ using BpEngine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Battlepaths.Graphics;
 using Battlepaths.Items;
 using Battlepaths.Util;
-using Battlepaths.Util.DropStrategy;
-using Battlepaths.Util.ItemGenerator;
-using Battlepaths.Util.UpgradeStrategy;
-using Battlepaths.Exceptions;
 using Battlepaths.Specials;
 
 namespace Battlepaths.Items

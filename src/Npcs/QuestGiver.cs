@@ -71,7 +71,7 @@ namespace Battlepaths.Npcs
 				// includes both bounds, so every line can be picked.
 				string text = possibleTexts[BpRandom.GetRandomInteger(0, possibleTexts.Count() - 1)];
 
-				AddEffectAnimation(new Animatable(1200, 0, 1, 1, @"%g" + text, false, false, null, false, new IntTupel(0, 30), 1));
+				AddEffectAnimation(new Animatable(1200, 0, 1, 1, @"%g" + text, false, false, null, false, new IntTupel(0, 30), 1, false));
 
 				Tutor.PlayerGotQuest();
 			}
@@ -112,7 +112,7 @@ namespace Battlepaths.Npcs
 						// quest givers tend to fall out of sync.
 						int interval = BpRandom.GetRandomInteger(45, 55);
 
-						animation_ = new Animation("Spritesheets/exclamation", new IntTupel(80, 100), this.Tile, new IntTupel(0, -50), 0, 0, interval, 8);
+						animation_ = new Animation("Spritesheets/exclamation", new IntTupel(80, 100), this.Tile, new IntTupel(0, -50), 0, 0, interval, 8, false, null);
 						GameState.PlayfieldScreen.PlayAnimation(animation_);
 
 						exclamationActive_ = true;

@@ -24,15 +24,15 @@ namespace Battlepaths.Objects
             // Animation unset.
             if(type==FluidType.Water || type==FluidType.UnpassableWater)
             {
-                Animation=new Animatable(0,80,16,89,objectSpriteSheet);
+                Animation=new Animatable(0,80,16,89,objectSpriteSheet,false);
             }
             else if(type==FluidType.Lava)
             {
-                Animation=new Animatable(0,80,16,105,objectSpriteSheet);
+                Animation=new Animatable(0,80,16,105,objectSpriteSheet,false);
             }
             else if(type==FluidType.SwampyWater || type==FluidType.UnpassableSwamp)
             {
-                Animation=new Animatable(0,80,16,121,objectSpriteSheet);
+                Animation=new Animatable(0,80,16,121,objectSpriteSheet,false);
             }
         }
 
@@ -52,7 +52,7 @@ namespace Battlepaths.Objects
                 {
                     c.Playfield.BeamToTile(c,new IntTupel(Position.X,Position.Y));
                     // The swimming sprite sits three ids after the creature's base sprite.
-                    c.Animation=new Animatable(0,500,2,c.SpriteId + 3, "spritesheets/creatures");
+                    c.Animation=new Animatable(0,500,2,c.SpriteId + 3, "spritesheets/creatures",false);
                     c.IsSwimming=true;
                 }
             }

@@ -5,8 +5,6 @@ using BpEngine;
 
 using Battlepaths.Creatures;
 using Battlepaths.Items;
-using Battlepaths.Json;
-using Battlepaths.Screens.Dialogs;
 using Battlepaths.Util;
 
 namespace Battlepaths.Objects

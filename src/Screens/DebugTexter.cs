@@ -8,14 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Battlepaths.Creatures;
 using Battlepaths;
-using Battlepaths.BgLib;
 using Battlepaths.Screens;
-using Battlepaths.Gui;
-using Battlepaths.HabitatEngine;
-using Battlepaths.Model;
-using Battlepaths.EditorDefs;
-using Battlepaths.Events;
-using Battlepaths.AIRoutines;
 
 namespace Battlepaths.Screens
 {

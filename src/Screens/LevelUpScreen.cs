@@ -3,7 +3,6 @@ using BpEngine;
 using Battlepaths.Screens.Drawers;
 using Battlepaths.Util;
 using Battlepaths.Creatures;
-using Battlepaths.Logic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -100,7 +99,7 @@ namespace Battlepaths.Screens
                         900, // intervall in ms
                         100, // shiftInterval
                         9, // frames
-                        false); // hflip
+                        false, null); // not blocking, no callback
                     GameState.PlayfieldScreen.PlayAnimation(a);
                 }
             }

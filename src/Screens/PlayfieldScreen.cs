@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using Battlepaths.Creatures;
-using Battlepaths.Quests;
 using Battlepaths.Screens.Drawers;
 using Battlepaths.Sound;
 using Battlepaths.Specials;

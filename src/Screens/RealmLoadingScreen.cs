@@ -5,12 +5,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BpEngine;
-using BpEngine.Drawers;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Screens.Drawers;
 using Battlepaths.Util;
-using Battlepaths.Items.Quests;
 
 namespace Battlepaths.Screens
 {

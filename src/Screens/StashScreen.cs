@@ -1,7 +1,6 @@
 using System;
 using BpEngine;
 using Battlepaths.Items;
-using Battlepaths.Combat;
 using Battlepaths.Screens.Drawers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

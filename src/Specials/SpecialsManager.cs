@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using Battlepaths.Creatures;
 using Battlepaths.Util;
-using Battlepaths.Items.Enchantments;
 
 namespace Battlepaths.Specials
 {

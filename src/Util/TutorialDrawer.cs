@@ -1,6 +1,5 @@
 using System;
 using BpEngine;
-using BpEngine.GraphicsDevices;
 using Battlepaths.Screens;
 using Battlepaths.Screens.Drawers;
 using Microsoft.Xna.Framework;

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BpEngine;
-using Battlepaths.Inventories;
 using Battlepaths.Creatures;
 using Battlepaths.Util;
 

@@ -51,11 +51,11 @@ namespace Battlepaths.Screens.Drawers
 					// ExpandY grows the height downward without any shift.
 					if (obj.Animation.ExpandY > 0)
 					{
-						expandHeightPx = GameState.TileSize * obj.Animation.ExpandY;
+						expandHeightPx = Constants.TileSize * obj.Animation.ExpandY;
 					}
 
-					Rectangle destRect = new Rectangle(objScreenPosition.X * GameState.TileSize, objScreenPosition.Y * GameState.TileSize - expandHeightPx,
-					                                   GameState.TileSize, GameState.TileSize * (1 + Math.Abs(obj.Animation.ExpandY)));
+					Rectangle destRect = new Rectangle(objScreenPosition.X * Constants.TileSize, objScreenPosition.Y * Constants.TileSize - expandHeightPx,
+					                                   Constants.TileSize, Constants.TileSize * (1 + Math.Abs(obj.Animation.ExpandY)));
 					DrawAnimationSprite(obj.Animation, destRect, SpriteEffects.None, Color.White);
 				}
 			}

@@ -222,7 +222,7 @@ namespace Battlepaths.Screens.Drawers
             string expStr = player_.EXP.ToString();
             // XpLimits is indexed by the current level to get the experience needed for the next
             // level. Past the end of the table only the raw experience is shown.
-            if ( player_.Attributes.Level < Constants.XpLimits.Length )
+            if ( player_.Attributes.Level < Constants.XpLimits.Count )
             {
                 expStr = player_.EXP.ToString() + " / " + Constants.XpLimits[player_.Attributes.Level];
             }
@@ -658,7 +658,7 @@ namespace Battlepaths.Screens.Drawers
                         Item item = GetHighlightedItem( false );
                         Inventory stash = null;
 
-                        if ( stashType_ == Battlepaths.Objects.StashType.Stash )
+                        if ( stashType_ == Battlepaths.Objects.StashType.PlayerStash )
                         {
                             stash = GameState.StashContent;
                         }

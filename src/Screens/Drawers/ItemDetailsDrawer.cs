@@ -216,7 +216,7 @@ namespace Battlepaths.Screens.Drawers
 			}
 			// This must match the price branch in Draw, or the price line would fall outside the
 			// panel.
-			if (priceDisplay_ != PriceDisplay.Dont && !HidePrice)
+			if (priceDisplay_ != PriceDisplay.None && !HidePrice)
 				panelHeight_ += ySpacing_;
 
 			panelWidth_ = maxLineWidth_ + 50;

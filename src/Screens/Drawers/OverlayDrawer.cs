@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using BpEngine;
 using Battlepaths;
-using Battlepaths.Graphics;
 
 namespace Battlepaths.Screens.Drawers
 {

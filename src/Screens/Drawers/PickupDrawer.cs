@@ -2,7 +2,6 @@ using Battlepaths.Items;
 using Battlepaths.Objects;
 using Battlepaths.Sound;
 using BpEngine;
-using BpEngine.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

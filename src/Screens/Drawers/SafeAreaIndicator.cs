@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using Battlepaths.Creatures;
 using Battlepaths.Items;
-using Battlepaths.Screens.Menues;
-using Battlepaths.Triggers;
 using Battlepaths.Util;
 
 namespace Battlepaths.Screens.Drawers

@@ -73,15 +73,15 @@ namespace Battlepaths.Screens.Drawers
 			this.topIndex_ = 0;
 
 			// Marks the player busy while this screen is open; Quit clears it.
-			this.PlayerState.PlayerBusy = true;
+			PlayerState.PlayerBusy = true;
 
 			// Add the keyboard events so it receives them
-			this.GameState.Keyboard.KeyPressed += KeyPressDetected;
+			GameState.Keyboard.KeyPressed += KeyPressDetected;
 			// Every handler added here must be removed in Quit, or it keeps firing after the
 			// screen closes.
-			this.GameState.Gamepad.ButtonHeld += ButtonHoldDetected;
-			this.GameState.Gamepad.ButtonPressed += ButtonPressDetected;
-			this.GameState.Mouse.ButtonPressed += MouseButtonPressDetected;
+			GameState.Gamepad.ButtonHeld += ButtonHoldDetected;
+			GameState.Gamepad.ButtonPressed += ButtonPressDetected;
+			GameState.Mouse.ButtonPressed += MouseButtonPressDetected;
 		}
 
 		#region IHandler Members
@@ -263,7 +263,7 @@ namespace Battlepaths.Screens.Drawers
 			GameState.Keyboard.KeyPressed -= KeyPressDetected;
 			GameState.Gamepad.ButtonHeld -= ButtonHoldDetected;
 			GameState.Gamepad.ButtonPressed -= ButtonPressDetected;
-			this.GameState.Mouse.ButtonPressed -= MouseButtonPressDetected;
+			GameState.Mouse.ButtonPressed -= MouseButtonPressDetected;
 			Parent.ComponentFinished(this);
 		}
 
@@ -373,7 +373,7 @@ namespace Battlepaths.Screens.Drawers
 				// Time is up?
 				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).Milliseconds > 200) {
 					this.Navigate(direction);
-					this.startHoldKeyTime_ = this.GameState.GameTime.TotalGameTime;
+					this.startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
 				}
 			}
 		}

@@ -8,7 +8,6 @@ using Battlepaths.Items;
 using Battlepaths.Sound;
 using Battlepaths.Creatures;
 using Microsoft.Xna.Framework.Content;
-using Battlepaths.Graphics;
 
 namespace Battlepaths.Screens.Drawers
 {

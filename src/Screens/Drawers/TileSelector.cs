@@ -118,9 +118,9 @@ namespace Battlepaths.Screens.Drawers
 
 			// The cast truncates toward zero, so a slightly negative position still maps to cell
 			// 0. For example, -20 px with a tile size of 64 gives -0.31, which becomes 0.
-			x = (int)(unprojectedMousePosition.X / GameState.TileSize);
+			x = (int)(unprojectedMousePosition.X / Constants.TileSize);
 			
-			y = (int)(unprojectedMousePosition.Y / GameState.TileSize);
+			y = (int)(unprojectedMousePosition.Y / Constants.TileSize);
 			
 			// These 13 x 9 bounds must match the limits used in Navigate.
 			if (0 <= x && x < 13 && 0 <= y && y < 9)
@@ -194,8 +194,8 @@ namespace Battlepaths.Screens.Drawers
 			// The highlight is drawn from selectedTile_'s viewport position, not from
 			// selectedCell_.
 			IntTupel sel = selectedTile_.GetTilePositionOnViewport();
-			Rectangle selectRect = new Rectangle(sel.X * GameState.TileSize, sel.Y * GameState.TileSize,
-			                                     GameState.TileSize, GameState.TileSize);
+			Rectangle selectRect = new Rectangle(sel.X * Constants.TileSize, sel.Y * Constants.TileSize,
+			                                     Constants.TileSize, Constants.TileSize);
 
 			// Write some text
 			int helpButtonSize = 40;

@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+using Battlepaths;
+using Battlepaths.Creatures;
+using Battlepaths.Items;
+using Battlepaths.Npcs;
+using Battlepaths.Objects;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The world as the shipped realm, map and quest data build it: maps, level changes, doors,
+    /// teleporters and quests. Positions are those of Content/Maps/village.tmx and dungeon.tmx.
+    /// </summary>
+    public class WorldTests
+    {
+        private const string RealmName = "The Vale";
+
+        private static void PrepareData()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
+            PlayerState.LastLevelChangeTimePoint = 0;
+            GameState.LevelChangeInfo = null;
+            ItemGenerator.Initialize();
+            PlayfieldArchive.LoadRealmData();
+        }
+
+        /// <summary>
+        /// Enters the realm on the given map with a new character, as the realm selection does.
+        /// </summary>
+        private static Player StartGame(int mapId)
+        {
+            PrepareData();
+            Player player = new Player("Rick", "balanced", false);
+            PlayerState.Player = player;
+            PlayfieldManager.StartInstance(RealmName, mapId, player);
+            return player;
+        }
+
+        /// <summary>
+        /// Runs an animation to its end, so that its callback fires.
+        /// </summary>
+        private static void FinishAnimation(Battlepaths.Util.Animatable a)
+        {
+            a.Update(0);
+            a.Update(int.MaxValue / 2);
+        }
+
+        private static void AssertAt(int x, int y, IntTupel position)
+        {
+            Assert.Equal(x, position.X);
+            Assert.Equal(y, position.Y);
+        }
+
+        [Fact]
+        public void MapsLoadWithTheirObjectsNpcsAndMonsters()
+        {
+            PrepareData();
+            Playfield village = PlayfieldArchive.GetPlayfield(RealmName, 1);
+            Playfield dungeon = PlayfieldArchive.GetPlayfield(RealmName, 2);
+            village.InitializeMap();
+            dungeon.InitializeMap();
+
+            Assert.Equal(1, village.Realm.Id);
+            Assert.True(village.MapInfo.IsHomeVillage);
+            Assert.Equal(new[] { "Alchemist", "Cat", "Maid", "QuestGiver", "Smith" },
+                village.CreatureManager.CreaturesOnMap.OfType<NpcBase>().Select(n => n.GetType().Name).OrderBy(n => n));
+            Assert.IsType<Stash>(village.ObjectManager.GetObjectOnPosition(new IntTupel(2, 8)));
+            Assert.Single(village.ObjectManager.FindObjects(ObjectType.WormholeTerminal));
+
+            Assert.IsType<Door>(dungeon.ObjectManager.GetObjectOnPosition(new IntTupel(9, 5)));
+            Assert.False(dungeon.Map.GetTile(new IntTupel(9, 5)).IsPassable);
+            Assert.True(dungeon.Map.GetTile(new IntTupel(4, 4)).IsPassable);
+            AssertAt(2, 1, dungeon.Map.GetEntryPosition(1));
+
+            Monster goblin = (Monster)dungeon.CreatureManager.GetCreatureOnPosition(new IntTupel(17, 7));
+            Assert.Equal(1, goblin.GroupId);
+            Monster ork = (Monster)dungeon.CreatureManager.GetCreatureOnPosition(new IntTupel(15, 5));
+            Assert.StartsWith("Strong ", ork.CreatureName);
+            Assert.Equal(5, dungeon.CreatureManager.CreaturesOnMap.OfType<Monster>().Count());
+        }
+
+        [Fact]
+        public void StairsCarryThePlayerToTheEntryPointForTheMapHeCameFrom()
+        {
+            Player player = StartGame(1);
+            PlayfieldManager.LevelChangedEventHandler handler = (sender, e) => { };
+            PlayfieldManager.LevelChangedEvent += handler;
+            try
+            {
+                ObjectBase stairs = PlayfieldManager.ActivePlayfield.ObjectManager.FindObjects(ObjectType.LevelChange)[0];
+                stairs.Interact(player);
+                new LevelChanger(GameState.LevelChangeInfo).Update();
+            }
+            finally
+            {
+                PlayfieldManager.LevelChangedEvent -= handler;
+            }
+
+            Playfield dungeon = PlayfieldManager.ActivePlayfield;
+            Assert.Equal(2, dungeon.MapInfo.MapId);
+            Assert.Same(dungeon, player.Playfield);
+            ObjectBase entry = dungeon.ObjectManager.FindObjects(ObjectType.EntryPoint).Single(o => o.Flag == 1);
+            AssertAt(entry.Position.X, entry.Position.Y, player.Position);
+        }
+
+        [Fact]
+        public void LeverOpensTheDoorOfItsFlag()
+        {
+            Player player = StartGame(2);
+            Playfield dungeon = PlayfieldManager.ActivePlayfield;
+            Door door = (Door)dungeon.ObjectManager.GetObjectOnPosition(new IntTupel(9, 5));
+            ObjectBase lever = dungeon.ObjectManager.GetObjectOnPosition(new IntTupel(3, 6));
+
+            lever.Interact(player);
+            FinishAnimation(door.Animation);
+
+            Assert.False(door.IsBlocking);
+            Assert.True(dungeon.Map.GetTile(door.Position).IsPassable);
+        }
+
+        [Fact]
+        public void TeleporterCarriesToTheDestinationOfItsFlag()
+        {
+            Player player = StartGame(2);
+            Teleporter teleporter = (Teleporter)PlayfieldManager.ActivePlayfield.ObjectManager.GetObjectOnPosition(new IntTupel(22, 5));
+
+            try
+            {
+                teleporter.Interact(player);
+            }
+            catch (TypeInitializationException)
+            {
+                // The sound effects need the game engine, which a test does not have; the
+                // teleport sound is played after the departure animation has been started.
+            }
+            FinishAnimation(teleporter.Animation);
+
+            AssertAt(20, 14, player.Position);
+        }
+
+        [Fact]
+        public void QuestCompletesWhenItsGroupIsKilled()
+        {
+            Player player = StartGame(2);
+            player.QuestManager.TakeQuest(1, 1);
+            Monster goblin = (Monster)PlayfieldManager.ActivePlayfield.CreatureManager.GetCreatureOnPosition(new IntTupel(17, 7));
+
+            player.KilledCreature(goblin);
+
+            Assert.True(player.QuestManager.IsQuestCompleted(1, 1));
+        }
+    }
+}
