@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+using Battlepaths;
+using Battlepaths.Creatures;
+using Battlepaths.Items;
+using Battlepaths.Objects;
+using Battlepaths.Specials;
+using Battlepaths.Util;
+
+// The game keeps its state in static classes, so tests must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Sound effects load through GameState.GameEngine the first time any sound plays, and a failed
+    /// load breaks SfxMaster for the whole run; so the engine the game has is made before any test
+    /// (under Xvfb, with ALSOFT_DRIVERS=null), from the built content copied next to the tests.
+    /// </summary>
+    internal static class TestEngine
+    {
+        private static Microsoft.Xna.Framework.Game game_;
+
+#pragma warning disable CA2255
+        [ModuleInitializer]
+#pragma warning restore CA2255
+        internal static void Create()
+        {
+            try
+            {
+                game_ = new Microsoft.Xna.Framework.Game();
+                GraphicsDeviceManager graphics = new GraphicsDeviceManager(game_);
+                graphics.ApplyChanges();
+                GameState.GameEngine = new BpEngine.Engine(graphics);
+            }
+            catch (Exception)
+            {
+                // Without a display the tests that play sounds fail; the others still run.
+            }
+        }
+    }
+
+    /// <summary>
+    /// Skills, specials and monsters as skills.xml, specials.xml and monsters.xml define them.
+    /// </summary>
+    public class SpecialsTests
+    {
+        private static Player NewPlayer()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            ItemGenerator.Initialize();
+            return new Player("Rick", "balanced", false);
+        }
+
+        /// <summary>
+        /// An open 12x8 playfield built in code.
+        /// </summary>
+        private static Playfield SmallPlayfield()
+        {
+            Playfield playfield = new Playfield();
+            playfield.Map = new Map(new IntTupel(12, 8));
+            playfield.Map.Tiles = new List<List<Tile>>();
+            for (int y = 0; y < 8; y++)
+            {
+                List<Tile> row = new List<Tile>();
+                for (int x = 0; x < 12; x++)
+                    row.Add(new Tile(x, y, playfield));
+                playfield.Map.Tiles.Add(row);
+            }
+            return playfield;
+        }
+
+        private static Monster PlaceMonster(Playfield playfield, int id, int x, int y)
+        {
+            Monster m = playfield.CreatureManager.CreateMonster(id, 0);
+            m.Position = new IntTupel(x, y);
+            return m;
+        }
+
+        /// <summary>
+        /// Moves the creature's new effect animations into its list and runs the first to its end.
+        /// </summary>
+        private static void FinishEffectAnimation(Creature c)
+        {
+            c.Update();
+            c.EffectAnimations.First().Update(int.MaxValue / 2);
+        }
+
+        private static bool IsHurt(Creature c)
+        {
+            return c.Attributes.Stats.HP < c.Attributes.Stats.HPMax;
+        }
+
+        [Fact]
+        public void LearnableSkillsNeedTheLevelAndThePrerequisiteAndAreNotLearnedYet()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+
+            Assert.Equal(new[] { 1, 2, 4, 5 }, SkillManager.GetLearnableSkillList(2, new List<int>()).Select(s => s.Id));
+            // Lightning Strike (3) needs Firebomb (2) first.
+            Assert.Equal(new[] { 2, 5, 6, 7, 10 }, SkillManager.GetLearnableSkillList(10, new List<int> { 1, 4 }).Select(s => s.Id));
+            Assert.Contains(3, SkillManager.GetLearnableSkillList(10, new List<int> { 2 }).Select(s => s.Id));
+        }
+
+        [Fact]
+        public void TinyFirebombHurtsTheEnemiesOnAndAroundItsTileOnly()
+        {
+            Player player = NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            player.Position = new IntTupel(4, 3);
+            playfield.CreatureManager.AddCreature(player);
+            Monster goblin = PlaceMonster(playfield, 2, 5, 3);
+            Monster bat = PlaceMonster(playfield, 3, 6, 4);
+            Monster ork = PlaceMonster(playfield, 4, 8, 3);
+
+            SingleUseItem bomb = (SingleUseItem)ItemGenerator.GetItemByName("Tiny Firebomb");
+            player.PendingSpecial = bomb.Special;
+            player.UnleashSpecial(player, goblin.Tile);
+            // The bomb flies to the tile first and goes off when it lands.
+            FinishEffectAnimation(player);
+
+            Assert.True(IsHurt(goblin));
+            Assert.True(IsHurt(bat));
+            Assert.False(IsHurt(ork));
+            Assert.False(IsHurt(player));
+        }
+
+        [Fact]
+        public void HasteSkillEnchantsThePlayerAndCostsCharge()
+        {
+            Player player = NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            player.Position = new IntTupel(4, 3);
+            playfield.CreatureManager.AddCreature(player);
+            int speed = player.Attributes.Speed;
+
+            player.UseSpecialSkill(4);
+            FinishEffectAnimation(player);
+
+            Assert.True(player.HasEnchantment("Haste Level 1"));
+            Assert.Equal(speed + 3, player.Attributes.Speed);
+            Assert.Equal(20f, player.SpecialCharge);
+        }
+
+        [Fact]
+        public void WormholePotionTakesThePlayerToTheTerminalAndRemembersTheWayBack()
+        {
+            Player player = NewPlayer();
+            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
+            GameState.LevelChangeInfo = null;
+            PlayfieldArchive.LoadRealmData();
+            PlayerState.Player = player;
+            PlayfieldManager.LevelChangedEventHandler handler = (sender, e) => { };
+            PlayfieldManager.LevelChangedEvent += handler;
+            try
+            {
+                PlayfieldManager.StartInstance("The Vale", 2, player);
+                IntTupel start = new IntTupel(player.Position.X, player.Position.Y);
+
+                player.UseItem((SingleUseItem)ItemGenerator.GetItemByName("Wormhole Potion"));
+                new LevelChanger(GameState.LevelChangeInfo).Update();
+
+                Assert.Equal(2, PlayerState.WormholeMapId);
+                Assert.Equal(start.X, PlayerState.WormholePosition.X);
+                Assert.Equal(start.Y, PlayerState.WormholePosition.Y);
+                ObjectBase terminal = player.Playfield.ObjectManager.FindObjects(ObjectType.WormholeTerminal).Single();
+                Assert.True(player.Playfield.MapInfo.IsHomeVillage);
+                Assert.Equal(terminal.Position.X, player.Position.X);
+                Assert.Equal(terminal.Position.Y, player.Position.Y);
+            }
+            finally
+            {
+                PlayfieldManager.LevelChangedEvent -= handler;
+            }
+        }
+    }
+}
