@@ -52,9 +52,13 @@ namespace BpEngine
             get { return gameScreens_; }
         }
 
+        /// <summary>
+        /// The width the screens over the playfield are centred in: the playfield view, left of the
+        /// status panel.
+        /// </summary>
         public int VritualWidth
         {
-            get { return Resolution.VirtualWidth; }
+            get { return Battlepaths.Constants.ViewportWidth; }
         }
 
         public int VirtualHeight
