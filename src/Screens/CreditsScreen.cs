@@ -181,8 +181,14 @@ namespace Battlepaths.Screens
         public override void OnPush()
         {
             base.OnPush();
-            // This handler is removed only when a left or right click closes the screen.
+            // This handler is removed when the screen exits, however it was closed.
             GameState.Mouse.ButtonPressed += new InputEventHandler<MouseButtons, MouseState>(MouseButtonPressDetected);
+        }
+
+        public override void Exit()
+        {
+            base.Exit();
+            GameState.Mouse.ButtonPressed -= new InputEventHandler<MouseButtons, MouseState>(MouseButtonPressDetected);
         }
 
         public override void Update()

@@ -27,13 +27,6 @@ namespace Game.Tests
         private static Player StartGame()
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            if (GameState.GameEngine == null)
-            {
-                var game = new Microsoft.Xna.Framework.Game();
-                var graphics = new GraphicsDeviceManager(game);
-                ((IGraphicsDeviceManager)graphics).CreateDevice();
-                GameState.GameEngine = new Engine(graphics);
-            }
             GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
             GameState.Keyboard = new KeyboardDevice();
             GameState.Gamepad = new GamepadDevice(PlayerIndex.One);

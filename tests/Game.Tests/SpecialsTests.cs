@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -13,39 +12,8 @@ using Battlepaths.Objects;
 using Battlepaths.Specials;
 using Battlepaths.Util;
 
-// The game keeps its state in static classes, so tests must not run at the same time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Game.Tests
 {
-    /// <summary>
-    /// Sound effects load through GameState.GameEngine the first time any sound plays, and a failed
-    /// load breaks SfxMaster for the whole run; so the engine the game has is made before any test
-    /// (under Xvfb, with ALSOFT_DRIVERS=null), from the built content copied next to the tests.
-    /// </summary>
-    internal static class TestEngine
-    {
-        private static Microsoft.Xna.Framework.Game game_;
-
-#pragma warning disable CA2255
-        [ModuleInitializer]
-#pragma warning restore CA2255
-        internal static void Create()
-        {
-            try
-            {
-                game_ = new Microsoft.Xna.Framework.Game();
-                GraphicsDeviceManager graphics = new GraphicsDeviceManager(game_);
-                graphics.ApplyChanges();
-                GameState.GameEngine = new BpEngine.Engine(graphics);
-            }
-            catch (Exception)
-            {
-                // Without a display the tests that play sounds fail; the others still run.
-            }
-        }
-    }
-
     /// <summary>
     /// Skills, specials and monsters as skills.xml, specials.xml and monsters.xml define them.
     /// </summary>

@@ -130,15 +130,7 @@ namespace Game.Tests
             Player player = StartGame(2);
             Teleporter teleporter = (Teleporter)PlayfieldManager.ActivePlayfield.ObjectManager.GetObjectOnPosition(new IntTupel(22, 5));
 
-            try
-            {
-                teleporter.Interact(player);
-            }
-            catch (TypeInitializationException)
-            {
-                // The sound effects need the game engine, which a test does not have; the
-                // teleport sound is played after the departure animation has been started.
-            }
+            teleporter.Interact(player);
             FinishAnimation(teleporter.Animation);
 
             AssertAt(20, 14, player.Position);

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+using Battlepaths;
+using Battlepaths.Creatures;
+using Battlepaths.Items;
+using Battlepaths.Menu;
+using Battlepaths.Objects;
+using Battlepaths.Screens;
+using Battlepaths.Screens.Drawers;
+using Battlepaths.Sound;
+using BpEngine;
+
+// The game keeps its state in static classes, so tests must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The engine and graphics device the game makes at start-up, made once before any test (the
+    /// tests run under Xvfb with ALSOFT_DRIVERS=null): sounds, textures and the drawers need them.
+    /// Saves go to a temporary folder through the storage stand-in.
+    /// </summary>
+    internal static class TestEngine
+    {
+        private static Microsoft.Xna.Framework.Game game_;
+
+#pragma warning disable CA2255
+        [ModuleInitializer]
+#pragma warning restore CA2255
+        internal static void Create()
+        {
+            Environment.SetEnvironmentVariable("GAME_SAVE_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            game_ = new Microsoft.Xna.Framework.Game();
+            GraphicsDeviceManager graphics = new GraphicsDeviceManager(game_);
+            ((IGraphicsDeviceManager)graphics).CreateDevice();
+            Resolution.Init(ref graphics);
+            GameState.GameEngine = new Engine(graphics);
+            MusicMaster.Game = game_;
+        }
+    }
+
+    /// <summary>
+    /// The program shell: new characters, saves and settings, the realm menu and the playfield
+    /// screen, through SaveGame, GameMenuNavigation and the screens as Game1 joins them.
+    /// </summary>
+    public class GameTests
+    {
+        private static void PrepareData()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
+            PlayerState.LastLevelChangeTimePoint = 0;
+            ItemGenerator.Initialize();
+            PlayfieldArchive.LoadRealmData();
+            StorageDeviceHandling.SetupStorageDevice();
+        }
+
+        [Fact]
+        public void NewCharacterStartsWithItsFocusGoldKeysAndPotions()
+        {
+            PrepareData();
+            Player player = new Player("Rick", "Power", false);
+
+            Assert.Equal(AttributeFocus.Power, player.AttributeFocus);
+            Assert.Equal(11, player.BaseAttributes.Strength);
+            Assert.Equal(1, player.Attributes.Level);
+            Assert.Equal(500, player.Gold);
+            Assert.Equal(3, player.TreasureKeys);
+            Assert.Equal(100, player.SpecialCharge);
+            List<Item> items = player.Inventory.Items.Where(i => i != null).ToList();
+            int free;
+            Assert.Equal(new List<int> { 2 }, player.Inventory.GetItemQuantity("Minor Healing Potion", out free));
+            Assert.Contains(items, i => i.Name == "Wormhole Potion");
+            Assert.Contains(items, i => i.Name == "Tiny Firebomb");
+            Assert.Contains(items, i => i is EquipableItem);
+        }
+
+        [Fact]
+        public void SavedCharacterLoadsBackWithItsItemsQuestsSkillsAndGold()
+        {
+            PrepareData();
+            Player player = new Player("Rick", "Agility", false);
+            player.ReceiveGold(250, false, false);
+            EquipableItem weapon = (EquipableItem)player.Inventory.Items.First(i => i is EquipableItem);
+            player.Inventory.RemoveItem(weapon);
+            EquipableItem replaced = null;
+            player.EquipItem(weapon, ref replaced, false);
+            player.Skills.Add(5);
+            player.QuestManager.TakeQuest(1, 1);
+            player.Inventory.AddItem(ItemGenerator.GetItemByName("Stone of Refinement"));
+
+            SaveGame.SaveCharacter(player, 3);
+            Player loaded = SaveGame.LoadCharacter(3);
+
+            Assert.Contains(3, SaveGame.GetAvailableSlots());
+            Assert.Contains("Agility", SaveGame.GetSaveGameInfo(3));
+            Assert.Equal(player.Gold, loaded.Gold);
+            Assert.Equal(player.AttributeFocus, loaded.AttributeFocus);
+            Assert.Equal(player.BaseAttributes.Dexterity, loaded.BaseAttributes.Dexterity);
+            Assert.Equal(weapon.Name, loaded.GetEquippedItem(EquipableItemSlot.Weapon).Name);
+            Assert.Equal(player.Inventory.Items.Where(i => i != null).Select(i => i.Name).OrderBy(n => n),
+                         loaded.Inventory.Items.Where(i => i != null).Select(i => i.Name).OrderBy(n => n));
+            Assert.Contains(5, loaded.Skills);
+            Assert.True(loaded.QuestManager.IsQuestActive(1, 1));
+        }
+
+        [Fact]
+        public void StashAndSettingsAreReadBackAsSaved()
+        {
+            PrepareData();
+            Inventory stash = new Inventory(Constants.StashSize);
+            stash.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"));
+            SaveGame.SaveStash(stash, StashType.PlayerStash);
+
+            GameState.MusicVolume = 30;
+            GameState.ShowMisses = false;
+            GameState.BattleInfoBehaviour = BattleInfoBehaviour.DontShow;
+            SaveGame.SaveSettings();
+            GameState.MusicVolume = 100;
+            GameState.ShowMisses = true;
+            GameState.BattleInfoBehaviour = BattleInfoBehaviour.ShowAlways;
+            SaveGame.LoadSettings();
+
+            Assert.Equal("Wormhole Potion", SaveGame.LoadStash(StashType.PlayerStash).Items.First(i => i != null).Name);
+            Assert.Equal(30, GameState.MusicVolume);
+            Assert.False(GameState.ShowMisses);
+            Assert.Equal(BattleInfoBehaviour.DontShow, GameState.BattleInfoBehaviour);
+        }
+
+        [Fact]
+        public void RealmMenuRefusesARealmBelowItsLevelOrBeforeItsQuest()
+        {
+            PrepareData();
+            GameMenuNavigation navigation = new GameMenuNavigation();
+            Player player = new Player("Rick", "Mind", false);
+            navigation.StartMainMenu(args => PlayerState.Player = player);
+            bool changed;
+            navigation.SelectEntry("Create New Character", out changed);
+            navigation.SelectEntry("Mind", out changed);
+            Realm realm = PlayfieldArchive.GetRealmList()[0];
+
+            realm.RequiredLevel = 5;
+            navigation.SelectEntry(navigation.GetMenuEntries()[0], out changed);
+            Assert.True(navigation.IsEntryDeactivated(realm.Name));
+            Assert.StartsWith("Must be Level 5", navigation.GetEntryDescription(realm.Name));
+
+            realm.RequiredLevel = 0;
+            realm.RequiredQuestSeries = 1;
+            navigation.SelectBack();
+            navigation.SelectEntry("Create New Character", out changed);
+            navigation.SelectEntry("Mind", out changed);
+            navigation.SelectEntry(navigation.GetMenuEntries()[0], out changed);
+            Assert.True(navigation.IsEntryDeactivated(realm.Name));
+
+            Battlepaths.Questing.QuestManager quests = player.QuestManager;
+            quests.TakeQuest(1, 1);
+            quests.CompletedQuests.Add(quests.ActiveQuests[0]);
+            navigation.SelectBack();
+            navigation.SelectEntry("Create New Character", out changed);
+            navigation.SelectEntry("Mind", out changed);
+            navigation.SelectEntry(navigation.GetMenuEntries()[0], out changed);
+            Assert.False(navigation.IsEntryDeactivated(realm.Name));
+            realm.RequiredQuestSeries = 0;
+        }
+
+        [Fact]
+        public void PlayfieldScreenDrawsTheVillageAndTheDungeon()
+        {
+            PrepareData();
+            Player player = new Player("Rick", "Damage", false);
+            PlayerState.Player = player;
+            GameState.Keyboard = new KeyboardDevice();
+            GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
+            GameState.Mouse = new MouseDevice();
+            PlayfieldScreen screen = new PlayfieldScreen(13, 9, 80, player);
+            GameState.PlayfieldScreen = screen;
+            Engine engine = GameState.GameEngine;
+            engine.PushGameScreen(screen);
+            try
+            {
+                foreach (int mapId in new[] { 1, 2 })
+                {
+                    PlayfieldManager.StartInstance("The Vale", mapId, player);
+                    PlayerState.PlayerOnPlayfield = true;
+                    GameTime time = new GameTime(TimeSpan.FromSeconds(20 + mapId), TimeSpan.FromSeconds(1.0 / 60));
+                    engine.Update(time);
+                    Resolution.BeginDraw();
+                    engine.Draw(time);
+                }
+            }
+            finally
+            {
+                screen.Exit();
+                engine.PopGameScreen();
+                PlayerState.PlayerOnPlayfield = false;
+                GameState.PlayfieldScreen = null;
+                GameState.MessageDrawer = null;
+            }
+        }
+    }
+}
