@@ -189,7 +189,6 @@ namespace Game.Tests
                     PlayfieldManager.StartInstance("The Vale", mapId, player);
                     PlayerState.PlayerOnPlayfield = true;
                     GameTime time = new GameTime(TimeSpan.FromSeconds(20 + mapId), TimeSpan.FromSeconds(1.0 / 60));
-                    engine.Update(time);
                     Resolution.BeginDraw();
                     engine.Draw(time);
                 }

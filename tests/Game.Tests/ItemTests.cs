@@ -125,5 +125,6 @@ namespace Game.Tests
             Assert.Equal(3, attributes.Stats.AD);
             Assert.Equal(40, attributes.Stats.EXP);
         }
+
     }
 }

@@ -77,6 +77,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MonsterFromTheDataHitsThePlayerAndDiesForExperience()
+        {
+            Player player = NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            player.Position = new IntTupel(4, 3);
+            playfield.CreatureManager.AddCreature(player);
+            Monster goblin = PlaceMonster(playfield, 2, 5, 3);
+
+            int loss = 0;
+            for (int i = 0; i < 200 && loss == 0; i++)
+                loss = new AttackManager(goblin, player).Execute();
+            Assert.True(loss > 0);
+            Assert.True(IsHurt(player));
+
+            for (int i = 0; i < 200 && !goblin.IsDying; i++)
+                new AttackManager(player, goblin).Execute();
+            Assert.True(goblin.IsDying);
+            player.KilledCreature(goblin);
+            Assert.True(player.EXP > 0);
+        }
+
+        [Fact]
         public void TinyFirebombHurtsTheEnemiesOnAndAroundItsTileOnly()
         {
             Player player = NewPlayer();
