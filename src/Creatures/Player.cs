@@ -63,7 +63,6 @@ namespace Battlepaths.Creatures
             Inventory.AddItem(ItemGenerator.GetItemByName("Minor Healing Potion"));
             Inventory.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"));
             Inventory.AddItem(ItemGenerator.GetItemByName("Tiny Firebomb"));
-            Inventory.AddItem(ItemGenerator.GetItemByName("Stone of Refinement")); // QA3 TEMP HACK
             Inventory.AddItem(ItemGenerator.GenerateEquipableItem(1, true, ItemQuality.Normal));
 
             // The backing field is set directly so the starting gold plays no sound or animation.

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -24,10 +27,14 @@ namespace Game.Tests
     /// <summary>
     /// The engine and graphics device the game makes at start-up, made once before any test (the
     /// tests run under Xvfb with ALSOFT_DRIVERS=null): sounds, textures and the drawers need them.
-    /// Saves go to a temporary folder through the storage stand-in.
+    /// MonoGame makes textures only on the thread that made the device, so that thread stays and
+    /// runs the tests that load textures (Run). Saves go to a temporary folder through the storage
+    /// stand-in.
     /// </summary>
     internal static class TestEngine
     {
+        private static BlockingCollection<Action> work_;
+        private static ManualResetEventSlim made_;
         private static Microsoft.Xna.Framework.Game game_;
 
 #pragma warning disable CA2255
@@ -36,12 +43,48 @@ namespace Game.Tests
         internal static void Create()
         {
             Environment.SetEnvironmentVariable("GAME_SAVE_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
-            game_ = new Microsoft.Xna.Framework.Game();
-            GraphicsDeviceManager graphics = new GraphicsDeviceManager(game_);
-            ((IGraphicsDeviceManager)graphics).CreateDevice();
-            Resolution.Init(ref graphics);
-            GameState.GameEngine = new Engine(graphics);
-            MusicMaster.Game = game_;
+            work_ = new BlockingCollection<Action>();
+            made_ = new ManualResetEventSlim();
+            Thread thread = new Thread(() => { foreach (Action action in work_.GetConsumingEnumerable()) action(); });
+            thread.IsBackground = true;
+            thread.Start();
+            // Not waited for here: the thread runs this module's code only once its initializer
+            // has returned.
+            work_.Add(() =>
+            {
+                game_ = new Microsoft.Xna.Framework.Game();
+                GraphicsDeviceManager graphics = new GraphicsDeviceManager(game_);
+                ((IGraphicsDeviceManager)graphics).CreateDevice();
+                Resolution.Init(ref graphics);
+                GameState.GameEngine = new Engine(graphics);
+                MusicMaster.Game = game_;
+                made_.Set();
+            });
+        }
+
+        /// <summary>
+        /// Waits for the engine and sets the working directory the data paths are relative to.
+        /// </summary>
+        internal static void Ready()
+        {
+            made_.Wait();
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        }
+
+        internal static void Run(Action action)
+        {
+            ExceptionDispatchInfo error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                work_.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            error?.Throw();
         }
     }
 
@@ -53,7 +96,7 @@ namespace Game.Tests
     {
         private static void PrepareData()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
             GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
             PlayerState.LastLevelChangeTimePoint = 0;
             ItemGenerator.Initialize();
@@ -172,35 +215,38 @@ namespace Game.Tests
         [Fact]
         public void PlayfieldScreenDrawsTheVillageAndTheDungeon()
         {
-            PrepareData();
-            Player player = new Player("Rick", "Damage", false);
-            PlayerState.Player = player;
-            GameState.Keyboard = new KeyboardDevice();
-            GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
-            GameState.Mouse = new MouseDevice();
-            PlayfieldScreen screen = new PlayfieldScreen(13, 9, 80, player);
-            GameState.PlayfieldScreen = screen;
-            Engine engine = GameState.GameEngine;
-            engine.PushGameScreen(screen);
-            try
+            TestEngine.Run(() =>
             {
-                foreach (int mapId in new[] { 1, 2 })
+                PrepareData();
+                Player player = new Player("Rick", "Damage", false);
+                PlayerState.Player = player;
+                GameState.Keyboard = new KeyboardDevice();
+                GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
+                GameState.Mouse = new MouseDevice();
+                PlayfieldScreen screen = new PlayfieldScreen(13, 9, 80, player);
+                GameState.PlayfieldScreen = screen;
+                Engine engine = GameState.GameEngine;
+                engine.PushGameScreen(screen);
+                try
                 {
-                    PlayfieldManager.StartInstance("The Vale", mapId, player);
-                    PlayerState.PlayerOnPlayfield = true;
-                    GameTime time = new GameTime(TimeSpan.FromSeconds(20 + mapId), TimeSpan.FromSeconds(1.0 / 60));
-                    Resolution.BeginDraw();
-                    engine.Draw(time);
+                    foreach (int mapId in new[] { 1, 2 })
+                    {
+                        PlayfieldManager.StartInstance("The Vale", mapId, player);
+                        PlayerState.PlayerOnPlayfield = true;
+                        engine.Update(GameState.GameTime);
+                        Resolution.BeginDraw();
+                        engine.Draw(GameState.GameTime);
+                    }
                 }
-            }
-            finally
-            {
-                screen.Exit();
-                engine.PopGameScreen();
-                PlayerState.PlayerOnPlayfield = false;
-                GameState.PlayfieldScreen = null;
-                GameState.MessageDrawer = null;
-            }
+                finally
+                {
+                    screen.Exit();
+                    engine.PopGameScreen();
+                    PlayerState.PlayerOnPlayfield = false;
+                    GameState.PlayfieldScreen = null;
+                    GameState.MessageDrawer = null;
+                }
+            });
         }
     }
 }

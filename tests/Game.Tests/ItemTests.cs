@@ -13,7 +13,7 @@ namespace Game.Tests
     {
         public ItemTests()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
             ItemGenerator.Initialize();
         }
 

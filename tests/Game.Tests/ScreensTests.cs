@@ -26,7 +26,7 @@ namespace Game.Tests
 
         private static Player StartGame()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
             GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
             GameState.Keyboard = new KeyboardDevice();
             GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
@@ -83,45 +83,51 @@ namespace Game.Tests
         [Fact]
         public void InventoryEquipsAnItemAndTakesItOffAgain()
         {
-            Player player = StartGame();
-            int index = Array.FindIndex(player.Inventory.Items, i => i is EquipableItem);
-            EquipableItem item = (EquipableItem)player.Inventory.Items[index];
-            OpenInventory(player);
+            TestEngine.Run(() =>
+            {
+                Player player = StartGame();
+                int index = Array.FindIndex(player.Inventory.Items, i => i is EquipableItem);
+                EquipableItem item = (EquipableItem)player.Inventory.Items[index];
+                OpenInventory(player);
 
-            MoveInBag(0, index);
-            Press(Keys.Enter);
+                MoveInBag(0, index);
+                Press(Keys.Enter);
 
-            Assert.Same(item, player.GetEquippedItem(item.Slot));
-            Assert.Null(player.Inventory.Items[index]);
+                Assert.Same(item, player.GetEquippedItem(item.Slot));
+                Assert.Null(player.Inventory.Items[index]);
 
-            // Equipping took the turn. The starting item is a weapon, and Up from the first bag
-            // row reaches the weapon slot.
-            GiveTurn(player);
-            Press(Enumerable.Repeat(Keys.Up, index / BagColumns + 1).ToArray());
-            Press(Keys.Enter);
+                // Equipping took the turn. The starting item is a weapon, and Up from the first bag
+                // row reaches the weapon slot.
+                GiveTurn(player);
+                Press(Enumerable.Repeat(Keys.Up, index / BagColumns + 1).ToArray());
+                Press(Keys.Enter);
 
-            Assert.Null(player.GetEquippedItem(item.Slot));
-            Assert.Contains(item, player.Inventory.Items);
+                Assert.Null(player.GetEquippedItem(item.Slot));
+                Assert.Contains(item, player.Inventory.Items);
+            });
         }
 
         [Fact]
         public void CombiningAStoneWithAnItemSpendsTheStone()
         {
-            Player player = StartGame();
-            int target = Array.FindIndex(player.Inventory.Items, i => i is EquipableItem);
-            Item stone = ItemGenerator.GetItemByName("Stone of Refinement");
-            player.Inventory.AddItem(stone);
-            int stoneIndex = Array.IndexOf(player.Inventory.Items, stone);
-            OpenInventory(player);
+            TestEngine.Run(() =>
+            {
+                Player player = StartGame();
+                int target = Array.FindIndex(player.Inventory.Items, i => i is EquipableItem);
+                Item stone = ItemGenerator.GetItemByName("Stone of Refinement");
+                player.Inventory.AddItem(stone);
+                int stoneIndex = Array.IndexOf(player.Inventory.Items, stone);
+                OpenInventory(player);
 
-            // The stone is picked up first, then put on the item in the bag.
-            MoveInBag(0, stoneIndex);
-            Press(Keys.Enter);
-            MoveInBag(stoneIndex, target);
-            Press(Keys.Enter);
+                // The stone is picked up first, then put on the item in the bag.
+                MoveInBag(0, stoneIndex);
+                Press(Keys.Enter);
+                MoveInBag(stoneIndex, target);
+                Press(Keys.Enter);
 
-            Assert.DoesNotContain(player.Inventory.Items, i => i != null && i.Name == stone.Name);
-            Assert.Equal(ItemRarity.Enhanced, player.Inventory.Items[target].Rarity);
+                Assert.DoesNotContain(player.Inventory.Items, i => i != null && i.Name == stone.Name);
+                Assert.Equal(ItemRarity.Enhanced, player.Inventory.Items[target].Rarity);
+            });
         }
     }
 }

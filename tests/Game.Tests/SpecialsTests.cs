@@ -21,7 +21,7 @@ namespace Game.Tests
     {
         private static Player NewPlayer()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
             ItemGenerator.Initialize();
             return new Player("Rick", "balanced", false);
         }
@@ -52,12 +52,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Moves the creature's new effect animations into its list and runs the first to its end.
+        /// Moves the creature's new effect animations into its list and runs them to their end (those that ended at once already did).
         /// </summary>
         private static void FinishEffectAnimation(Creature c)
         {
             c.Update();
-            c.EffectAnimations.First().Update(int.MaxValue / 2);
+            foreach (Battlepaths.Util.Animatable a in c.EffectAnimations.ToList())
+                a.Update(int.MaxValue / 2);
         }
 
         private static bool IsHurt(Creature c)
@@ -68,7 +69,7 @@ namespace Game.Tests
         [Fact]
         public void LearnableSkillsNeedTheLevelAndThePrerequisiteAndAreNotLearnedYet()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
 
             Assert.Equal(new[] { 1, 2, 4, 5 }, SkillManager.GetLearnableSkillList(2, new List<int>()).Select(s => s.Id));
             // Lightning Strike (3) needs Firebomb (2) first.

@@ -22,7 +22,7 @@ namespace Game.Tests
 
         private static void PrepareData()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TestEngine.Ready();
             GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
             PlayerState.LastLevelChangeTimePoint = 0;
             GameState.LevelChangeInfo = null;
