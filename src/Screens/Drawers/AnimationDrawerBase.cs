@@ -83,6 +83,24 @@ namespace Battlepaths.Screens.Drawers
         }
 
         /// <summary>
+        /// The screen rectangle of an object's sprite on the given tile of the view.
+        /// </summary>
+        protected Rectangle GetObjectRectangle(IntTupel objScreenPosition, Animatable a)
+        {
+            int expandHeightPx = 0;
+            // A positive ExpandY extends the sprite upward. For example, ExpandY 2 with a
+            // tile size of 32 shifts the sprite up by 64 and makes it 96 tall. A negative
+            // ExpandY grows the height downward without any shift.
+            if (a.ExpandY > 0)
+            {
+                expandHeightPx = Constants.TileSize * a.ExpandY;
+            }
+
+            return new Rectangle(objScreenPosition.X * Constants.TileSize, objScreenPosition.Y * Constants.TileSize - expandHeightPx,
+                                 Constants.TileSize, Constants.TileSize * (1 + Math.Abs(a.ExpandY)));
+        }
+
+        /// <summary>
         /// Starts the animation clock on first use with the current game time in milliseconds, then
         /// returns the frame for the current moment.
         /// </summary>

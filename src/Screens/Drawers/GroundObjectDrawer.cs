@@ -45,17 +45,7 @@ namespace Battlepaths.Screens.Drawers
 				{
 					objScreenPosition = objLocation.Position - topLeft;
 
-					int expandHeightPx = 0;
-					// A positive ExpandY extends the sprite upward. For example, ExpandY 2 with a
-					// tile size of 32 shifts the sprite up by 64 and makes it 96 tall. A negative
-					// ExpandY grows the height downward without any shift.
-					if (obj.Animation.ExpandY > 0)
-					{
-						expandHeightPx = Constants.TileSize * obj.Animation.ExpandY;
-					}
-
-					Rectangle destRect = new Rectangle(objScreenPosition.X * Constants.TileSize, objScreenPosition.Y * Constants.TileSize - expandHeightPx,
-					                                   Constants.TileSize, Constants.TileSize * (1 + Math.Abs(obj.Animation.ExpandY)));
+					Rectangle destRect = GetObjectRectangle(objScreenPosition, obj.Animation);
 					DrawAnimationSprite(obj.Animation, destRect, SpriteEffects.None, Color.White);
 				}
 			}

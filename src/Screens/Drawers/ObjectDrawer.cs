@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Battlepaths.Objects;
@@ -28,17 +27,7 @@ namespace Battlepaths.Screens.Drawers
                     continue;
 
                 IntTupel objScreenPosition = objLocation.Position - topLeft;
-
-                // As in GroundObjectDrawer: a positive ExpandY grows the sprite upward (obelisks),
-                // a negative one downward (teleporters).
-                int expandHeightPx = 0;
-                if (obj.Animation.ExpandY > 0)
-                {
-                    expandHeightPx = Constants.TileSize * obj.Animation.ExpandY;
-                }
-
-                Rectangle destRect = new Rectangle(objScreenPosition.X * Constants.TileSize, objScreenPosition.Y * Constants.TileSize - expandHeightPx,
-                                                   Constants.TileSize, Constants.TileSize * (1 + Math.Abs(obj.Animation.ExpandY)));
+                Rectangle destRect = GetObjectRectangle(objScreenPosition, obj.Animation);
                 DrawAnimationSprite(obj.Animation, destRect, SpriteEffects.None, Color.White);
             }
 
