@@ -43,13 +43,21 @@ namespace Battlepaths
         /// the next hint only appears once the player is back on the playfield.
         /// </summary>
         private static bool waitingForDialog_;
+        private static TutorialTask currentTask_ = TutorialTask.None;
+        private static bool isRunning_;
 
-        public static TutorialTask CurrentTask { get; private set; } = TutorialTask.None;
+        public static TutorialTask CurrentTask
+        {
+            get { return currentTask_; }
+        }
 
         /// <summary>
         /// True from Initialize until every task is done or Stop is called.
         /// </summary>
-        public static bool IsRunning { get; private set; }
+        public static bool IsRunning
+        {
+            get { return isRunning_; }
+        }
 
         public static void Initialize()
         {
@@ -64,15 +72,15 @@ namespace Battlepaths
             raised_.Clear();
             done_.Clear();
             waitingForDialog_ = false;
-            IsRunning = true;
+            isRunning_ = true;
 
             ShowNextTask();
         }
 
         public static void Stop()
         {
-            IsRunning = false;
-            CurrentTask = TutorialTask.None;
+            isRunning_ = false;
+            currentTask_ = TutorialTask.None;
             waitingForDialog_ = false;
         }
 
@@ -215,7 +223,7 @@ namespace Battlepaths
 
             if (CurrentTask == task)
             {
-                CurrentTask = TutorialTask.None;
+                currentTask_ = TutorialTask.None;
                 waitingForDialog_ = true;
             }
             Complete(task);
@@ -236,11 +244,11 @@ namespace Battlepaths
         /// </summary>
         private static void ShowNextTask()
         {
-            CurrentTask = TutorialTask.None;
+            currentTask_ = TutorialTask.None;
 
             if (raised_.Count > 0)
             {
-                CurrentTask = raised_[0];
+                currentTask_ = raised_[0];
             }
             else
             {
@@ -248,7 +256,7 @@ namespace Battlepaths
                 {
                     if (!done_.Contains(task))
                     {
-                        CurrentTask = task;
+                        currentTask_ = task;
                         break;
                     }
                 }
@@ -262,7 +270,7 @@ namespace Battlepaths
                     allDone &= done_.Contains(task);
                 }
                 // The town tasks are all done here, else one of them would be current.
-                IsRunning = !allDone;
+                isRunning_ = !allDone;
             }
         }
     }

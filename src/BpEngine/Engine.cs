@@ -44,7 +44,6 @@ namespace BpEngine
         public List<GameScreen> GameScreens
         {
             get { return gameScreens_; }
-            set { gameScreens_ = value; }
         }
 
         public List<GameScreen> gameScreens

@@ -46,22 +46,17 @@ namespace BpEngine
 
                 if (down && wasDown)
                 {
-                    Raise(ButtonHeld, button);
+                    Raise(ButtonHeld);
                 }
                 else if (down)
                 {
-                    Raise(ButtonPressed, button);
+                    Raise(ButtonPressed);
                 }
                 else if (wasDown)
                 {
-                    Raise(ButtonReleased, button);
+                    Raise(ButtonReleased);
                 }
             }
-        }
-
-        public bool IsButtonDown(Buttons button)
-        {
-            return currentState_.IsButtonDown(button);
         }
 
         public bool WasButtonPressed(Buttons button)
@@ -74,11 +69,11 @@ namespace BpEngine
             return currentState_.IsButtonUp(button) && previousState_.IsButtonDown(button);
         }
 
-        private void Raise(InputEventHandler<Buttons, GamePadState> handler, Buttons button)
+        private void Raise(InputEventHandler<Buttons, GamePadState> handler)
         {
             if (handler != null)
             {
-                handler(this, new InputDeviceEventArgs<Buttons, GamePadState>(button, currentState_));
+                handler(this, new InputDeviceEventArgs<Buttons, GamePadState>(currentState_));
             }
         }
     }

@@ -20,13 +20,10 @@ namespace BpEngine
     /// </summary>
     public class InputDeviceEventArgs<TButton, TState> : EventArgs
     {
-        public InputDeviceEventArgs(TButton button, TState state)
+        public InputDeviceEventArgs(TState state)
         {
-            Button = button;
             State = state;
         }
-
-        public TButton Button { get; set; }
 
         public TState State { get; set; }
     }

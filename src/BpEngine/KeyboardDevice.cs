@@ -38,11 +38,11 @@ namespace BpEngine
             {
                 if (wasDown.Contains(key))
                 {
-                    Raise(KeyHeld, key);
+                    Raise(KeyHeld);
                 }
                 else
                 {
-                    Raise(KeyPressed, key);
+                    Raise(KeyPressed);
                 }
             }
 
@@ -50,7 +50,7 @@ namespace BpEngine
             {
                 if (!down.Contains(key))
                 {
-                    Raise(KeyReleased, key);
+                    Raise(KeyReleased);
                 }
             }
         }
@@ -70,11 +70,11 @@ namespace BpEngine
             return currentState_.IsKeyUp(key) && previousState_.IsKeyDown(key);
         }
 
-        private void Raise(InputEventHandler<Keys, KeyboardState> handler, Keys key)
+        private void Raise(InputEventHandler<Keys, KeyboardState> handler)
         {
             if (handler != null)
             {
-                handler(this, new InputDeviceEventArgs<Keys, KeyboardState>(key, currentState_));
+                handler(this, new InputDeviceEventArgs<Keys, KeyboardState>(currentState_));
             }
         }
     }

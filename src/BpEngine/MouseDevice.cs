@@ -46,11 +46,11 @@ namespace BpEngine
 
                 if (down && !wasDown)
                 {
-                    Raise(ButtonPressed, button);
+                    Raise(ButtonPressed);
                 }
                 else if (!down && wasDown)
                 {
-                    Raise(ButtonReleased, button);
+                    Raise(ButtonReleased);
                 }
             }
         }
@@ -73,11 +73,11 @@ namespace BpEngine
             }
         }
 
-        private void Raise(InputEventHandler<MouseButtons, MouseState> handler, MouseButtons button)
+        private void Raise(InputEventHandler<MouseButtons, MouseState> handler)
         {
             if (handler != null)
             {
-                handler(this, new InputDeviceEventArgs<MouseButtons, MouseState>(button, currentState_));
+                handler(this, new InputDeviceEventArgs<MouseButtons, MouseState>(currentState_));
             }
         }
     }

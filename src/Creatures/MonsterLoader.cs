@@ -63,16 +63,9 @@ namespace Battlepaths.Creatures
             DropStats dropStats = null;
             List<EnchantmentRecipe> attackEffects = new List<EnchantmentRecipe>();
 
-            reader.Read();
-            while (!reader.EOF)
+            ItemLoader.ReadElements(reader, delegate(string element)
             {
-                if (reader.NodeType != XmlNodeType.Element)
-                {
-                    reader.Read();
-                    continue;
-                }
-
-                switch (reader.Name)
+                switch (element)
                 {
                     case "Attributes":
                         baseAtts.InitFromXML(reader.ReadSubtree());
@@ -92,8 +85,8 @@ namespace Battlepaths.Creatures
                         attackEffects.Add(effect);
                         break;
                 }
-                reader.Read();
-            }
+                return false;
+            });
 
             Monster monster;
             if (isHero)

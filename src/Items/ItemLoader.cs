@@ -65,16 +65,9 @@ namespace Battlepaths.Items
             // Item.ToXML does not write IsStackable: single use items stack, others do not.
             item.IsStackable = item.Type == ItemType.SingleUse;
 
-            reader.Read();
-            while (!reader.EOF)
+            ReadElements(reader, delegate(string element)
             {
-                if (reader.NodeType != XmlNodeType.Element)
-                {
-                    reader.Read();
-                    continue;
-                }
-
-                switch (reader.Name)
+                switch (element)
                 {
                     case "Requires":
                         ReadRequirements(item, reader.ReadSubtree());
@@ -83,7 +76,7 @@ namespace Battlepaths.Items
                         ((EquipableItem)item).Attributes.InitFromXML(reader.ReadSubtree());
                         break;
                     case "Enchantment":
-                        ((EnchantableItem)item).AddEnchantment(ReadEnchantment(reader));
+                        ((EnchantableItem)item).AddEnchantment(SpecialsLoader.ReadEnchantment(reader));
                         break;
                     case "MagicAttribute":
                         ReadMagicAttribute((EnchantableItem)item, reader);
@@ -93,12 +86,28 @@ namespace Battlepaths.Items
                         break;
                     case "Description":
                         item.AddDescriptionString(reader.ReadElementContentAsString(), false);
-                        continue;
+                        return true;
                 }
-                reader.Read();
-            }
+                return false;
+            });
 
             return item;
+        }
+
+        /// <summary>
+        /// Hands the name of every element after the reader's current one to readElement, which
+        /// returns true if it moved the reader past that element. MonsterLoader uses it too.
+        /// </summary>
+        internal static void ReadElements(XmlReader reader, Func<string, bool> readElement)
+        {
+            reader.Read();
+            while (!reader.EOF)
+            {
+                if (reader.NodeType != XmlNodeType.Element || !readElement(reader.Name))
+                {
+                    reader.Read();
+                }
+            }
         }
 
         private static void ReadRequirements(Item item, XmlReader reader)
@@ -122,32 +131,6 @@ namespace Battlepaths.Items
                     reader.Read();
                 }
             }
-        }
-
-        /// <summary>
-        /// Percentage enchantments start from 100 in every value, as MagicAttribute and
-        /// EnchantmentRecipe build them, because Stats.ToXML does not write every stat.
-        /// </summary>
-        private static Enchantment ReadEnchantment(XmlReader reader)
-        {
-            Enchantment e;
-            if (bool.Parse(reader.GetAttribute("valuesinpercent")))
-                e = new Enchantment(100);
-            else
-                e = new Enchantment();
-
-            e.ValuesInPercent = bool.Parse(reader.GetAttribute("valuesinpercent"));
-            e.Name = reader.GetAttribute("name");
-            e.Duration = int.Parse(reader.GetAttribute("duration"));
-            e.EffectInterval = int.Parse(reader.GetAttribute("effectinterval"));
-            e.TimeToEffect = int.Parse(reader.GetAttribute("timetoeffect"));
-            e.IsStacking = bool.Parse(reader.GetAttribute("isstacking"));
-            e.InitialAnimationId = int.Parse(reader.GetAttribute("initialanimationid"));
-            e.SlotGraphicId = int.Parse(reader.GetAttribute("slotgraphicid"));
-            e.SoundEffect = reader.GetAttribute("soundeffect");
-            e.InitFromXML(reader.ReadSubtree());
-
-            return e;
         }
 
         /// <summary>

@@ -26,6 +26,8 @@ namespace Battlepaths.Objects
 
             if (p != null && !isPoked_)
             {
+                Tutor.PlayerVisitedStorehouse();
+
                 // The shared stash is opened by the playfield screen once its save device is
                 // ready.
                 if (StashType == StashType.SharedStash)

@@ -79,10 +79,11 @@ namespace Battlepaths.Specials
         }
 
         /// <summary>
-        /// Percentage enchantments start from 100 in every value, as Obelisk and EnchantmentRecipe
-        /// build them, so that only the values given change anything.
+        /// Also reads the items' enchantments (ItemLoader). Percentage enchantments start from 100
+        /// in every value, as Obelisk and EnchantmentRecipe build them, so that only the values
+        /// given change anything.
         /// </summary>
-        private static Enchantment ReadEnchantment(XmlReader reader)
+        internal static Enchantment ReadEnchantment(XmlReader reader)
         {
             bool inPercent = bool.Parse(reader.GetAttribute("valuesinpercent"));
             Enchantment e = inPercent ? new Enchantment(100) : new Enchantment();

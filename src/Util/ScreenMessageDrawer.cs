@@ -25,7 +25,7 @@ namespace Battlepaths.Util
             font_ = Parent.Engine.Content.Load<SpriteFont>("fonts/BoldFontXXL");
         }
 
-        public ScreenMessageDrawer(string text, int delay, int duration, dCallbackFunction callback = null)
+        public ScreenMessageDrawer(string text, int delay, int duration)
         {
             // Elapsed game time in milliseconds, built from components; Days are not included, so
             // it wraps after 24 hours.
@@ -34,7 +34,6 @@ namespace Battlepaths.Util
             text_ = text;
             delay_ = delay;
             duration_ = duration;
-            callbackFunction_ = callback;
         }
 
         public override void Draw()

@@ -6,13 +6,16 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 using Battlepaths;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Menu;
+using Battlepaths.Npcs;
 using Battlepaths.Objects;
 using Battlepaths.Screens;
 using Battlepaths.Screens.Drawers;
@@ -71,6 +74,36 @@ namespace Game.Tests
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
         }
 
+        /// <summary>
+        /// The state a new game starts from: the data loaded, the game time, the shared input
+        /// devices, no level change under way and the storage device ready.
+        /// </summary>
+        internal static void PrepareData()
+        {
+            Ready();
+            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
+            GameState.Keyboard = new KeyboardDevice();
+            GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
+            GameState.Mouse = new MouseDevice();
+            PlayerState.LastLevelChangeTimePoint = 0;
+            GameState.LevelChangeInfo = null;
+            ItemGenerator.Initialize();
+            PlayfieldArchive.LoadRealmData();
+            StorageDeviceHandling.SetupStorageDevice();
+        }
+
+        /// <summary>
+        /// A new character on the given map of the shipped realm, as the realm selection starts it.
+        /// </summary>
+        internal static Player StartGame(int mapId)
+        {
+            TestEngine.PrepareData();
+            Player player = new Player("Rick", "balanced", false);
+            PlayerState.Player = player;
+            PlayfieldManager.StartInstance("The Vale", mapId, player);
+            return player;
+        }
+
         internal static void Run(Action action)
         {
             ExceptionDispatchInfo error = null;
@@ -94,20 +127,10 @@ namespace Game.Tests
     /// </summary>
     public class GameTests
     {
-        private static void PrepareData()
-        {
-            TestEngine.Ready();
-            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
-            PlayerState.LastLevelChangeTimePoint = 0;
-            ItemGenerator.Initialize();
-            PlayfieldArchive.LoadRealmData();
-            StorageDeviceHandling.SetupStorageDevice();
-        }
-
         [Fact]
         public void NewCharacterStartsWithItsFocusGoldKeysAndPotions()
         {
-            PrepareData();
+            TestEngine.PrepareData();
             Player player = new Player("Rick", "Power", false);
 
             Assert.Equal(AttributeFocus.Power, player.AttributeFocus);
@@ -127,9 +150,10 @@ namespace Game.Tests
         [Fact]
         public void SavedCharacterLoadsBackWithItsItemsQuestsSkillsAndGold()
         {
-            PrepareData();
+            TestEngine.PrepareData();
             Player player = new Player("Rick", "Agility", false);
             player.ReceiveGold(250, false, false);
+            player.LevelUp(AttributeIncrease.Speed);
             EquipableItem weapon = (EquipableItem)player.Inventory.Items.First(i => i is EquipableItem);
             player.Inventory.RemoveItem(weapon);
             EquipableItem replaced = null;
@@ -142,10 +166,10 @@ namespace Game.Tests
             Player loaded = SaveGame.LoadCharacter(3);
 
             Assert.Contains(3, SaveGame.GetAvailableSlots());
-            Assert.Contains("Agility", SaveGame.GetSaveGameInfo(3));
+            Assert.Contains("Agility, Level 2", SaveGame.GetSaveGameInfo(3));
             Assert.Equal(player.Gold, loaded.Gold);
             Assert.Equal(player.AttributeFocus, loaded.AttributeFocus);
-            Assert.Equal(player.BaseAttributes.Dexterity, loaded.BaseAttributes.Dexterity);
+            Assert.Equal(player.BaseAttributes.ToXML(false, true), loaded.BaseAttributes.ToXML(false, true));
             Assert.Equal(weapon.Name, loaded.GetEquippedItem(EquipableItemSlot.Weapon).Name);
             Assert.Equal(player.Inventory.Items.Where(i => i != null).Select(i => i.Name).OrderBy(n => n),
                          loaded.Inventory.Items.Where(i => i != null).Select(i => i.Name).OrderBy(n => n));
@@ -156,7 +180,7 @@ namespace Game.Tests
         [Fact]
         public void StashAndSettingsAreReadBackAsSaved()
         {
-            PrepareData();
+            TestEngine.PrepareData();
             Inventory stash = new Inventory(Constants.StashSize);
             stash.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"));
             SaveGame.SaveStash(stash, StashType.PlayerStash);
@@ -179,7 +203,7 @@ namespace Game.Tests
         [Fact]
         public void RealmMenuRefusesARealmBelowItsLevelOrBeforeItsQuest()
         {
-            PrepareData();
+            TestEngine.PrepareData();
             GameMenuNavigation navigation = new GameMenuNavigation();
             Player player = new Player("Rick", "Mind", false);
             navigation.StartMainMenu(args => PlayerState.Player = player);
@@ -217,12 +241,9 @@ namespace Game.Tests
         {
             TestEngine.Run(() =>
             {
-                PrepareData();
+                TestEngine.PrepareData();
                 Player player = new Player("Rick", "Damage", false);
                 PlayerState.Player = player;
-                GameState.Keyboard = new KeyboardDevice();
-                GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
-                GameState.Mouse = new MouseDevice();
                 PlayfieldScreen screen = new PlayfieldScreen(13, 9, 80, player);
                 GameState.PlayfieldScreen = screen;
                 Engine engine = GameState.GameEngine;
@@ -236,6 +257,28 @@ namespace Game.Tests
                         engine.Update(GameState.GameTime);
                         Resolution.BeginDraw();
                         engine.Draw(GameState.GameTime);
+
+                        // The view is drawn into the screen's render target first. The placeholder
+                        // sheets fill each cell with one colour: creatures red, NPCs blue, objects orange.
+                        RenderTarget2D target = (RenderTarget2D)typeof(PlayfieldScreen)
+                            .GetField("renderTarget_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+                        Color[] pixels = new Color[target.Width * target.Height];
+                        target.GetData(pixels);
+                        Playfield playfield = PlayfieldManager.ActivePlayfield;
+                        Func<IntTupel, Color> colourOnTile = position =>
+                        {
+                            IntTupel t = playfield.Map.GetTile(position).GetTilePositionOnRenderTarget();
+                            return pixels[(t.Y * 80 + 40) * target.Width + t.X * 80 + 40];
+                        };
+
+                        Assert.Equal(new Color(210, 40, 40), colourOnTile(player.Position));
+                        foreach (CreatureBase c in playfield.CreatureManager.GetCreatures(playfield.ScreenUpperLeft, playfield.ScreenLowerRight))
+                            Assert.Equal(c is NpcBase ? new Color(40, 190, 210) : new Color(210, 40, 40), colourOnTile(c.Position));
+                        foreach (ObjectLocation o in playfield.ObjectManager.GetObjectLocations(playfield.ScreenUpperLeft, playfield.ScreenLowerRight))
+                        {
+                            if (o.Object.Animation != null)
+                                Assert.Equal(new Color(220, 130, 40), colourOnTile(o.Position));
+                        }
                     }
                 }
                 finally

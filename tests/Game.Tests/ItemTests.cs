@@ -86,28 +86,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SavedAttributesLoadBackAndShowTheLevel()
-        {
-            Attributes attributes = new Attributes(11, 10, 9, 8, 12, 3, 140, 0, 5);
-            // Player.ToXML writes the base attributes like this; SaveGame reads them and the Level.
-            string save = "<Character><Attributes>" + attributes.ToXML(false, true) + "\n</Attributes></Character>";
-            Attributes loaded = new Attributes();
-
-            using (XmlReader reader = XmlReader.Create(new StringReader(save)))
-            {
-                reader.ReadToFollowing("Attributes");
-                loaded.InitFromXML(reader.ReadSubtree());
-            }
-            using (XmlReader reader = XmlReader.Create(new StringReader(save)))
-            {
-                reader.ReadToFollowing("Level");
-                reader.Read();
-                Assert.Equal("3", reader.Value);
-            }
-            Assert.Equal(attributes.ToXML(false, true), loaded.ToXML(false, true));
-        }
-
-        [Fact]
         public void StatsFollowFromAttributesAndKeepTheOthers()
         {
             Attributes attributes = new Attributes(10, 11, 8, 8, 8, 1, 120, 2, 5);

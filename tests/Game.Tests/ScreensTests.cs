@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -11,7 +9,6 @@ using Battlepaths;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Screens;
-using BpEngine;
 
 namespace Game.Tests
 {
@@ -20,24 +17,30 @@ namespace Game.Tests
     /// device. Needs a graphics device (the tests run under Xvfb) for the screen's textures and the
     /// sounds it plays.
     /// </summary>
-    public class ScreensTests
+    public class ScreensTests : IDisposable
     {
         private const int BagColumns = 9;
 
+        private InventoryScreen screen_;
+
+        /// <summary>
+        /// Closes the screen the test opened, so that later tests do not update and draw it.
+        /// </summary>
+        public void Dispose()
+        {
+            if (screen_ != null)
+            {
+                TestEngine.Run(() =>
+                {
+                    screen_.Exit();
+                    GameState.GameEngine.PopGameScreen();
+                });
+            }
+        }
+
         private static Player StartGame()
         {
-            TestEngine.Ready();
-            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
-            GameState.Keyboard = new KeyboardDevice();
-            GameState.Gamepad = new GamepadDevice(PlayerIndex.One);
-            GameState.Mouse = new MouseDevice();
-            PlayerState.LastLevelChangeTimePoint = 0;
-            ItemGenerator.Initialize();
-            PlayfieldArchive.LoadRealmData();
-
-            Player player = new Player("Rick", "balanced", false);
-            PlayerState.Player = player;
-            PlayfieldManager.StartInstance("The Vale", 1, player);
+            Player player = TestEngine.StartGame(1);
             GiveTurn(player);
             return player;
         }
@@ -47,11 +50,10 @@ namespace Game.Tests
             player.Playfield.CreatureManager.ForceCreatureTakeTurn(player);
         }
 
-        private static InventoryScreen OpenInventory(Player player)
+        private void OpenInventory(Player player)
         {
-            var screen = new InventoryScreen(player);
-            GameState.GameEngine.PushGameScreen(screen);
-            return screen;
+            screen_ = new InventoryScreen(player);
+            GameState.GameEngine.PushGameScreen(screen_);
         }
 
         /// <summary>

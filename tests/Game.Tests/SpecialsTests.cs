@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -10,7 +9,6 @@ using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Objects;
 using Battlepaths.Specials;
-using Battlepaths.Util;
 
 namespace Game.Tests
 {

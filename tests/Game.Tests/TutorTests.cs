@@ -1,5 +1,8 @@
-using Battlepaths;
 using Xunit;
+
+using Battlepaths;
+using Battlepaths.Creatures;
+using Battlepaths.Items;
 
 namespace Game.Tests
 {
@@ -8,6 +11,10 @@ namespace Game.Tests
         [Fact]
         public void TutorialStepsThroughItsTasksAsThePlayerDoesThem()
         {
+            // A new character in the village, whose storehouse opens the stash and saves on closing.
+            Player player = TestEngine.StartGame(1);
+            GameState.StashContent = new Inventory(Constants.StashSize);
+
             GameState.TrialMode = true;
             Tutor.Initialize();
             Assert.True(Tutor.IsRunning);
@@ -37,7 +44,11 @@ namespace Game.Tests
             Tutor.PlayerPickedUpItem();
             Tutor.PlayerViewedQuestLog();
             Assert.Equal(TutorialTask.VisitStorehouse, Tutor.CurrentTask);
-            Tutor.PlayerVisitedStorehouse();
+            TestEngine.Run(() =>
+            {
+                player.Playfield.ObjectManager.GetObjectOnPosition(new IntTupel(2, 8)).Interact(player);
+                GameState.GameEngine.PopGameScreen();
+            });
             Assert.Equal(TutorialTask.None, Tutor.CurrentTask);
             Assert.True(Tutor.IsRunning);
 

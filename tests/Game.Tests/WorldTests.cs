@@ -1,12 +1,8 @@
-using System;
-using System.IO;
 using System.Linq;
-using Microsoft.Xna.Framework;
 using Xunit;
 
 using Battlepaths;
 using Battlepaths.Creatures;
-using Battlepaths.Items;
 using Battlepaths.Npcs;
 using Battlepaths.Objects;
 
@@ -18,30 +14,6 @@ namespace Game.Tests
     /// </summary>
     public class WorldTests
     {
-        private const string RealmName = "The Vale";
-
-        private static void PrepareData()
-        {
-            TestEngine.Ready();
-            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(1));
-            PlayerState.LastLevelChangeTimePoint = 0;
-            GameState.LevelChangeInfo = null;
-            ItemGenerator.Initialize();
-            PlayfieldArchive.LoadRealmData();
-        }
-
-        /// <summary>
-        /// Enters the realm on the given map with a new character, as the realm selection does.
-        /// </summary>
-        private static Player StartGame(int mapId)
-        {
-            PrepareData();
-            Player player = new Player("Rick", "balanced", false);
-            PlayerState.Player = player;
-            PlayfieldManager.StartInstance(RealmName, mapId, player);
-            return player;
-        }
-
         /// <summary>
         /// Runs an animation to its end, so that its callback fires.
         /// </summary>
@@ -60,9 +32,9 @@ namespace Game.Tests
         [Fact]
         public void MapsLoadWithTheirObjectsNpcsAndMonsters()
         {
-            PrepareData();
-            Playfield village = PlayfieldArchive.GetPlayfield(RealmName, 1);
-            Playfield dungeon = PlayfieldArchive.GetPlayfield(RealmName, 2);
+            TestEngine.PrepareData();
+            Playfield village = PlayfieldArchive.GetPlayfield("The Vale", 1);
+            Playfield dungeon = PlayfieldArchive.GetPlayfield("The Vale", 2);
             village.InitializeMap();
             dungeon.InitializeMap();
 
@@ -88,7 +60,7 @@ namespace Game.Tests
         [Fact]
         public void StairsCarryThePlayerToTheEntryPointForTheMapHeCameFrom()
         {
-            Player player = StartGame(1);
+            Player player = TestEngine.StartGame(1);
             PlayfieldManager.LevelChangedEventHandler handler = (sender, e) => { };
             PlayfieldManager.LevelChangedEvent += handler;
             try
@@ -112,7 +84,7 @@ namespace Game.Tests
         [Fact]
         public void LeverOpensTheDoorOfItsFlag()
         {
-            Player player = StartGame(2);
+            Player player = TestEngine.StartGame(2);
             Playfield dungeon = PlayfieldManager.ActivePlayfield;
             Door door = (Door)dungeon.ObjectManager.GetObjectOnPosition(new IntTupel(9, 5));
             ObjectBase lever = dungeon.ObjectManager.GetObjectOnPosition(new IntTupel(3, 6));
@@ -127,7 +99,7 @@ namespace Game.Tests
         [Fact]
         public void TeleporterCarriesToTheDestinationOfItsFlag()
         {
-            Player player = StartGame(2);
+            Player player = TestEngine.StartGame(2);
             Teleporter teleporter = (Teleporter)PlayfieldManager.ActivePlayfield.ObjectManager.GetObjectOnPosition(new IntTupel(22, 5));
 
             teleporter.Interact(player);
@@ -139,7 +111,7 @@ namespace Game.Tests
         [Fact]
         public void QuestCompletesWhenItsGroupIsKilled()
         {
-            Player player = StartGame(2);
+            Player player = TestEngine.StartGame(2);
             player.QuestManager.TakeQuest(1, 1);
             Monster goblin = (Monster)PlayfieldManager.ActivePlayfield.CreatureManager.GetCreatureOnPosition(new IntTupel(17, 7));
 
