@@ -97,7 +97,7 @@ namespace Game.Tests
         /// </summary>
         internal static Player StartGame(int mapId)
         {
-            TestEngine.PrepareData();
+            PrepareData();
             Player player = new Player("Rick", "balanced", false);
             PlayerState.Player = player;
             PlayfieldManager.StartInstance("The Vale", mapId, player);
