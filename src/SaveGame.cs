@@ -500,11 +500,12 @@ namespace Battlepaths
 
             try
             {
-                if (type == StashType.PlayerStash)
+                if (type == StashType.PlayerStash || type == StashType.SharedStash)
                 {
                     // load encrypted file
                     string fileContent = string.Empty;
-                    StorageDeviceHandling.PlayerSaveDevice.Load("BPSaves", "stash", delegate(Stream stream)
+                    SaveDevice device = type == StashType.PlayerStash ? StorageDeviceHandling.PlayerSaveDevice : (SaveDevice)StorageDeviceHandling.SharedSaveDevice;
+                    device.Load("BPSaves", type == StashType.PlayerStash ? "stash" : "sharedstash", delegate(Stream stream)
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
@@ -704,20 +705,26 @@ namespace Battlepaths
                 }
             }
             catch
-            { }
+            {
+                // A stash never loaded this session (the shared one without its device) is no
+                // failed write.
+                if (content != null)
+                    StorageDeviceHandling.SavingErrorAlert = true;
+            }
         }
 
         private static void SaveEncryptedStash(Inventory content, StashType type)
         {
             try
             {
-                if (type == StashType.PlayerStash)
+                if (type == StashType.PlayerStash || type == StashType.SharedStash)
                 {
                     // encrypt xml data
                     string encData = BpEngine.Utilities.EncDec.Encrypt(content.ToXML(), "SAVEGAME_KEY_PLACEHOLDER");
 
                     // save in stash file
-                    StorageDeviceHandling.PlayerSaveDevice.Save("BPSaves", "stash", delegate(Stream stream)
+                    SaveDevice device = type == StashType.PlayerStash ? StorageDeviceHandling.PlayerSaveDevice : (SaveDevice)StorageDeviceHandling.SharedSaveDevice;
+                    device.Save("BPSaves", type == StashType.PlayerStash ? "stash" : "sharedstash", delegate(Stream stream)
                     {
                         using (StreamWriter sw = new StreamWriter(stream))
                         {
@@ -728,7 +735,12 @@ namespace Battlepaths
                 }
             }
             catch
-            { }
+            {
+                // A stash never loaded this session (the shared one without its device) is no
+                // failed write.
+                if (content != null)
+                    StorageDeviceHandling.SavingErrorAlert = true;
+            }
         }
 
         public static void SaveStash(Inventory content, StashType type)

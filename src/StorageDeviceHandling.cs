@@ -179,8 +179,8 @@ namespace Battlepaths
             {
                 SavingErrorAlert = false;
                 // While WaitingForSaveDevice is set, all alerts are held back and
-                // DeviceDisconnected ignores further events. It is cleared once a device reports
-                // ready.
+                // DeviceDisconnected ignores further events. It is cleared once the message is
+                // closed and a device reports ready.
                 WaitingForSaveDevice = true;
                 ShowSavingErrorMessage();
                 SaveDeviceDisconnectedAlert = false;
@@ -205,7 +205,7 @@ namespace Battlepaths
                 if (PlayerState.PlayerOnPlayfield) ShowDeviceDisconnectedMessage();
                 else ShowDeviceDisconnectedMessageMainMenu();
             }
-            else if (WaitingForSaveDevice && SaveDeviceReady()) WaitingForSaveDevice = false;
+            else if (WaitingForSaveDevice && SaveDeviceReady() && !Guide.IsVisible) WaitingForSaveDevice = false;
         }
 
         public static void DeviceDisconnectedCallback(IAsyncResult r)

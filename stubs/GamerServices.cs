@@ -16,6 +16,14 @@ namespace Microsoft.Xna.Framework.GamerServices
     public static class Guide
     {
         /// <summary>
+        /// Always false: a message box here closes as soon as it is shown.
+        /// </summary>
+        public static bool IsVisible
+        {
+            get { return false; }
+        }
+
+        /// <summary>
         /// Writes the message to the console and completes at once, as if the player had taken
         /// the focused button; the callback runs before this returns.
         /// </summary>

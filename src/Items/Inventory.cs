@@ -90,8 +90,8 @@ namespace Battlepaths.Items
 			if (itemAtPosition != null && itemAtPosition.IsStackable && itemAtPosition.Name == item.Name
 				&& GetSlotQuantity(position) < 99)
 			{
-				// Stacking here increments the count yet still returns false.
 				quantities_[position]++;
+				return true;
 			}
 			else if (itemAtPosition == null)
 			{
@@ -123,10 +123,12 @@ namespace Battlepaths.Items
 		
 		public void Clear()
 		{
-			// Only items are cleared; quantities and marks keep their values until the slot is
-			// refilled.
 			for (int i = 0; i < size_; ++i)
+			{
 				items_[i] = null;
+				quantities_[i] = 0;
+				marked_[i] = 0;
+			}
 		}
 			
 		public Item GetItemByIndex(int index)
@@ -211,7 +213,10 @@ namespace Battlepaths.Items
 				quantities_[index]--;
 				
 				if (quantities_[index] == 0)
+				{
 					items_[index] = null;
+					marked_[index] = 0;
+				}
 				
 				return ret;
 			}
@@ -244,10 +249,11 @@ namespace Battlepaths.Items
 		
 		public void Sort()
 		{
-			// Compacts occupied slots to the front in their current order. The mark counters are
-			// not moved with them.
+			// Compacts occupied slots to the front in their current order, with their counts and
+			// marks.
 			Item[] sortedItems = new Item[Size];
 			int[] sortedQuantities = new int[Size];
+			int[] sortedMarks = new int[Size];
 			int nextEmptyIndex = 0;
 			
 			for (int i = 0; i < Size; i++)
@@ -256,12 +262,14 @@ namespace Battlepaths.Items
 				{
 					sortedItems[nextEmptyIndex] = items_[i];
 					sortedQuantities[nextEmptyIndex] = quantities_[i];
+					sortedMarks[nextEmptyIndex] = marked_[i];
 					nextEmptyIndex++;
 				}
 			}
 
 			items_ = sortedItems;
 			quantities_  = sortedQuantities;
+			marked_ = sortedMarks;
 		}
 		
 		public string ToXML()

@@ -353,10 +353,9 @@ namespace Battlepaths.Items
 
 			foreach (SingleUseItem potion in PotionPool)
 			{
-				// Potions from ten levels down up to dropLevel qualify, and level-0 potions always
-				// do. Example: dropLevel 15 accepts levels 7 to 15; the Max(1, ...) floor keeps
-				// level 1 out.
-				if ((potion.ItemLevel <= dropLevel && potion.ItemLevel > minDropLevel) || potion.ItemLevel == 0)
+				// The ten levels up to dropLevel qualify, and level-0 potions always do. Example:
+				// dropLevel 15 accepts levels 6 to 15.
+				if ((potion.ItemLevel <= dropLevel && potion.ItemLevel >= minDropLevel) || potion.ItemLevel == 0)
 				{
 					// Optionally exclude healing potions from drop list
 					if (!includeHealingPotions && potion.Enchantments != null && potion.Enchantments[0].Name == "Healing")

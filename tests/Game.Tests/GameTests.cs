@@ -184,6 +184,10 @@ namespace Game.Tests
             Inventory stash = new Inventory(Constants.StashSize);
             stash.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"));
             SaveGame.SaveStash(stash, StashType.PlayerStash);
+            StorageDeviceHandling.SetupSharedStorageDevice();
+            Inventory shared = new Inventory(Constants.StashSize);
+            shared.AddItem(ItemGenerator.GetItemByName("Tiny Firebomb"));
+            SaveGame.SaveStash(shared, StashType.SharedStash);
 
             GameState.MusicVolume = 30;
             GameState.ShowMisses = false;
@@ -195,6 +199,8 @@ namespace Game.Tests
             SaveGame.LoadSettings();
 
             Assert.Equal("Wormhole Potion", SaveGame.LoadStash(StashType.PlayerStash).Items.First(i => i != null).Name);
+            Assert.Equal("Tiny Firebomb", SaveGame.LoadStash(StashType.SharedStash).Items.First(i => i != null).Name);
+            StorageDeviceHandling.SharedSaveDevice = null;
             Assert.Equal(30, GameState.MusicVolume);
             Assert.False(GameState.ShowMisses);
             Assert.Equal(BattleInfoBehaviour.DontShow, GameState.BattleInfoBehaviour);

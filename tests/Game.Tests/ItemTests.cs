@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
 using Battlepaths.Creatures;
@@ -68,6 +69,26 @@ namespace Game.Tests
                 Assert.Equal(potion.ToXML(), loaded.Items[0].ToXML());
                 Assert.Equal(2, loaded.GetSlotQuantity(0));
             }
+        }
+
+        [Fact]
+        public void InventoryStacksOnItsSlotAndItsMarksStayWithTheirItems()
+        {
+            // Items taken from a stash are marked; a cleared or sorted bag takes back only those.
+            Inventory inventory = new Inventory(5);
+            inventory.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"), true);
+            inventory.Clear();
+            inventory.AddItem(ItemGenerator.GetItemByName("Minor Healing Potion"));
+            Assert.True(inventory.AddItemAtPosition(ItemGenerator.GetItemByName("Minor Healing Potion"), 0));
+            inventory.AddItem(ItemGenerator.GetItemByName("Tiny Firebomb"));
+            inventory.AddItem(ItemGenerator.GetItemByName("Bat Essence"), true);
+            inventory.RemoveItem(1);
+            inventory.Sort();
+            inventory.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"));
+            inventory.RemoveMarkedItems();
+
+            Assert.Equal(new[] { "Minor Healing Potion", "Wormhole Potion" }, inventory.Items.Where(i => i != null).Select(i => i.Name));
+            Assert.Equal(2, inventory.GetSlotQuantity(0));
         }
 
         [Fact]
