@@ -120,9 +120,9 @@ namespace Battlepaths
         {
             int chance = (flag % 10) * 10;
             int randomNumber = BpRandom.GetRandomInteger(1, 100);
-            // A roll from 1 to 100 must be below the chance. With a chance of 30 that is 29 of the
-            // 100 outcomes, assuming the upper bound is included.
-            if (randomNumber < chance || chance == 0)
+            // A roll from 1 to 100 must not exceed the chance. With a chance of 30 that is 30 of
+            // the 100 outcomes.
+            if (randomNumber <= chance || chance == 0)
             {
                 try
                 {
@@ -380,8 +380,8 @@ namespace Battlepaths
         public int TotalXP { get; set; }
 
         /// <summary>
-        /// Only a newly activated monster gets its first action at now plus MC. The monster is
-        /// still added even if it is already in the list, so it can appear twice.
+        /// Only a newly activated monster gets its first action at now plus MC and is added to
+        /// the list, so it appears there once.
         /// </summary>
         public void SetActive(Monster m)
         {
@@ -400,7 +400,8 @@ namespace Battlepaths
                     Tutor.MonstersApproaching();
                 }
 
-                this.activeMonsters_.Add(m);
+                if (!this.activeMonsters_.Contains(m))
+                    this.activeMonsters_.Add(m);
             }
         }
 

@@ -95,12 +95,12 @@ namespace Battlepaths.Creatures
 					attackHit.Enchantment = null; // can be used only once!
 				}
 
-				loss = defender.TakeHit(attackHit, attacker);
-
-				// Set only after TakeHit has run, so whatever it does sees the attacker without
-				// the pending enchantment.
+				// Set before TakeHit, whose HitDelivered hands it to the attacker once the hit is
+				// delivered; off screen that happens within TakeHit.
 				if (attackerEnchantmentToReceice != null)
 					attacker.PendingEnchantment = attackerEnchantmentToReceice;
+
+				loss = defender.TakeHit(attackHit, attacker);
 			}
 			else
             {

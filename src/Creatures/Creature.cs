@@ -386,9 +386,13 @@ namespace Battlepaths.Creatures
         {
             if (e == null)
                 return;
-            // Sleep is not reapplied to a creature that is already sleeping.
+            // Sleep is not reapplied to a creature that is already sleeping, nor left pending.
             if ((e.Name == "Sleep") && Sleeping)
+            {
+                if (enchantmentToAdd_ == e)
+                    enchantmentToAdd_ = null;
                 return;
+            }
             enchantmentToAdd_ = e;
             if (enchantmentToAdd_.SoundEffect != null)
                 SfxMaster.PlaySound(enchantmentToAdd_.SoundEffect);

@@ -329,7 +329,7 @@ namespace Battlepaths.Creatures
                 // axis.
                 if (!Playfield.CanMoveOnTile(this.Position + escapeDirection_))
                 {
-                    if (escapeDirection_.X == 1) // means the other two values must be 0
+                    if (escapeDirection_.X != 0) // means the other two values must be 0
                     {
                         escapeDirection_.X = 0;
                         escapeDirection_.Y = 1;
@@ -360,6 +360,7 @@ namespace Battlepaths.Creatures
             bool success = escapeDirection_.X != 0 || escapeDirection_.Y != 0;
             if (success)
             {
+                escaping_ = true;
                 nextAction_ = Action.RunAway;
             }
             else

@@ -98,6 +98,67 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AttackEffectsGoToTheirTargetsAtTheHitThatCarriesThem()
+        {
+            Player player = NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            // The view shows columns 0 to 6 around the centre (0, 0): both stand off screen, where
+            // a hit is delivered at once.
+            player.Position = new IntTupel(9, 3);
+            playfield.CreatureManager.AddCreature(player);
+            Monster ork = PlaceMonster(playfield, 4, 10, 3);
+            ork.Attributes.Stats.HP = 1000;
+
+            // Haste is meant for the attacker, Slow for the defender; each recipe always fires.
+            player.AddAttackEffect(new EnchantmentRecipe { Type = EnchantmentRecipeType.Haste, Chance = 101, Duration = 100 }, null);
+            player.Attributes.Stats.AR = 0;
+            new AttackManager(player, ork).Execute();
+            Assert.True(player.HasEnchantment("Haste"));
+            Assert.False(ork.HasEnchantment("Haste"));
+
+            player.AttackEffects.Clear();
+            player.AddAttackEffect(new EnchantmentRecipe { Type = EnchantmentRecipeType.Slow, Chance = 101, Duration = 100 }, null);
+            player.Attributes.Stats.AR = 0;
+            new AttackManager(player, ork).Execute();
+            Assert.True(ork.HasEnchantment("Slow"));
+            Assert.False(player.HasEnchantment("Slow"));
+        }
+
+        [Fact]
+        public void MonsterActivatedTwiceIsListedOnceAndStopsWhenInactive()
+        {
+            NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            Monster goblin = PlaceMonster(playfield, 2, 5, 3);
+
+            playfield.CreatureManager.SetActive(goblin);
+            playfield.CreatureManager.SetActive(goblin);
+            Assert.Single(playfield.CreatureManager.ActiveMonsters);
+            playfield.CreatureManager.SetInactive(goblin);
+            Assert.Empty(playfield.CreatureManager.ActiveMonsters);
+        }
+
+        [Fact]
+        public void HeroAtTheLeftEdgeFleesSidewaysNotTowardsItsTarget()
+        {
+            Player player = NewPlayer();
+            Playfield playfield = SmallPlayfield();
+            player.Position = new IntTupel(2, 3);
+            playfield.CreatureManager.AddCreature(player);
+            Monster warlord = PlaceMonster(playfield, 8, 0, 3);
+            player.NotifyNeighborhood();
+
+            // Low on health with no charge left, and its one bomb already thrown: it runs away.
+            warlord.GetType().GetField("bombThrown_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(warlord, true);
+            warlord.Attributes.Stats.HP = 600;
+            warlord.GetType().GetProperty("SpecialCharge").SetValue(warlord, 0f);
+            warlord.TakeTurn(0);
+
+            Assert.Equal(0, warlord.Position.X);
+            Assert.NotEqual(3, warlord.Position.Y);
+        }
+
+        [Fact]
         public void TinyFirebombHurtsTheEnemiesOnAndAroundItsTileOnly()
         {
             Player player = NewPlayer();
