@@ -307,7 +307,7 @@ namespace Battlepaths.Util
 			else
 			{
 				int raw = runningTime_ / FrameDuration;
-				int setLength = BidirectionalFrameSequence ? NumberOfFrames + 2 : NumberOfFrames;
+				int setLength = BidirectionalFrameSequence ? System.Math.Max(1, 2 * NumberOfFrames - 2) : NumberOfFrames;
 				int indexAtRunningtime = raw % setLength;
 
 				if (indexAtRunningtime >= NumberOfFrames)

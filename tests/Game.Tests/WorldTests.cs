@@ -108,6 +108,19 @@ namespace Game.Tests
             AssertAt(20, 14, player.Position);
         }
 
+        [Theory]
+        [InlineData(3, new[] { 0, 1, 2, 1, 0, 1, 2, 1 })]
+        [InlineData(4, new[] { 0, 1, 2, 3, 2, 1, 0, 1 })]
+        [InlineData(5, new[] { 0, 1, 2, 3, 4, 3, 2, 1, 0, 1 })]
+        public void BidirectionalAnimationRunsItsFramesThereAndBack(int frames, int[] expected)
+        {
+            Battlepaths.Util.Animatable a = new Battlepaths.Util.Animatable(0, 100, frames, 10, "Spritesheets/objects",
+                false, false, null, true, null, 1, false);
+            a.Start(0);
+
+            Assert.Equal(expected, expected.Select((_, i) => { a.Update(i * 100); return a.GetSprite() - 10; }));
+        }
+
         [Fact]
         public void QuestCompletesWhenItsGroupIsKilled()
         {
