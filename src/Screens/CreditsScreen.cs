@@ -194,13 +194,12 @@ namespace Battlepaths.Screens
         public override void Update()
         {
             // Input is polled every update, so the callback can fire on several frames while the
-            // button or key is held.
+            // button or key is held, but only once in one update.
             if (GamePad.GetState(GameState.PlayerIndex).IsButtonDown(Buttons.B))
             {
                 hideCreditsCallback_();
             }
-
-            if (Keyboard.GetState().IsKeyDown(Keys.Escape))
+            else if (Keyboard.GetState().IsKeyDown(Keys.Escape))
             {
                 hideCreditsCallback_();
             }

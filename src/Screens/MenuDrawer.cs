@@ -273,7 +273,7 @@ namespace Battlepaths.Screens
             {
                 // Repeats a held direction about every 200 ms. The first hold event only starts
                 // the clock, so a short press does not move twice.
-                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).Milliseconds > 200)
+                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
                 {
                     Navigate(direction);
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -305,6 +305,9 @@ namespace Battlepaths.Screens
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
+            // A new press starts a new hold, so its clock starts afresh.
+            keyHoldClocking_ = false;
+
             if (e.State.IsButtonDown(Buttons.A))
             {
                 SelectEntry();

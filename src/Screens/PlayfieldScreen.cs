@@ -692,7 +692,7 @@ namespace Battlepaths.Screens
             {
             if( keyHoldClocking_ )
                 {
-                if( (Engine.GameTime.TotalGameTime - startHoldKeyTime_).Milliseconds > 200 )
+                if( (Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200 )
                     {
                     PlayerState.Player.NextActionCommand = command;
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -926,7 +926,7 @@ namespace Battlepaths.Screens
             GamepadDevice device = (GamepadDevice)sender;
             bool resetNextCommand = false;
 
-            if( device.WasButtonReleased(Buttons.DPadUp) || device.WasButtonReleased(Buttons.DPadDown) || device.WasButtonReleased(Buttons.DPadLeft) || device.WasButtonReleased(Buttons.DPadRight))
+            if( device.WasButtonReleased(Buttons.DPadUp) || device.WasButtonReleased(Buttons.DPadDown) || device.WasButtonReleased(Buttons.DPadLeft) || device.WasButtonReleased(Buttons.DPadRight) || device.WasButtonReleased(Buttons.LeftThumbstickUp) || device.WasButtonReleased(Buttons.LeftThumbstickDown) || device.WasButtonReleased(Buttons.LeftThumbstickLeft) || device.WasButtonReleased(Buttons.LeftThumbstickRight))
                 {
                 keyHoldClocking_ = false;
                 }

@@ -129,11 +129,11 @@ namespace Battlepaths.Screens
                 #endregion
 
                 #region Start button from keyboard
-                // The keyboard and mouse are still checked after a pad press in the same frame, so
-                // the callback can fire more than once in one Update, and the last device checked
-                // sets PlayerUsesGamepad.
+                // The keyboard and mouse count only while nothing has started the game in this
+                // Update, so the callback fires once and the device that fired it sets
+                // PlayerUsesGamepad.
                 KeyboardState kbState = Keyboard.GetState();
-                if (kbState.IsKeyDown(Keys.S) || kbState.IsKeyDown(Keys.Enter))
+                if (waitForStartButton_ && (kbState.IsKeyDown(Keys.S) || kbState.IsKeyDown(Keys.Enter)))
                 {
                     startPressDetectedCallback_(PlayerIndex.One);
                     // Clearing the flag lasts only for this frame; the next Update sets it again
@@ -148,7 +148,7 @@ namespace Battlepaths.Screens
                 #region Mouse click
                 MouseState mouseState = Mouse.GetState();
                 // Either mouse button counts as start and reports player one.
-                if ((mouseState.LeftButton == ButtonState.Pressed) || (mouseState.RightButton == ButtonState.Pressed))
+                if (waitForStartButton_ && ((mouseState.LeftButton == ButtonState.Pressed) || (mouseState.RightButton == ButtonState.Pressed)))
                 {
                     startPressDetectedCallback_(PlayerIndex.One);
                     waitForStartButton_ = false;

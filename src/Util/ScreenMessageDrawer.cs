@@ -27,9 +27,8 @@ namespace Battlepaths.Util
 
         public ScreenMessageDrawer(string text, int delay, int duration)
         {
-            // Elapsed game time in milliseconds, built from components; Days are not included, so
-            // it wraps after 24 hours.
-            timeStarted_ = GameState.GameTime.TotalGameTime.Hours * 3600 * 1000 + GameState.GameTime.TotalGameTime.Minutes * 60 * 1000 + GameState.GameTime.TotalGameTime.Seconds * 1000 + GameState.GameTime.TotalGameTime.Milliseconds;
+            // Elapsed game time in milliseconds.
+            timeStarted_ = (long)GameState.GameTime.TotalGameTime.TotalMilliseconds;
             
             text_ = text;
             delay_ = delay;
@@ -57,7 +56,7 @@ namespace Battlepaths.Util
         
         public override void Update()
         {
-            int now = GameState.GameTime.TotalGameTime.Hours * 3600 * 1000 + GameState.GameTime.TotalGameTime.Minutes * 60 * 1000 + GameState.GameTime.TotalGameTime.Seconds * 1000 + GameState.GameTime.TotalGameTime.Milliseconds;
+            long now = (long)GameState.GameTime.TotalGameTime.TotalMilliseconds;
             timePassed_ = now - timeStarted_;
             // Clamped so that during the delay the fade-in still starts from 0.
             long afterDelay = Math.Max(0, timePassed_ - delay_);
@@ -69,15 +68,15 @@ namespace Battlepaths.Util
                 alpha_ = (float)Math.Min(1, afterDelay / (double) 1000);
             }
 
-            // Fade out
-            else if (afterDelay > duration_ - 1000)
+            // Fade out; a duration of 0 never fades out.
+            else if (duration_ != 0 && afterDelay > duration_ - 1000)
             {
                 // Fades out over the last second, e.g. 300 ms before the end gives 0.3; this would
                 // be negative past the end, but the component is removed then.
                 alpha_ = (float)Math.Min(1, (duration_ - afterDelay) / (double) 1000);
             }
 
-            else if (afterDelay > 1000 && afterDelay < duration_)
+            else if (afterDelay > 1000 && (duration_ == 0 || afterDelay < duration_))
             {
                 alpha_ = 1;
             }

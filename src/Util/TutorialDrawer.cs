@@ -140,13 +140,9 @@ namespace Battlepaths.Util
 
 		public override void Update()
 		{
-			// Rebuilds total game time in milliseconds from its parts. Days are left out, so after
-			// 24 hours the value wraps back toward zero.
+			// Total game time in milliseconds.
 			long totalMilliseconds =
-				GameState.GameTime.TotalGameTime.Hours * 3600000
-				+ GameState.GameTime.TotalGameTime.Minutes * 60000
-				+ GameState.GameTime.TotalGameTime.Seconds * 1000
-				+ GameState.GameTime.TotalGameTime.Milliseconds;
+				(long)GameState.GameTime.TotalGameTime.TotalMilliseconds;
 
 			// Tasks with no case here, None among them, keep the previously chosen hint.
 			switch (Tutor.CurrentTask)
@@ -211,8 +207,7 @@ namespace Battlepaths.Util
 			{
 				fadeOutTimePassed_ = totalMilliseconds - fadeOutBegin_;
 			}
-			// Clamped at zero in case timeStarted_ lies ahead of the current time, for example
-			// after the time value has wrapped.
+			// Clamped at zero in case timeStarted_ lies ahead of the current time.
 			long millisPassed = Math.Max(0, timePassed_);
 			// Fades in over 2000 ms: 500 ms gives alpha 0.25 and 1000 ms gives 0.5. After that
 			// alpha stays at its last value.
