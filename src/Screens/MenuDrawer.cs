@@ -305,9 +305,6 @@ namespace Battlepaths.Screens
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
-            // A new press starts a new hold, so its clock starts afresh.
-            keyHoldClocking_ = false;
-
             if (e.State.IsButtonDown(Buttons.A))
             {
                 SelectEntry();
