@@ -30,6 +30,10 @@ namespace Battlepaths.Creatures
 			// The 0.5 product is always a whole number.
 			long c = (long)(0.5 * (Math.Pow(min - 1, 2) + (min - 1)));
 
+			// Without attack rating nothing hits; without armor class everything else does.
+			if (a == 0)
+				return AR > 0 ? 1f : 0f;
+
 			float rfloat = (float)(b + c) / (float)a;
 			
 			return rfloat;
