@@ -136,11 +136,10 @@ namespace Battlepaths
         {
             int height,width;
 
-            width=SystemInformation.VirtualScreen.Width;
-            height=SystemInformation.VirtualScreen.Height;
+            width=GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
+            height=GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
 
-            // Fullscreen uses the whole virtual desktop size, which spans all monitors; windowed
-            // is fixed at 1280x720.
+            // Fullscreen uses the size of the primary display; windowed is fixed at 1280x720.
             if(GameState.FullScreen)
             {
                 Resolution.SetResolution(width,height,GameState.FullScreen);
@@ -537,11 +536,12 @@ namespace Battlepaths
             int[] backBuffer=new int[w * h];
             GraphicsDevice.GetBackBufferData<int>(backBuffer);
 
-            Texture2D texture=new Texture2D(GraphicsDevice,w,h,false,GraphicsDevice.PresentationParameters.BackBufferFormat);
-            texture.SetData<int>(backBuffer);
-            Stream stream=File.OpenWrite(filename + ".png");
-            texture.SaveAsPng(stream,w,h);
-            stream.Close();
+            using(Texture2D texture=new Texture2D(GraphicsDevice,w,h,false,GraphicsDevice.PresentationParameters.BackBufferFormat))
+            {
+                texture.SetData<int>(backBuffer);
+                using(Stream stream=File.Create(filename + ".png"))
+                    texture.SaveAsPng(stream,w,h);
+            }
         }
 
         private static void ToggleFullscreen()

@@ -185,8 +185,8 @@ namespace Battlepaths
         /// <returns>A map that is a sub map of this map.</returns>
         public Map GetMapPart(IntTupel centerCoordinates, int w, int h)
         {
-            // The height is clamped so that the window is no taller than the map. The width is not
-            // clamped.
+            // The height is clamped so that the window is at most one row taller than the map. The
+            // width is not clamped.
             if (h * 2 > Extents.Y)
             {
                 h = Extents.Y / 2;
@@ -291,18 +291,18 @@ namespace Battlepaths
             }
             else if (coordinates.X + w > Extents.X - 1)
             {
-                coordinates.X = Extents.X - w - 1;
+                coordinates.X = Math.Max(w, Extents.X - w - 1);
             }
 
             if (coordinates.Y - h <= 0)
             {
-                // If the map is smaller than the window, this first branch wins and the far edge
-                // is left to the Math.Min clamp in the callers.
+                // If the map is smaller than the window, the center stays at the radius in either
+                // branch and the far edge is left to the Math.Min clamp in the callers.
                 coordinates.Y = h;
             }
             else if (coordinates.Y + h > Extents.Y - 1)
             {
-                coordinates.Y = Extents.Y - h - 1;
+                coordinates.Y = Math.Max(h, Extents.Y - h - 1);
             }
 
         }

@@ -33,6 +33,7 @@ namespace Battlepaths
             PlayerInShop = false;
             PlayerInStash = false;
 			PlayerIsOnTurn = false;
+            PlayerLevelingUp = false;
             PlayerOnPlayfield = false;
             PlayerSelectingTile = false;
 		}

@@ -93,9 +93,7 @@ namespace Battlepaths
 		/// </summary>
 		public bool BeamToTile(CreatureBase c, IntTupel p)
 		{
-			// The upper bounds use ">" here, so a position equal to Extents is accepted, unlike
-			// RequestTile and CanMoveOnTile.
-			if (p.X > this.Map.Extents.X || p.Y > this.Map.Extents.Y || p.X < 0 || p.Y < 0)
+			if (p.X >= this.Map.Extents.X || p.Y >= this.Map.Extents.Y || p.X < 0 || p.Y < 0)
 				return false;
 
 			c.Position = p;

@@ -81,17 +81,17 @@ namespace Battlepaths
 									if (reader.Name == "name")
 									{
 										layerName = reader.Value;
-									}
-									// Names containing "ground-deco", "ground_deco" or "overlay"
-									// are collapsed to one key so that numbered variants of these
-									// layers all land in the same tile list.
-									if (layerName.ToLower().Contains("ground-deco") || layerName.ToLower().Contains("ground_deco"))
-									{
-										layerName = "ground-deco";
-									}
-									if (layerName.ToLower().Contains("overlay"))
-									{
-										layerName = "overlay";
+										// Names containing "ground-deco", "ground_deco" or "overlay"
+										// are collapsed to one key so that numbered variants of these
+										// layers all land in the same tile list.
+										if (layerName.ToLower().Contains("ground-deco") || layerName.ToLower().Contains("ground_deco"))
+										{
+											layerName = "ground-deco";
+										}
+										if (layerName.ToLower().Contains("overlay"))
+										{
+											layerName = "overlay";
+										}
 									}
 								}
 								break;

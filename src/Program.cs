@@ -38,7 +38,7 @@ namespace Battlepaths
   
         static void WriteErrorLog(Exception e)
         {
-            var file = "d:\\bplog.txt";
+            var file = "bplog.txt";
 
             if (File.Exists(file))
                 File.Delete(file);

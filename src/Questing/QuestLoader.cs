@@ -93,8 +93,9 @@ namespace Battlepaths.Questing
                 reader.Read();
                 newQuest.FinishedText = reader.Value;
 
-                // this part might be missing
-                if(reader.ReadToFollowing("screenText"))
+                // this part might be missing; it is looked for only after finished, inside this quest
+                reader.Read();
+                if(reader.ReadToNextSibling("screenText"))
                 {
                     reader.Read();
                     newQuest.ScreenText = reader.Value;

@@ -28,7 +28,7 @@ namespace Battlepaths.Questing
             {
                 if (q.SeriesId == seriesId && q.Id == questId)
                 {
-                    if(ActiveQuests.Contains(q))
+                    if(ActiveQuests.Contains(q) || CompletedQuests.Contains(q))
                         return false;
 
                     int requireId = q.RequiredQuestId;
@@ -185,8 +185,10 @@ namespace Battlepaths.Questing
                 // int.Parse throws when the attribute is missing or not a number.
                 seriesId = int.Parse(reader.GetAttribute("seriesId"));
                 questId = int.Parse(reader.GetAttribute("id"));
-                // A pair that is not in the pool adds null to the list.
-                questList.Add(GetQuest(seriesId, questId));
+                // A pair that is no longer in the pool is skipped.
+                Quest quest = GetQuest(seriesId, questId);
+                if (quest != null)
+                    questList.Add(quest);
             }
             return questList;
         }

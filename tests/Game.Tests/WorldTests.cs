@@ -1,10 +1,14 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml;
 using Xunit;
 
 using Battlepaths;
 using Battlepaths.Creatures;
 using Battlepaths.Npcs;
 using Battlepaths.Objects;
+using Battlepaths.Questing;
 
 namespace Game.Tests
 {
@@ -55,6 +59,42 @@ namespace Game.Tests
             Monster ork = (Monster)dungeon.CreatureManager.GetCreatureOnPosition(new IntTupel(15, 5));
             Assert.StartsWith("Strong ", ork.CreatureName);
             Assert.Equal(5, dungeon.CreatureManager.CreaturesOnMap.OfType<Monster>().Count());
+        }
+
+        [Fact]
+        public void MapLoadsWhenItsLayersListAnotherAttributeBeforeTheName()
+        {
+            TestEngine.PrepareData();
+            string file = Path.Combine(Path.GetTempPath(), "layer-order-" + System.Guid.NewGuid() + ".tmx");
+            File.WriteAllText(file, File.ReadAllText("Content/Maps/dungeon.tmx").Replace("<layer name=", "<layer id=\"1\" name="));
+            try
+            {
+                Playfield playfield = PlayfieldLoader.LoadPlayfield(Path.GetRelativePath(Path.GetFullPath("Content/Maps"), file));
+
+                Assert.False(playfield.Map.GetTile(new IntTupel(9, 4)).IsPassable);
+                Assert.True(playfield.Map.GetTile(new IntTupel(4, 4)).IsPassable);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void MapPartWiderOrTallerThanTheMapStaysInsideIt()
+        {
+            TestEngine.PrepareData();
+            Playfield dungeon = PlayfieldArchive.GetPlayfield("The Vale", 2);
+            dungeon.InitializeMap();
+
+            // The dungeon is 25 wide and 20 high; both windows are centred in the lower right part.
+            Map part = dungeon.Map.GetMapPart(new IntTupel(12, 15), 3, 10);
+            Assert.Equal(20, part.Tiles.Count);
+            AssertAt(9, 0, part.Tiles[0][0].Position);
+
+            var tiles = dungeon.Map.GetMapPartAsTileList(new IntTupel(20, 10), 13, 2);
+            Assert.Equal(25 * 5, tiles.Count);
+            AssertAt(0, 8, tiles[0].Position);
         }
 
         [Fact]
@@ -118,6 +158,54 @@ namespace Game.Tests
             player.KilledCreature(goblin);
 
             Assert.True(player.QuestManager.IsQuestCompleted(1, 1));
+        }
+
+        [Fact]
+        public void FinishedQuestIsNotOfferedAgain()
+        {
+            TestEngine.PrepareData();
+            QuestManager quests = new Player("Rick", "balanced", false).QuestManager;
+            Assert.True(quests.CanTakeQuest(1, 1));
+
+            quests.ImportFromXML(XmlReader.Create(new StringReader(
+                "<quests><active/><completed><quest seriesId=\"1\" id=\"1\"/></completed><preponed/></quests>")));
+
+            Assert.True(quests.IsQuestCompleted(1, 1));
+            Assert.False(quests.CanTakeQuest(1, 1));
+        }
+
+        [Fact]
+        public void SavedQuestThatIsNoLongerInThePoolIsSkipped()
+        {
+            TestEngine.PrepareData();
+            QuestManager quests = new Player("Rick", "balanced", false).QuestManager;
+
+            quests.ImportFromXML(XmlReader.Create(new StringReader(
+                "<quests><active><quest seriesId=\"9\" id=\"1\"/><quest seriesId=\"1\" id=\"1\"/></active><completed/><preponed/></quests>")));
+
+            Assert.Single(quests.ActiveQuests);
+            Assert.True(quests.IsQuestActive(1, 1));
+        }
+
+        [Fact]
+        public void QuestWithoutScreenTextKeepsTheNextQuestOfItsSeries()
+        {
+            TestEngine.Ready();
+            string series = "<QuestSeries id=\"5\">"
+                + "<Quest id=\"1\" followup=\"2\" required=\"0\" targetid=\"1\" name=\"First\" reward=\"1\" type=\"Visit\">"
+                + "<intro/><pending/><completed/><goal>a</goal><finished>b</finished></Quest>"
+                + "<Quest id=\"2\" followup=\"0\" required=\"1\" targetid=\"1\" name=\"Second\" reward=\"1\" type=\"Visit\">"
+                + "<intro/><pending/><completed/><goal>c</goal><finished>d</finished><screenText>e</screenText></Quest>"
+                + "</QuestSeries>";
+            // The loader reads only the shipped data file, so its series reader is called directly.
+            MethodInfo read = typeof(Quest).Assembly.GetType("Battlepaths.Questing.QuestLoader")
+                .GetMethod("ReadQuestSeries", BindingFlags.NonPublic | BindingFlags.Static);
+
+            var quests = (System.Collections.Generic.List<Quest>)read.Invoke(null, new object[] { XmlReader.Create(new StringReader(series)), 5 });
+
+            Assert.Equal(new[] { "First", "Second" }, quests.Select(q => q.Name));
+            Assert.Null(quests[0].ScreenText);
+            Assert.Equal("e", quests[1].ScreenText);
         }
     }
 }
