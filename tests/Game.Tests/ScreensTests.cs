@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -9,19 +11,21 @@ using Battlepaths;
 using Battlepaths.Creatures;
 using Battlepaths.Items;
 using Battlepaths.Screens;
+using Battlepaths.Screens.Drawers;
+using BpEngine;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The inventory screen as Game1 opens it, driven by key presses through the shared keyboard
-    /// device. Needs a graphics device (the tests run under Xvfb) for the screen's textures and the
-    /// sounds it plays.
+    /// The inventory screen as Game1 opens it, the playfield with the drawers it opens, driven by
+    /// key presses through the shared keyboard device. Needs a graphics device (the tests run under
+    /// Xvfb) for the screens' textures and the sounds they play.
     /// </summary>
     public class ScreensTests : IDisposable
     {
         private const int BagColumns = 9;
 
-        private InventoryScreen screen_;
+        private GameScreen screen_;
 
         /// <summary>
         /// Closes the screen the test opened, so that later tests do not update and draw it.
@@ -34,6 +38,9 @@ namespace Game.Tests
                 {
                     screen_.Exit();
                     GameState.GameEngine.PopGameScreen();
+                    PlayerState.PlayerOnPlayfield = false;
+                    GameState.PlayfieldScreen = null;
+                    GameState.MessageDrawer = null;
                 });
             }
         }
@@ -54,6 +61,39 @@ namespace Game.Tests
         {
             screen_ = new InventoryScreen(player);
             GameState.GameEngine.PushGameScreen(screen_);
+        }
+
+        /// <summary>
+        /// The playfield screen on the village, as the realm menu starts it for the player.
+        /// </summary>
+        private void OpenPlayfield(Player player)
+        {
+            PlayerState.Player = player;
+            PlayfieldScreen screen = new PlayfieldScreen(13, 9, 80, player);
+            GameState.PlayfieldScreen = screen;
+            screen_ = screen;
+            GameState.GameEngine.PushGameScreen(screen);
+            PlayfieldManager.StartInstance("The Vale", 1, player);
+            PlayerState.PlayerOnPlayfield = true;
+        }
+
+        /// <summary>
+        /// A screen that only holds the given drawer.
+        /// </summary>
+        private void Show(Component drawer)
+        {
+            screen_ = new GameScreen();
+            GameState.GameEngine.PushGameScreen(screen_);
+            screen_.AddComponent(drawer);
+        }
+
+        /// <summary>
+        /// Sets the game time that the screens and drawers read, in seconds.
+        /// </summary>
+        private static void SetTime(double seconds)
+        {
+            GameState.GameTime = new GameTime(TimeSpan.FromSeconds(seconds), TimeSpan.FromSeconds(1 / 60.0));
+            GameState.GameEngine.GameTime = GameState.GameTime;
         }
 
         /// <summary>
@@ -129,6 +169,103 @@ namespace Game.Tests
 
                 Assert.DoesNotContain(player.Inventory.Items, i => i != null && i.Name == stone.Name);
                 Assert.Equal(ItemRarity.Enhanced, player.Inventory.Items[target].Rarity);
+            });
+        }
+
+        [Fact]
+        public void SkillSelectorOpensForAnAdventurerWhoStillHasAdventuringToLearn()
+        {
+            TestEngine.Run(() =>
+            {
+                TestEngine.PrepareData();
+                // At level 2 the four skills to learn include Adventuring, which the adventurer
+                // does not get offered; the selector drew four rows of the three left.
+                Player player = new Player("Rick", "balanced", true);
+                player.LevelUp(AttributeIncrease.Speed);
+                OpenPlayfield(player);
+
+                GameState.GameEngine.Update(GameState.GameTime);
+                Resolution.BeginDraw();
+                GameState.GameEngine.Draw(GameState.GameTime);
+                Press(Keys.Enter);
+
+                Assert.Equal(new List<int> { 1 }, player.Skills);
+            });
+        }
+
+        [Fact]
+        public void SkillSelectorStepsOnADirectionPressedAgainAfterMoreThanASecond()
+        {
+            TestEngine.Run(() =>
+            {
+                TestEngine.PrepareData();
+                Player player = new Player("Rick", "balanced", false);
+                player.LevelUp(AttributeIncrease.Speed);
+                OpenPlayfield(player);
+
+                // The first press only starts the clock; the next one 1.1 s later moves from Power
+                // Strike to Firebomb.
+                SetTime(20);
+                Press(Keys.Down);
+                SetTime(21.1);
+                Press(Keys.Down);
+                Press(Keys.Enter);
+
+                Assert.Equal(new List<int> { 2 }, player.Skills);
+            });
+        }
+
+        [Fact]
+        public void TileDebuggerMovesSidewaysWhileTheGamepadIsHeldLeftOrRight()
+        {
+            TestEngine.Run(() =>
+            {
+                StartGame();
+                TileDebugger debugger = new TileDebugger(GameState.RenderedMapArea, (sender, tile) => { }, Battlepaths.Specials.ValidTarget.All);
+                Show(debugger);
+                FieldInfo cell = typeof(TileDebugger).GetField("selectedCell_", BindingFlags.NonPublic | BindingFlags.Instance);
+                int x = ((IntTupel)cell.GetValue(debugger)).X;
+
+                // A direction is pressed, its first held event starts the clock, and one 300 ms
+                // later moves the cursor a tile.
+                void Hold(Buttons button, double seconds)
+                {
+                    var e = new InputDeviceEventArgs<Buttons, GamePadState>(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button));
+                    debugger.ButtonPressDetected(GameState.Gamepad, e);
+                    SetTime(seconds);
+                    debugger.ButtonHoldDetected(GameState.Gamepad, e);
+                    SetTime(seconds + 0.3);
+                    debugger.ButtonHoldDetected(GameState.Gamepad, e);
+                }
+
+                Hold(Buttons.DPadRight, 20);
+                Assert.Equal(x + 1, ((IntTupel)cell.GetValue(debugger)).X);
+                Hold(Buttons.DPadLeft, 21);
+                Assert.Equal(x, ((IntTupel)cell.GetValue(debugger)).X);
+                Press(Keys.Escape);
+            });
+        }
+
+        [Fact]
+        public void PickupDrawerKeepsNoTextureOfTheFramesItDrew()
+        {
+            TestEngine.Run(() =>
+            {
+                Player player = StartGame();
+                player.Playfield.ItemManager.AddItem(ItemGenerator.GetItemByName("Wormhole Potion"), player.Position);
+                PickupDrawer drawer = new PickupDrawer(player.Tile);
+                Show(drawer);
+                // The graphics device lists each of its resources until it is disposed.
+                System.Collections.IList resources = (System.Collections.IList)typeof(GraphicsDevice)
+                    .GetField("_resources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.GameEngine.GraphicsDevice);
+
+                drawer.Draw();
+                int count = resources.Count;
+                for (int i = 0; i < 10; i++)
+                    drawer.Draw();
+
+                Assert.True(resources.Count <= count);
+                Press(Keys.Escape);
             });
         }
     }

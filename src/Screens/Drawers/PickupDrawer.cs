@@ -39,6 +39,7 @@ namespace Battlepaths.Screens.Drawers
         {
             var margin = new Vector2(2, 0);
             var screen = new Vector2(screenPosition.X, screenPosition.Y);
+            Texture2D border = null;
             SpriteBatch.Begin();
 
             for (int i = 0; i < items.Count; i++)
@@ -57,9 +58,9 @@ namespace Battlepaths.Screens.Drawers
                 {
                     // draw dark panel
                     SpriteBatch.Draw(selectionPanel, screen, r, Color.White);
-                    // draw thin gold border
-                    var t = BpGraphics.CreateBorderTexture(Parent.Engine.GraphicsDevice, r.Width, r.Height, Color.Gold);                    
-                    SpriteBatch.Draw(t, screen, r, Color.White); 
+                    // draw thin gold border; it is made for this frame and disposed once drawn
+                    border = BpGraphics.CreateBorderTexture(Parent.Engine.GraphicsDevice, r.Width, r.Height, Color.Gold);
+                    SpriteBatch.Draw(border, screen, r, Color.White);
                 }
                 else
                 {
@@ -72,6 +73,8 @@ namespace Battlepaths.Screens.Drawers
             }
 
             SpriteBatch.End();
+            if (border != null)
+                border.Dispose();
         }
 
         protected override void Load()
@@ -246,6 +249,8 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
+            // A new press starts a new hold, whose first held event only starts the clock again.
+            keyHoldClocking_ = false;
             if (e.State.IsButtonDown(Buttons.B))
             {
                 Quit();

@@ -59,7 +59,7 @@ namespace Battlepaths.Screens.Drawers {
         private List<Skill> skillsInUse_ = new List<Skill>();
         /// <summary>
         /// True only when the special charge is exactly 100. Otherwise the deactivated screen is
-        /// drawn and skill keys and buttons are ignored.
+        /// drawn and skill keys, buttons and clicks are ignored.
         /// </summary>
         private bool activated_;
 
@@ -336,9 +336,10 @@ namespace Battlepaths.Screens.Drawers {
         public void MouseButtonPressDetected(object sender, InputDeviceEventArgs<MouseButtons, MouseState> e) {
             MouseState mouseState = Mouse.GetState();
             // The primary button follows the swapped-buttons setting. The state is read fresh
-            // rather than taken from the event.
-            if ((!GameState.SwappedMouseButtons && mouseState.LeftButton == ButtonState.Pressed) ||
-                (GameState.SwappedMouseButtons && mouseState.RightButton == ButtonState.Pressed)) {
+            // rather than taken from the event. As with keys and buttons, only a full charge lets
+            // a click use a skill.
+            if (activated_ && ((!GameState.SwappedMouseButtons && mouseState.LeftButton == ButtonState.Pressed) ||
+                (GameState.SwappedMouseButtons && mouseState.RightButton == ButtonState.Pressed))) {
                 int specSelected = GetMouseSelectedSpecial();
                 if (specSelected != -1) ActivateSkill(specSelected);
             }

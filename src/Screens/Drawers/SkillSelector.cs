@@ -55,7 +55,6 @@ namespace Battlepaths.Screens.Drawers
 		{
 			this.player_ = p;
 			this.availableSkills_ = SkillManager.GetLearnableSkillList(p.Attributes.Level, p.Skills);
-			this.nDisplayedSpecials_ = Math.Min(4, availableSkills_.Count);
 
 			// Clean up availableSpecials, because you can only learn adventuring once
 			foreach (Skill sp in availableSkills_)
@@ -69,6 +68,7 @@ namespace Battlepaths.Screens.Drawers
 				}
 			}
 
+			this.nDisplayedSpecials_ = Math.Min(4, availableSkills_.Count);
 			this.selected_ = 0;
 			this.topIndex_ = 0;
 
@@ -371,7 +371,7 @@ namespace Battlepaths.Screens.Drawers
 				this.keyHoldClocking_ = true;
 			} else {
 				// Time is up?
-				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).Milliseconds > 200) {
+				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).TotalMilliseconds > 200) {
 					this.Navigate(direction);
 					this.startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
 				}
@@ -388,6 +388,8 @@ namespace Battlepaths.Screens.Drawers
 		}
 
 		public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e) {
+			// A new press starts a new hold, whose first held event only starts the clock again.
+			this.keyHoldClocking_ = false;
 			if (e.State.IsButtonDown(Buttons.A))
 				PlayerLearnsSkill();
 		}

@@ -476,6 +476,14 @@ namespace Battlepaths.Screens.Drawers
 			{
 				CheckCommandTiming(Direction.Down);
 			}
+			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+			{
+				CheckCommandTiming(Direction.Left);
+			}
+			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+			{
+				CheckCommandTiming(Direction.Right);
+			}
 
 			// Validation runs after every input event, moved or not, so validTile_ always matches
 			// the current tile.
@@ -489,6 +497,8 @@ namespace Battlepaths.Screens.Drawers
 		/// <param name="e"></param>
 		public void ButtonPressDetected(Object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
 		{
+			// A new press starts a new hold, whose first held event only starts the clock again.
+			keyHoldClocking_ = false;
 			if (e.State.IsButtonDown(Buttons.B))
 			{
 				TriggerCancel();
