@@ -158,16 +158,13 @@ namespace Battlepaths.Screens.Drawers
                     }
                     break;
 
-                // There is no break after returning to Showing. The countdown below still runs
-                // this frame, which has no effect because Showing resets the timer on its next
-                // exit.
                 case Mode.Ending:
                     // If there is another battle keep showing the info
                     if (BattleRunning())
                         mode_ = Mode.Showing;
 
                     // Else close the info
-                    if (tsCloseInfo_ > TimeSpan.Zero)
+                    else if (tsCloseInfo_ > TimeSpan.Zero)
                         tsCloseInfo_ -= GameState.GameTime.ElapsedGameTime;
                     else
                     {
@@ -237,29 +234,30 @@ namespace Battlepaths.Screens.Drawers
             // Cubing alpha makes the outline fade faster than the text. At alpha 0.5 the outline
             // is at 0.125.
             Color outlineColor = Color.Black * alpha_ * alpha_ * alpha_;
+            Color valueColor = Color.Chartreuse * alpha_;
 
             DrawOutlinedText(font_, "Current Time Unit", new Vector2(textXPos, textValueYPos), textColor, outlineColor);
-            DrawOutlinedText(font_, currentTU.ToString(), new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+            DrawOutlinedText(font_, currentTU.ToString(), new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             textValueYPos += 20;
             DrawOutlinedText(font_, "Movement Cost", new Vector2(textXPos, textValueYPos), textColor, outlineColor);
-            DrawOutlinedText(font_, moveCost.ToString(), new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+            DrawOutlinedText(font_, moveCost.ToString(), new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             textValueYPos += 20;
             DrawOutlinedText(font_, "Next Player Turn", new Vector2(textXPos, textValueYPos), textColor, outlineColor);
-            DrawOutlinedText(font_, playerNextTurn.ToString(), new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+            DrawOutlinedText(font_, playerNextTurn.ToString(), new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             textValueYPos += 20;
             DrawOutlinedText(font_, "Last Chance To Hit", new Vector2(textXPos, textValueYPos), textColor, outlineColor);
             // A chance of zero is shown as "n/A", so a real 0% chance cannot be told apart from no
             // attack yet.
             if (hitChance == 0)
-                DrawOutlinedText(font_, "n/A", new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+                DrawOutlinedText(font_, "n/A", new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             else
-                DrawOutlinedText(font_, hitChance + "%", new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+                DrawOutlinedText(font_, hitChance + "%", new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             textValueYPos += 20;
             DrawOutlinedText(font_, "Last Dodge Chance", new Vector2(textXPos, textValueYPos), textColor, outlineColor);
             if (dodgeChance == 0)
-                DrawOutlinedText(font_, "n/A", new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+                DrawOutlinedText(font_, "n/A", new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
             else
-                DrawOutlinedText(font_, dodgeChance + "%", new Vector2(valueXPos, textValueYPos), Color.Chartreuse, outlineColor);
+                DrawOutlinedText(font_, dodgeChance + "%", new Vector2(valueXPos, textValueYPos), valueColor, outlineColor);
         }
 
         /// <summary>

@@ -428,6 +428,8 @@ namespace Battlepaths.Screens.Drawers
         protected override bool Navigate( Direction direction )
         {
             bool changed = false;
+            EquipableItemSlot slotBefore = SelectedEquipSlot;
+            int indexBefore = GetHighlightedSlotIndex();
             // In the bag the base class navigates first; only when it cannot move (at the grid
             // edge) does the selection pass to the equipment slots.
             if ( SelectedEquipSlot == EquipableItemSlot.Unassigned )
@@ -509,7 +511,7 @@ namespace Battlepaths.Screens.Drawers
                 }
             }
 
-            return true;
+            return SelectedEquipSlot != slotBefore || GetHighlightedSlotIndex() != indexBefore;
         }
 
         /// <summary>

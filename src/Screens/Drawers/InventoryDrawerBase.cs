@@ -364,6 +364,7 @@ namespace Battlepaths.Screens.Drawers
                 //add this item here...
                 inventory_.AddItemAtPosition(draggedItem_, index);
                 draggedItem_ = null;
+                switchedDraggedItem_ = false;
                 //temp: remove instance of dragged item
                 inventory_.RemoveItem(draggedItemSlotId_);
                 draggedItemSlotId_ = -1;
@@ -586,6 +587,9 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
+            // A new press starts a new hold, whose first held event only starts the clock again.
+            keyHoldClocking_ = false;
+
             //Action!!
             if (GameState.Gamepad.WasButtonPressed(Buttons.A))
             {
@@ -755,6 +759,8 @@ namespace Battlepaths.Screens.Drawers
             if ((!GameState.SwappedMouseButtons && state.LeftButton == ButtonState.Released) || 
                 (GameState.SwappedMouseButtons && state.RightButton == ButtonState.Released))
             {
+                // The press that armed dragging is over, so a later press elsewhere cannot start one.
+                canBeginItemDragging_ = false;
                 if (draggedItem_ != null)
                 {
                     // After a swap, releasing the button does not place the newly picked-up item.

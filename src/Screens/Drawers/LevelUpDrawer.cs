@@ -297,14 +297,14 @@ namespace Battlepaths.Screens.Drawers
 
         /// <summary>
         /// The first held event only starts the clock. Later ones move one row once more than 200
-        /// ms have passed. Milliseconds is the 0 to 999 component, so 1100 ms elapsed reads as 100.
+        /// ms have passed.
         /// </summary>
         private void CheckCommandTiming(Direction direction)
         {
             if (keyHoldClocking_)
             {
                 TimeSpan keyHoldTime = Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_;
-                if (keyHoldTime.Milliseconds > 200)
+                if (keyHoldTime.TotalMilliseconds > 200)
                 {
                     Navigate(direction);
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -335,6 +335,8 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
+            // A new press starts a new hold, whose first held event only starts the clock again.
+            keyHoldClocking_ = false;
             // Only a press of A confirms; holds are used for navigation only.
             if (e.State.IsButtonDown(Buttons.A))
             {

@@ -90,11 +90,6 @@ namespace Battlepaths.Screens.Drawers
                 messages_.RemoveAt(0);
 
             GameTimeOnLastMessage = Parent.Engine.GameTime.TotalGameTime;
-            // Drops the milliseconds of the timestamp. A total of 65.7 s is stored as 00:01:05.
-            GameTimeOnLastMessage =  new TimeSpan(GameTimeOnLastMessage.Hours,
-                Parent.Engine.GameTime.TotalGameTime.Minutes,
-                Parent.Engine.GameTime.TotalGameTime.Seconds);
-                
         }
 
         public static void RemoveAllGameMessages()

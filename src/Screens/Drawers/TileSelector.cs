@@ -116,11 +116,11 @@ namespace Battlepaths.Screens.Drawers
 			MouseState mouseState = Mouse.GetState();
 			Vector2 unprojectedMousePosition = Resolution.Unproject(new Vector2(mouseState.X, mouseState.Y));
 
-			// The cast truncates toward zero, so a slightly negative position still maps to cell
-			// 0. For example, -20 px with a tile size of 64 gives -0.31, which becomes 0.
-			x = (int)(unprojectedMousePosition.X / Constants.TileSize);
+			// Rounded down, so a position left of or above the map gives a negative cell and counts
+			// as off the grid.
+			x = (int)Math.Floor(unprojectedMousePosition.X / Constants.TileSize);
 			
-			y = (int)(unprojectedMousePosition.Y / Constants.TileSize);
+			y = (int)Math.Floor(unprojectedMousePosition.Y / Constants.TileSize);
 			
 			// These 13 x 9 bounds must match the limits used in Navigate.
 			if (0 <= x && x < 13 && 0 <= y && y < 9)
@@ -363,6 +363,8 @@ namespace Battlepaths.Screens.Drawers
 
 		public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
 		{
+			// A new press starts a new hold, whose first held event only starts the clock again.
+			keyHoldClocking_ = false;
 			if (e.State.IsButtonDown(Buttons.B))
 			{
 				TriggerCancel();
