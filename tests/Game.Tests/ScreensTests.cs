@@ -226,21 +226,18 @@ namespace Game.Tests
                 FieldInfo cell = typeof(TileDebugger).GetField("selectedCell_", BindingFlags.NonPublic | BindingFlags.Instance);
                 int x = ((IntTupel)cell.GetValue(debugger)).X;
 
-                // A direction is pressed, its first held event starts the clock, and one 300 ms
-                // later moves the cursor a tile.
+                // The first held event starts the clock; each one more than 200 ms later moves the
+                // cursor a tile.
                 void Hold(Buttons button, double seconds)
                 {
-                    var e = new InputDeviceEventArgs<Buttons, GamePadState>(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button));
-                    debugger.ButtonPressDetected(GameState.Gamepad, e);
                     SetTime(seconds);
-                    debugger.ButtonHoldDetected(GameState.Gamepad, e);
-                    SetTime(seconds + 0.3);
-                    debugger.ButtonHoldDetected(GameState.Gamepad, e);
+                    debugger.ButtonHoldDetected(GameState.Gamepad, new InputDeviceEventArgs<Buttons, GamePadState>(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button)));
                 }
 
                 Hold(Buttons.DPadRight, 20);
+                Hold(Buttons.DPadRight, 20.3);
                 Assert.Equal(x + 1, ((IntTupel)cell.GetValue(debugger)).X);
-                Hold(Buttons.DPadLeft, 21);
+                Hold(Buttons.DPadLeft, 20.6);
                 Assert.Equal(x, ((IntTupel)cell.GetValue(debugger)).X);
                 Press(Keys.Escape);
             });

@@ -587,9 +587,6 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
-            // A new press starts a new hold, whose first held event only starts the clock again.
-            keyHoldClocking_ = false;
-
             //Action!!
             if (GameState.Gamepad.WasButtonPressed(Buttons.A))
             {

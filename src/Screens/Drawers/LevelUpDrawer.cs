@@ -335,8 +335,6 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
-            // A new press starts a new hold, whose first held event only starts the clock again.
-            keyHoldClocking_ = false;
             // Only a press of A confirms; holds are used for navigation only.
             if (e.State.IsButtonDown(Buttons.A))
             {

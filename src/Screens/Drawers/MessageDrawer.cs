@@ -90,6 +90,12 @@ namespace Battlepaths.Screens.Drawers
                 messages_.RemoveAt(0);
 
             GameTimeOnLastMessage = Parent.Engine.GameTime.TotalGameTime;
+            // Kept to whole milliseconds. A total of 65.7 s is stored as 00:01:05.700.
+            GameTimeOnLastMessage =  new TimeSpan(GameTimeOnLastMessage.Days, GameTimeOnLastMessage.Hours,
+                Parent.Engine.GameTime.TotalGameTime.Minutes,
+                Parent.Engine.GameTime.TotalGameTime.Seconds,
+                Parent.Engine.GameTime.TotalGameTime.Milliseconds);
+                
         }
 
         public static void RemoveAllGameMessages()

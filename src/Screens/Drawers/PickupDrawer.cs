@@ -249,8 +249,6 @@ namespace Battlepaths.Screens.Drawers
 
         public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
-            // A new press starts a new hold, whose first held event only starts the clock again.
-            keyHoldClocking_ = false;
             if (e.State.IsButtonDown(Buttons.B))
             {
                 Quit();

@@ -388,8 +388,6 @@ namespace Battlepaths.Screens.Drawers
 		}
 
 		public void ButtonPressDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e) {
-			// A new press starts a new hold, whose first held event only starts the clock again.
-			this.keyHoldClocking_ = false;
 			if (e.State.IsButtonDown(Buttons.A))
 				PlayerLearnsSkill();
 		}

@@ -497,8 +497,6 @@ namespace Battlepaths.Screens.Drawers
 		/// <param name="e"></param>
 		public void ButtonPressDetected(Object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
 		{
-			// A new press starts a new hold, whose first held event only starts the clock again.
-			keyHoldClocking_ = false;
 			if (e.State.IsButtonDown(Buttons.B))
 			{
 				TriggerCancel();
