@@ -153,8 +153,8 @@ namespace Battlepaths.Screens.Drawers
                          text = special.Description;
                     }
 
-                    // The description is drawn at x + 59, which overlaps the icon area and the
-                    // caption at x + 100.
+                    // The description is drawn from x + 59 on the caption's row; its text starts with
+                    // a line break and spaces, which put it under the caption.
                     SpriteBatch.DrawString(skillCaptionFont_, text,
                          new Vector2(left + 59, top + 2 + textY * i), nameColor);
 
