@@ -34,6 +34,7 @@ namespace Battlepaths
             PlayerInStash = false;
 			PlayerIsOnTurn = false;
             PlayerLevelingUp = false;
+            LevelUpPending = false;
             PlayerOnPlayfield = false;
             PlayerSelectingTile = false;
 		}
