@@ -14,12 +14,15 @@ namespace Battlepaths.Creatures
 
 		/// <summary>
 		/// Returns the share of AR x AC pairings where the attack roll beats the defense. Example:
-		/// AR 10, AC 5 gives b = 25, c = 10, a = 50, so 0.7. A zero AR or AC makes a zero and the
-		/// result NaN or infinite.
+		/// AR 10, AC 5 gives b = 25, c = 10, a = 50, so 0.7. A zero AR gives 0; a zero AC otherwise
+		/// gives 1.
 		/// </summary>
 		public static float CalculateHitChance(long AR, long AC)
 		{
 			long a = AR * AC;
+			// Without attack rating nothing hits; without armor class everything else does.
+			if (a == 0)
+				return AR > 0 ? 1f : 0f;
 
 			long b = 0;
 			if (AR > AC)
@@ -29,10 +32,6 @@ namespace Battlepaths.Creatures
 			// c is min*(min-1)/2, the pairings won when both rolls fall within the smaller range.
 			// The 0.5 product is always a whole number.
 			long c = (long)(0.5 * (Math.Pow(min - 1, 2) + (min - 1)));
-
-			// Without attack rating nothing hits; without armor class everything else does.
-			if (a == 0)
-				return AR > 0 ? 1f : 0f;
 
 			float rfloat = (float)(b + c) / (float)a;
 			
