@@ -91,7 +91,7 @@ namespace Battlepaths
             foreach (Monster d in this.CreaturesOnMap)
             {
                 string name = d.CreatureName;
-                List<Enchantment> nhcs = d.Enchantments;
+                List<Enchantment> enchantments = d.Enchantments;
             }
         }
 

@@ -332,9 +332,9 @@ namespace Battlepaths.Creatures
                 // MC 10, Willpower 16, SRBonus 0 gives 2 per attack.
                 float chargeBase = 0.2f * Attributes.Stats.MC;
                 float skilled = Attributes.Willpower / 16f;
-                float mfBonus = 1 + (Attributes.Stats.SRBonus / 100f);
+                float srBonus = 1 + (Attributes.Stats.SRBonus / 100f);
 
-                SpecialCharge += chargeBase * skilled * mfBonus;
+                SpecialCharge += chargeBase * skilled * srBonus;
 
                 // The charge is capped at 100, and the message appears only on the attack that
                 // reaches it.

@@ -59,11 +59,11 @@ namespace Battlepaths.Npcs
                Item bestitem = ItemGenerator.GetHealingPotion(Math.Min(maxItemLevel_, characterLevel));
                // The second healing potion is one level below the best one. It is skipped when no
                // potion exists at that level.
-               Item bestitemlevelminustwo = ItemGenerator.GetHealingPotion(bestitem.ItemLevel - 1);
+               Item bestitemlevelminusone = ItemGenerator.GetHealingPotion(bestitem.ItemLevel - 1);
                
 
-               if (bestitemlevelminustwo != null) {
-                     inventory.AddItem(bestitemlevelminustwo);
+               if (bestitemlevelminusone != null) {
+                     inventory.AddItem(bestitemlevelminusone);
                }
                
 
