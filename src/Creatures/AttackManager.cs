@@ -33,9 +33,7 @@ namespace Battlepaths.Creatures
 			// The 0.5 product is always a whole number.
 			long c = (long)(0.5 * (Math.Pow(min - 1, 2) + (min - 1)));
 
-			float rfloat = (float)(b + c) / (float)a;
-			
-			return rfloat;
+			return (float)(b + c) / (float)a;
 		}
 
 		public AttackManager(Creature attacker, Creature defender) 

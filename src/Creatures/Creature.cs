@@ -31,8 +31,7 @@ namespace Battlepaths.Creatures
 
         protected override bool Move(string direction, out Tile t)
         {
-            bool success = base.Move(direction, out t);
-            return success;
+            return base.Move(direction, out t);
         }
 
         public int ProjectileIndex { get; set; }
