@@ -317,7 +317,7 @@ namespace Battlepaths.Creatures
             }
 
             float perc = (float)Attributes.Stats.HP / (float)Attributes.Stats.HPMax;
-            if (perc > 0.25f)
+            if (perc > Constants.HealthWarningUpperThreshold)
                 IsLowOnHealth = false;
         }
 
@@ -464,7 +464,7 @@ namespace Battlepaths.Creatures
         {
             // Each attack given or received delays automatic healing by 175 time units after the
             // given time point.
-            nextAutohealTimePoint_ = timePoint + 175;
+            nextAutohealTimePoint_ = timePoint + Constants.AutohealDelay;
         }
 
         public virtual void TakeTurn(int timePoint)
@@ -597,7 +597,7 @@ namespace Battlepaths.Creatures
             // The low-health warning fires when HP drops below 20% and only while the flag is
             // clear. Heal clears it only above 25%, so small swings around the threshold do not
             // replay the sound.
-            if ((perc < 0.2f) && (Attributes.Stats.HP > 0) && (!IsLowOnHealth))
+            if ((perc < Constants.HealthWarningLowerThreshold) && (Attributes.Stats.HP > 0) && (!IsLowOnHealth))
             {
                 if (this is Player)
                 {
@@ -881,53 +881,53 @@ namespace Battlepaths.Creatures
             {
                 // Attack speed grows with MC. MC 100 gives 150 + 50^1.8, which is about 1290. The
                 // minimum is 150, reached only at MC 0.
-                AttackSpeed = (int)(150 + Math.Pow((Attributes.Stats.MC * 0.5f), 1.8f));
-                if (AttackSpeed < 150f)
+                AttackSpeed = (int)(Constants.AttackDurationBase + Math.Pow((Attributes.Stats.MC * Constants.AttackDurationMCFactor), Constants.AttackDurationExponent));
+                if (AttackSpeed < Constants.AttackDurationBase)
                     throw new Exception("Attack Speed of " + CreatureName + " too low...");
             }
         }
 
         private void CapAttributes()
         {
-            if (Attributes.Strength < 5)
+            if (Attributes.Strength < Constants.MinAttributeValue)
             {
-                Attributes.Strength = 5;
+                Attributes.Strength = Constants.MinAttributeValue;
             }
-            else if (Attributes.Strength > 28)
+            else if (Attributes.Strength > Constants.MaxAttributeValue)
             {
-                Attributes.Strength = 28;
+                Attributes.Strength = Constants.MaxAttributeValue;
             }
-            if (Attributes.Endurance < 5)
+            if (Attributes.Endurance < Constants.MinAttributeValue)
             {
-                Attributes.Endurance = 5;
+                Attributes.Endurance = Constants.MinAttributeValue;
             }
-            else if (Attributes.Endurance > 28)
+            else if (Attributes.Endurance > Constants.MaxAttributeValue)
             {
-                Attributes.Endurance = 28;
+                Attributes.Endurance = Constants.MaxAttributeValue;
             }
-            if (Attributes.Dexterity < 5)
+            if (Attributes.Dexterity < Constants.MinAttributeValue)
             {
-                Attributes.Dexterity = 5;
+                Attributes.Dexterity = Constants.MinAttributeValue;
             }
-            else if (Attributes.Dexterity > 28)
+            else if (Attributes.Dexterity > Constants.MaxAttributeValue)
             {
-                Attributes.Dexterity = 28;
+                Attributes.Dexterity = Constants.MaxAttributeValue;
             }
-            if (Attributes.Speed < 5)
+            if (Attributes.Speed < Constants.MinAttributeValue)
             {
-                Attributes.Speed = 5;
+                Attributes.Speed = Constants.MinAttributeValue;
             }
-            else if (Attributes.Speed > 28)
+            else if (Attributes.Speed > Constants.MaxAttributeValue)
             {
-                Attributes.Speed = 28;
+                Attributes.Speed = Constants.MaxAttributeValue;
             }
-            if (Attributes.Willpower < 5)
+            if (Attributes.Willpower < Constants.MinAttributeValue)
             {
-                Attributes.Willpower = 5;
+                Attributes.Willpower = Constants.MinAttributeValue;
             }
-            else if (Attributes.Willpower > 28)
+            else if (Attributes.Willpower > Constants.MaxAttributeValue)
             {
-                Attributes.Willpower = 28;
+                Attributes.Willpower = Constants.MaxAttributeValue;
             }
         }
 
