@@ -27,27 +27,27 @@ namespace Battlepaths.Creatures
             switch (focus.ToLower())
             {
                 case "power":
-                    baseAttributes = new Attributes(11, 11, 8, 8, 8, 1, 120, 1, 5);
+                    baseAttributes = new Attributes(11, 11, 8, 8, 8, 1, Constants.HeroHpBase, 1, 5);
                     AttributeFocus = Creatures.AttributeFocus.Power;
                     break;
 
                 case "agility":
-                    baseAttributes = new Attributes(8, 8, 11, 11, 8, 1, 120, 1, 5);
+                    baseAttributes = new Attributes(8, 8, 11, 11, 8, 1, Constants.HeroHpBase, 1, 5);
                     AttributeFocus = Creatures.AttributeFocus.Agility;
                     break;
 
                 case "damage":
-                    baseAttributes = new Attributes(11, 9, 10, 8, 8, 1, 120, 1, 5);
+                    baseAttributes = new Attributes(11, 9, 10, 8, 8, 1, Constants.HeroHpBase, 1, 5);
                     AttributeFocus = Creatures.AttributeFocus.Damage;
                     break;
 
                 case "mind":
-                    baseAttributes = new Attributes(9, 9, 9, 8, 11, 1, 120, 1, 5);
+                    baseAttributes = new Attributes(9, 9, 9, 8, 11, 1, Constants.HeroHpBase, 1, 5);
                     AttributeFocus = Creatures.AttributeFocus.Mind;
                     break;
 
                 case "balanced":
-                    baseAttributes = new Attributes(9, 10, 9, 9, 9, 1, 120, 1, 5);
+                    baseAttributes = new Attributes(9, 10, 9, 9, 9, 1, Constants.HeroHpBase, 1, 5);
                     AttributeFocus = Creatures.AttributeFocus.Balanced;
                     break;
             }
@@ -330,8 +330,8 @@ namespace Battlepaths.Creatures
             {
                 // Charge per attack is 0.2 x MC x (Willpower / 16) x (1 + SRBonus / 100). Example:
                 // MC 10, Willpower 16, SRBonus 0 gives 2 per attack.
-                float chargeBase = 0.2f * Attributes.Stats.MC;
-                float skilled = Attributes.Willpower / 16f;
+                float chargeBase = Constants.SpecialRechargeBaseFactor * Attributes.Stats.MC;
+                float skilled = Attributes.Willpower / Constants.SpecialRechargeDivident;
                 float srBonus = 1 + (Attributes.Stats.SRBonus / 100f);
 
                 SpecialCharge += chargeBase * skilled * srBonus;
@@ -388,11 +388,11 @@ namespace Battlepaths.Creatures
             GameState.QueueGameMessage("Lost " + lostGoldAmount.ToString() + " gold pieces");
 
             // Death also restores part of every monster's health on the field.
-            Playfield.CreatureManager.HealAllMonsters(0.3f);
+            Playfield.CreatureManager.HealAllMonsters(Constants.HealingPercentageOnPlayerLeave);
 
             // At level 34 XpLimits[Level] is not read, so experience is not lost at that level;
             // the same bound guards the level-up check on kill.
-            if (Attributes.Level < 34)
+            if (Attributes.Level < Constants.MaxCharacterLevel)
             {
                 // Loss is a tenth of the span of the current level; XpLimits[Level] is the
                 // threshold for the next level and XpLimits[Level-1] for the current one. Example:
@@ -426,8 +426,8 @@ namespace Battlepaths.Creatures
             // Passive healing happens at most once per 40 time units of action time.
             if (lastActionTimePoint_ > nextAutohealTimePoint_)
             {
-                Heal(0.04f, 0.67f, true);
-                nextAutohealTimePoint_ = lastActionTimePoint_ + 40;
+                Heal(Constants.AutohealPercentage, Constants.AutohealMaxPercentage, true);
+                nextAutohealTimePoint_ = lastActionTimePoint_ + Constants.AutohealInterval;
             }
         }
 
@@ -598,12 +598,12 @@ namespace Battlepaths.Creatures
 
                     // Adventurers pass double the loot multiplier, in addition to their +50 MF in
                     // RecalculateStatsFromBase.
-                    if (IsAdventurer) multiplier = 2.0f;
+                    if (IsAdventurer) multiplier = Constants.AdventurerGoldIncrease;
 
                     monster.DropLoot(Attributes.Stats.MF, multiplier, Attributes.Level);
 
                     // If the player has sufficient EXP, let him level up
-                    if (Attributes.Level < 34 && EXP >= Constants.XpLimits[Attributes.Level])
+                    if (Attributes.Level < Constants.MaxCharacterLevel && EXP >= Constants.XpLimits[Attributes.Level])
                     {
                         PlayerState.LevelUpPending = true;
                     }
@@ -703,27 +703,27 @@ namespace Battlepaths.Creatures
 
             if (IsAdventurer)
             {
-                Attributes.Stats.MF += 50;
+                Attributes.Stats.MF += Constants.AdventurerMagicFindBonus;
             }
 
             if (HasNaturalResitances)
             {
-                Attributes.Stats.CurseRes += 30;
-                Attributes.Stats.MagicRes += 30;
-                Attributes.Stats.PoisonRes += 30;
+                Attributes.Stats.CurseRes += Constants.NaturalResistanceValue;
+                Attributes.Stats.MagicRes += Constants.NaturalResistanceValue;
+                Attributes.Stats.PoisonRes += Constants.NaturalResistanceValue;
             }
 
-            if (Attributes.Stats.CurseRes > 85)
-                Attributes.Stats.CurseRes = 85;
+            if (Attributes.Stats.CurseRes > Constants.MaxResistanceValue)
+                Attributes.Stats.CurseRes = Constants.MaxResistanceValue;
 
-            if (Attributes.Stats.MagicRes > 85)
-                Attributes.Stats.MagicRes = 85;
+            if (Attributes.Stats.MagicRes > Constants.MaxResistanceValue)
+                Attributes.Stats.MagicRes = Constants.MaxResistanceValue;
 
-            if (Attributes.Stats.PoisonRes > 85)
-                Attributes.Stats.PoisonRes = 85;
+            if (Attributes.Stats.PoisonRes > Constants.MaxResistanceValue)
+                Attributes.Stats.PoisonRes = Constants.MaxResistanceValue;
 
-            if (Attributes.Stats.PhysicalRes > 66)
-                Attributes.Stats.PhysicalRes = 66;        
+            if (Attributes.Stats.PhysicalRes > Constants.MaxPhysicalResistanceValue)
+                Attributes.Stats.PhysicalRes = Constants.MaxPhysicalResistanceValue;        
         }
 
         public void ReceiveGold(int amount, bool playSound, bool showAnimation)
@@ -1183,7 +1183,7 @@ namespace Battlepaths.Creatures
         /// The inventory is created with 27 slots; AddToInventory refuses items when CanCollect
         /// says there is no room.
         /// </summary>
-        private Items.Inventory inventory_ = new Battlepaths.Items.Inventory(27);
+        private Items.Inventory inventory_ = new Battlepaths.Items.Inventory(Constants.HeroInventorySize);
         private string nextActionCommand_ = string.Empty;
         private List<int> skills_ = new List<int>();
         private IntTupel spawnPosition_ = new IntTupel();
