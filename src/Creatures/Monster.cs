@@ -83,7 +83,7 @@ namespace Battlepaths.Creatures
         {
             // Scans a 13x13 square centred on the monster (6 tiles each way), e.g. from (10,10)
             // the box runs from (4,4) to (16,16).
-            int range = 6;
+            int range = Notification_Radius;
             IntTupel pos1 = new IntTupel(Position.X - range, Position.Y - range);
             IntTupel pos2 = new IntTupel(Position.X + range, Position.Y + range);
             List<CreatureBase> creatures = Playfield.CreatureManager.GetCreatures(pos1, pos2);
@@ -153,7 +153,7 @@ namespace Battlepaths.Creatures
             }
 			IntTupel distanceToTarget = Position - c.Position;
 			// arbitrary distance: don't follow someone far away
-			if (distanceToTarget.GetDistance() > 10)
+			if (distanceToTarget.GetDistance() > Constants.MonsterMaxPuersueDistance)
 			{
 				return false;
 			}
@@ -214,7 +214,7 @@ namespace Battlepaths.Creatures
 			// attack or follow
 			double dist = dir.GetDistance();
 			bool los = Playfield.CheckLineOfSight(Position, currentTarget_.Position);
-			if (los && dist < 13) // target in los and in range
+			if (los && dist < Constants.MonsterSightingDistance) // target in los and in range
 			{
                 // Distance 1 is melee reach for everyone; only creatures with Range above 1 may
                 // attack from farther away.
@@ -227,7 +227,7 @@ namespace Battlepaths.Creatures
 					MoveTo(currentTarget_.Position);
 				}
 			}
-			else if (!los && dist < 13) // target not in los -> move to last known pos
+			else if (!los && dist < Constants.MonsterSightingDistance) // target not in los -> move to last known pos
 			{
 				TargetInfo ti = GetTargetInfo(currentTarget_);
 				if (ti != null)
@@ -310,7 +310,7 @@ namespace Battlepaths.Creatures
 			bool moved = false;
 			
 			// Compute A* path
-            Pathfinder pf = new Pathfinder(Tile.Playfield.Map, targetPosition, 6, (Attributes.Stats.Range > 1));
+            Pathfinder pf = new Pathfinder(Tile.Playfield.Map, targetPosition, Constants.MonsterPathfindingRadius, (Attributes.Stats.Range > 1));
 			Tile nextTile = pf.GetNextTileTowardsDestination(Tile.Position);
 			if (nextTile != null)
 			{

@@ -261,8 +261,8 @@ namespace Battlepaths.Creatures
             // gives 2 * 2 * 1.5 = 6 per hit.
             if (SpecialCharge < 100f && target.Master != this)
             {
-                float diff = 0.2f * Attributes.Stats.MC;
-                float magic = ((float)Attributes.Willpower) / 16.0f;
+                float diff = Constants.SpecialRechargeBaseFactor * Attributes.Stats.MC;
+                float magic = ((float)Attributes.Willpower) / Constants.SpecialRechargeDivident;
                 float mod = 1.0f + Attributes.Stats.SRBonus / 100f;
                 SpecialCharge += diff * magic * mod;
                 if (SpecialCharge >= 100f)
