@@ -1071,8 +1071,8 @@ namespace Battlepaths.Creatures
                     return;
                 }
 
-                IntTupel from = new IntTupel(Position.X - 2, Position.Y - 2);
-                IntTupel to = new IntTupel(Position.X + 2, Position.Y + 2);
+                IntTupel from = new IntTupel(Position.X - Constants.WormholeSafeDistance, Position.Y - Constants.WormholeSafeDistance);
+                IntTupel to = new IntTupel(Position.X + Constants.WormholeSafeDistance, Position.Y + Constants.WormholeSafeDistance);
                 var creaturesInRange = Playfield.CreatureManager.GetCreatures(from, to);
                 
                 // The player is counted in the 5x5 area, so any second creature blocks the potion.

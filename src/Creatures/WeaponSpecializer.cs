@@ -35,11 +35,11 @@ namespace Battlepaths.Creatures
         public WeaponSpecializer()
         {
             long prevThreshold = 0;
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < Constants.MaxWeaponSpecializiationLevel; i++)
             {
                 // The thresholds are cumulative. For i = 0 this gives 160 + 40 = 200, and for i =
                 // 1 it gives 160 + 40·2^3.75 ≈ 698. Level n needs damage ≥ thresholds_[n-1].
-                prevThreshold = (int)(160 + (40 * Math.Pow(i + 1, 3.75)));
+                prevThreshold = (int)(Constants.WeaponSpecializationC + (40 * Math.Pow(i + 1, Constants.WeaponSpecializationExponent)));
                 thresholds_.Add(prevThreshold);
             }
         }
@@ -141,7 +141,7 @@ namespace Battlepaths.Creatures
             // Two enchantments are built: one for the percentage stat boosts, and one for the flat
             // critical-chance bonus.
             var percentageEnchantment = new Enchantment(100);
-            percentageEnchantment.Name = "Weapon Specialization Bonus";
+            percentageEnchantment.Name = Constants.WeaponSpecializationEnchantmentName;
             percentageEnchantment.Source = this;
             percentageEnchantment.Duration = 0;
             percentageEnchantment.ValuesInPercent = true;
@@ -152,7 +152,7 @@ namespace Battlepaths.Creatures
             enchantments.Add(percentageEnchantment);
             
             var nonPercentageEnchantment = new Enchantment(0);
-            nonPercentageEnchantment.Name = "Weapon Specialization Bonus";
+            nonPercentageEnchantment.Name = Constants.WeaponSpecializationEnchantmentName;
             nonPercentageEnchantment.Source = this;
             nonPercentageEnchantment.Duration = 0;
             nonPercentageEnchantment.ValuesInPercent = false;
@@ -176,7 +176,7 @@ namespace Battlepaths.Creatures
                 }
             }
 
-            return 20;
+            return Constants.MaxWeaponSpecializiationLevel;
         }
 
         public int GetLevel(WeaponCategory category)
@@ -192,7 +192,7 @@ namespace Battlepaths.Creatures
             }
 
             // At level 20 there is no next threshold, so 0 stands in for it.
-            if (level == 20)
+            if (level == Constants.MaxWeaponSpecializiationLevel)
             {
                 return 0;
             }
@@ -289,7 +289,7 @@ namespace Battlepaths.Creatures
         public float GetProgressPercentage(WeaponCategory weaponCategory)
         {
             var level = GetLevel(weaponCategory);
-            if (level == 20) return 1.0f;
+            if (level == Constants.MaxWeaponSpecializiationLevel) return 1.0f;
 
             var threshold = GetDealtDamageThreshold(level);
             var thresholdPrev = GetDealtDamageThreshold(level - 1);

@@ -29,9 +29,9 @@ namespace Battlepaths.Specials
 				case AffectingAttribute.Dexterity: ofAttribute = atts.Dexterity; break;
 				case AffectingAttribute.Speed: ofAttribute = atts.Speed; break;
 			}
-			if (ofAttribute >= 14)
+			if (ofAttribute >= Constants.SpecialPowerLevel2Threshold)
 				powerLevel = 2;
-			if (ofAttribute >= 21)
+			if (ofAttribute >= Constants.SpecialPowerLevel3Threshold)
 				powerLevel = 3;
 			return powerLevel;
 		}
