@@ -621,7 +621,7 @@ namespace Battlepaths.Creatures
             // Travel time is 25 per unit of tile distance: 3 tiles take 75. The sprite offset is
             // the direction scaled by 80.
             int travelTime = (int)(v.GetDistance() * 25.0);
-            IntTupel target = (v = (v * 80));
+            IntTupel target = v * Constants.TileSize;
             GameState.FlyingProjectiles++;
             AddEffectAnimation(new Animatable(travelTime, 0, 1, ProjectileIndex, "Spritesheets/projectiles", false, false, ProjectileArrived, false, target, 1, true));
             if (Size == Sizes.XL)

@@ -85,7 +85,7 @@ namespace Battlepaths.Specials
                 // distance, the sprite moving 80 px per tile.
                 int travelTime = (int)(direction.GetDistance() * 25.0);
                 source.AddEffectAnimation(new Animatable(travelTime, 0, 1, ProjectileIndex, "Spritesheets/projectiles", true, false,
-                    (Animatable a) => TakeEffect(source, target, finished), false, direction * 80, 1, true));
+                    (Animatable a) => TakeEffect(source, target, finished), false, direction * Constants.TileSize, 1, true));
             }
             else
             {
