@@ -51,7 +51,7 @@ namespace Battlepaths.Items
 				{
 					for (int i = 0; i < items_.Length; i++)
 					{
-						if (items_[i] != null && items_[i].Name == item.Name && quantities_[i] < 99) 
+						if (items_[i] != null && items_[i].Name == item.Name && quantities_[i] < Constants.MaxItemStackSize) 
 						{
 							quantities_[i]++;
 							if (markItem)
@@ -88,7 +88,7 @@ namespace Battlepaths.Items
 			
 			Item itemAtPosition = items_[position];
 			if (itemAtPosition != null && itemAtPosition.IsStackable && itemAtPosition.Name == item.Name
-				&& GetSlotQuantity(position) < 99)
+				&& GetSlotQuantity(position) < Constants.MaxItemStackSize)
 			{
 				quantities_[position]++;
 				return true;
@@ -154,7 +154,7 @@ namespace Battlepaths.Items
 				if (items_[i] != null && items_[i].Name == name)
 				{
 					quantity.Add(quantities_[i]);
-					if (quantities_[i] < 99)
+					if (quantities_[i] < Constants.MaxItemStackSize)
 					{
 						freeSlot++;
 					}
