@@ -110,7 +110,7 @@ namespace Battlepaths.Items
 
                 // Lower weight raises the price more. Example: weight 100 gives x1.25; weight 12.5
                 // gives x2.5.
-                double priceMultiplyer = 1.25 * Math.Pow((100.0 / magicAttribute.Weight), 1.0 / 3.0);
+                double priceMultiplyer = Constants.PriceMagicAttributeBaseModifier * Math.Pow((100.0 / magicAttribute.Weight), 1.0 / 3.0);
                 Price = (int)(Price * priceMultiplyer);
             }
             else if (magicAttribute.Position == MAPosition.Postfix)

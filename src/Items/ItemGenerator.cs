@@ -229,12 +229,12 @@ namespace Battlepaths.Items
 		{
 			// Base price is 150 per item level. Example: level 10 gives 1500; as body armor, 2250;
 			// as a weapon, 1950; as an amulet, 3000.
-			item.Price = (int)(item.ItemLevel * 150f);
+			item.Price = (int)(item.ItemLevel * Constants.PricePerLevel);
 
 			if (item.Slot == EquipableItemSlot.Body)
-				item.Price = (int)(item.Price * 1.5f);
+				item.Price = (int)(item.Price * Constants.PriceArmorModifer);
 			else if (item.Type == ItemType.Weapon)
-				item.Price = (int)(item.Price * 1.3f);
+				item.Price = (int)(item.Price * Constants.PriceWeaponModifier);
 			else if (item.Type == ItemType.Amulet)
 			{
 				// Amulets have their Id reassigned here, so the returned amulet no longer carries
@@ -244,7 +244,7 @@ namespace Battlepaths.Items
 				else
 					item.Id = 160 + BpRandom.GetRandomInteger(1, 5);
 
-				item.Price = (int)(item.Price * 2.0f);
+				item.Price = (int)(item.Price * Constants.PriceAmuletModifier);
 			}
 		}
 
@@ -425,27 +425,27 @@ namespace Battlepaths.Items
 			{
 						// 10% improvement
 					case ItemQuality.Enhanced:
-						qualityFactor = 0.1f;
+						qualityFactor = Constants.EnhancedBonus;
 						itemQualityString = "Enhanced ";
 						item.Rarity = ItemRarity.Enhanced;
 						item.AddDescriptionString("[prime]Improved Quality", false);
-						item.Price = (int)(item.Price * 1.1f);
+						item.Price = (int)(item.Price * Constants.PriceEnhancedModifier);
 						break;
 					// 20% improvement
 					case ItemQuality.Superior:
-						qualityFactor = 0.2f;
+						qualityFactor = Constants.SuperiorBonus;
 						itemQualityString = "Superior ";
 						item.Rarity = ItemRarity.Enhanced;
 						item.AddDescriptionString("[prime]Prime Quality", false);
-						item.Price = (int)(item.Price * 1.2f);
+						item.Price = (int)(item.Price * Constants.PriceSuperiorModifier);
 						break;
 					// 33% improvement
 					case ItemQuality.Masterpiece:
-						qualityFactor = 0.33f;
+						qualityFactor = Constants.MasterpieceBonus;
 						itemQualityString = "Master's ";
 						item.Rarity = ItemRarity.Masterpiece;
 						item.AddDescriptionString("[prime]Masterpiece", false);
-						item.Price = (int)(item.Price * 1.33f);
+						item.Price = (int)(item.Price * Constants.PriceMasterpieceModifier);
 						break;
 					case ItemQuality.Normal:
 					default:
@@ -540,7 +540,7 @@ namespace Battlepaths.Items
 				result = BpRandom.PickFromWeightedList(weightedLevels) - 4;	// Simulates a bell curve
 				itemLevel = baseLevel + result;
 			}
-			while (itemLevel < 1 || itemLevel > 54);
+			while (itemLevel < 1 || itemLevel > Constants.MaxItemDropLevel);
 
 			return itemLevel;
 		}
@@ -621,13 +621,13 @@ namespace Battlepaths.Items
 			// Price is written onto the shared pool entry before it is copied, so the pool item's
 			// Price is overwritten each time. Example: level 10 gives 107750, or 161625 as body
 			// armor.
-			item2.Price = (int)(item2.ItemLevel * 10775f);
+			item2.Price = (int)(item2.ItemLevel * Constants.PriceUniqueBase);
 			if (item2.Slot == EquipableItemSlot.Body)
-				item2.Price = (int)(item2.Price * 1.5f);
+				item2.Price = (int)(item2.Price * Constants.PriceArmorModifer);
 			else if (item2.Type == ItemType.Weapon)
-				item2.Price = (int)(item2.Price * 1.3f);
+				item2.Price = (int)(item2.Price * Constants.PriceWeaponModifier);
 			else if (item2.Type == ItemType.Amulet)
-				item2.Price = (int)(item2.Price * 2.0f);
+				item2.Price = (int)(item2.Price * Constants.PriceAmuletModifier);
 
 			return new EquipableItem(availableItems_[randomUniqueIndex]);
 		}
