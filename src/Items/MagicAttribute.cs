@@ -217,31 +217,31 @@ namespace Battlepaths.Items
                     er.Chance = this.MaxValue;
                     // Duration grows with level: a level 2 property lasts 2 * 150 = 300 time
                     // units.
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Charge:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Disease:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Haste:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Irritation:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
@@ -249,7 +249,7 @@ namespace Battlepaths.Items
                 // time units and applies its effect every 30, which gives 10 ticks.
                 case EnchantmentRecipeType.Poison:
                     er.Chance = this.MaxValue;
-                    er.Duration = 300;
+                    er.Duration = Constants.PoisonDuration;
                     er.EffectInterval = 30;
                     er.Power = this.Level;
 
@@ -257,19 +257,19 @@ namespace Battlepaths.Items
 
                 case EnchantmentRecipeType.Sleep:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Slow:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
 
                 case EnchantmentRecipeType.Weaken:
                     er.Chance = this.MaxValue;
-                    er.Duration = this.Level * 150;
+                    er.Duration = this.Level * Constants.BaseDurationAttackEffects;
                     er.Power = this.Level;
                     break;
             }
