@@ -136,16 +136,16 @@ namespace Battlepaths.Items
         private ItemQuality GetRandomItemQuality(int dropQuality)
         {
             // Base chances for enhanced, superior and masterpiece items, adjusted by the drop quality.
-            float chanceMasterpiece = 0.005F;
-            float chanceSuperior = 0.025F;
-            float chanceEnhanced = 0.075F;
+            float chanceMasterpiece = Constants.ChanceMasterpieceItem;
+            float chanceSuperior = Constants.ChanceSuperiorItem;
+            float chanceEnhanced = Constants.ChanceEnhancedItem;
 
             if (dropQuality == 7)
             {
                 // Use base chances
-                chanceEnhanced = 0.075F;
-                chanceSuperior = 0.025F;
-                chanceMasterpiece = 0.005F;
+                chanceEnhanced = Constants.ChanceEnhancedItem;
+                chanceSuperior = Constants.ChanceSuperiorItem;
+                chanceMasterpiece = Constants.ChanceMasterpieceItem;
             }
             else if (dropQuality == 6)
             {
@@ -157,15 +157,15 @@ namespace Battlepaths.Items
             else if (dropQuality == 5)
             {
                 // target chanceEnhanced/Superior/Masterpiece 80%/20%/5%
-                chanceEnhanced = 0.8F;
-                chanceSuperior = 0.2F;
-                chanceMasterpiece = 0.05F;
+                chanceEnhanced = Constants.ChanceEnhancedItemFromTreasure;
+                chanceSuperior = Constants.ChanceSuperiorItemFromTreasure;
+                chanceMasterpiece = Constants.ChanceMasterpieceItemFromTreasure;
             }
             else if (dropQuality == 4)
             {
                 // target chanceEnhanced/Superior/Masterpiece 50%/0%/0%
-                chanceEnhanced = 0.5F;
-                chanceSuperior = 0.0F;
+                chanceEnhanced = Constants.ChanceEnhancedItemFromSmith;
+                chanceSuperior = Constants.ChanceSuperiorItemFromSmith;
                 chanceMasterpiece = 0.0F;
             }
             else if (dropQuality == 2)
