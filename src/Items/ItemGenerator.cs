@@ -335,8 +335,7 @@ namespace Battlepaths.Items
 			{
 				if (potion.ItemLevel == highestPotionLevel)
 				{
-					SingleUseItem r = new SingleUseItem(potion);
-					return r;
+					return new SingleUseItem(potion);
 				}
 			}
 
@@ -500,23 +499,23 @@ namespace Battlepaths.Items
 		/// <returns></returns>
 		private static EquipableItem PickRandomBaseItem(int itemLevel)
 		{
-			List<EquipableItem> baseItems_ = new List<EquipableItem>();
+			List<EquipableItem> baseItems = new List<EquipableItem>();
 
 			// Pick only dropable, non-unique items that match the item level.
 			foreach (EquipableItem item in EquipableItemPool)
 			{
 				if (item.ItemLevel == itemLevel && item.Rarity != ItemRarity.Unique && item.IsDropable)
-					baseItems_.Add(item);
+					baseItems.Add(item);
 			}
 
 
 			int randomBaseItemIndex;
 
-			if (baseItems_.Count > 0)
+			if (baseItems.Count > 0)
 			{
 				// The random range here is 1 to Count, then shifted to a zero-based index.
-				randomBaseItemIndex = BpRandom.GetRandomInteger(1, baseItems_.Count) - 1;
-				return new EquipableItem(baseItems_[randomBaseItemIndex]);
+				randomBaseItemIndex = BpRandom.GetRandomInteger(1, baseItems.Count) - 1;
+				return new EquipableItem(baseItems[randomBaseItemIndex]);
 			}
 			else
 			{
@@ -597,7 +596,7 @@ namespace Battlepaths.Items
 		/// <returns></returns>
 		private static EquipableItem PickRandomUniqueItem(int dropLevel)
 		{
-			List<EquipableItem> availableItems_ = new List<EquipableItem>();
+			List<EquipableItem> availableItems = new List<EquipableItem>();
 			int minDropLevel = Math.Max(1, dropLevel - 3);
 			int maxDropLevel = dropLevel + 3;
 
@@ -607,29 +606,29 @@ namespace Battlepaths.Items
 					item.ItemLevel <= maxDropLevel &&
 					item.IsDropable)
 				{
-					availableItems_.Add(item);
+					availableItems.Add(item);
 				}
 			}
 
-			if (availableItems_.Count == 0)
+			if (availableItems.Count == 0)
 				return null;
 
-			int randomUniqueIndex = BpRandom.GetRandomInteger(0, availableItems_.Count - 1);
+			int randomUniqueIndex = BpRandom.GetRandomInteger(0, availableItems.Count - 1);
 
 
-			EquipableItem item2 = availableItems_[randomUniqueIndex];
+			EquipableItem uniqueItem = availableItems[randomUniqueIndex];
 			// Price is written onto the shared pool entry before it is copied, so the pool item's
 			// Price is overwritten each time. Example: level 10 gives 107750, or 161625 as body
 			// armor.
-			item2.Price = (int)(item2.ItemLevel * Constants.PriceUniqueBase);
-			if (item2.Slot == EquipableItemSlot.Body)
-				item2.Price = (int)(item2.Price * Constants.PriceArmorModifer);
-			else if (item2.Type == ItemType.Weapon)
-				item2.Price = (int)(item2.Price * Constants.PriceWeaponModifier);
-			else if (item2.Type == ItemType.Amulet)
-				item2.Price = (int)(item2.Price * Constants.PriceAmuletModifier);
+			uniqueItem.Price = (int)(uniqueItem.ItemLevel * Constants.PriceUniqueBase);
+			if (uniqueItem.Slot == EquipableItemSlot.Body)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceArmorModifer);
+			else if (uniqueItem.Type == ItemType.Weapon)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceWeaponModifier);
+			else if (uniqueItem.Type == ItemType.Amulet)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceAmuletModifier);
 
-			return new EquipableItem(availableItems_[randomUniqueIndex]);
+			return new EquipableItem(availableItems[randomUniqueIndex]);
 		}
 
 		#endregion // Private Methods
