@@ -37,13 +37,13 @@ namespace Battlepaths.Items
         /// </summary>
         public override string ToXML()
         {
-            StringBuilder baseSection = new StringBuilder();
+            StringBuilder specialSection = new StringBuilder();
             XmlWriterSettings writerSettings = new XmlWriterSettings();
             // The fragment is embedded inside another document, so an XML declaration here would
             // make the result invalid.
             writerSettings.OmitXmlDeclaration = true;
 
-            using (XmlWriter writer = XmlWriter.Create(baseSection, writerSettings))
+            using (XmlWriter writer = XmlWriter.Create(specialSection, writerSettings))
             {
                 // An item without a Special serializes with an empty extra section.
                 if (this.Special != null)
@@ -57,7 +57,7 @@ namespace Battlepaths.Items
                 }
             }
 
-            return base.ToXML(baseSection.ToString());
+            return base.ToXML(specialSection.ToString());
         }
     }
 }
