@@ -108,12 +108,12 @@ namespace Battlepaths
                 {
                     if (item != null)
                     {
-                        foreach (string weapon in categoryFixes_.Keys)
+                        foreach (string itemName in categoryFixes_.Keys)
                         {
                             // Contains matches substrings, so "Grand Chaos Hammer" also matches
                             // the "Chaos Hammer" key. Both map to the same category.
-                            if (item.Name.Contains(weapon))
-                                item.SetCategory(categoryFixes_[weapon]);
+                            if (item.Name.Contains(itemName))
+                                item.SetCategory(categoryFixes_[itemName]);
                         }
                     }
                 }
