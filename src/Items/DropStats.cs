@@ -70,20 +70,20 @@ namespace Battlepaths.Items
             types = new System.Collections.Generic.List<DropType>();
             qualities = new System.Collections.Generic.List<ItemQuality>();
             // Magic find scales the magic chance multiplicatively. Example: 50 gives 1.5.
-            double magicFindModifierCredits = 1 + magicFindModifier / 100.0;
+            double magicFindFactor = 1 + magicFindModifier / 100.0;
 
             // The first minDrops rolls always produce an item, with chanceItem 1.0; only the extra
             // rolls use ItemDropChance.
             for (int i = 0; i < minDrops_; i++)
             {
-                types.Add(GetRandomDropType(1.0, magicFindModifierCredits));
+                types.Add(GetRandomDropType(1.0, magicFindFactor));
                 qualities.Add(GetRandomItemQuality(dropQuality_));
             }
             // Every roll also yields a quality, so the two lists stay index-aligned even for
             // non-item drops.
             for (int i = 0; i < maxDrops_ - minDrops_; i++)
             {
-                types.Add(GetRandomDropType(itemDropChance_ / 100.0, magicFindModifierCredits));
+                types.Add(GetRandomDropType(itemDropChance_ / 100.0, magicFindFactor));
                 qualities.Add(GetRandomItemQuality(dropQuality_));
             }
         }
