@@ -45,14 +45,14 @@ namespace Battlepaths.Items
 			Enchantments.Add(e);
 		}
 		
-		public void AddEnchantmentRecipe(EnchantmentRecipe ae)
+		public void AddEnchantmentRecipe(EnchantmentRecipe recipe)
 		{
             if (EnchantmentRecipes == null)
                 EnchantmentRecipes = new List<EnchantmentRecipe>();
             
             // Sets the recipe's owner to this item before adding it.
-            ae.Owner = this;
-            EnchantmentRecipes.Add(ae);
+            recipe.Owner = this;
+            EnchantmentRecipes.Add(recipe);
 		}
 		
 		public void Enchant(MagicAttribute magicAttribute)
