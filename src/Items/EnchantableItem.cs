@@ -45,14 +45,14 @@ namespace Battlepaths.Items
 			Enchantments.Add(e);
 		}
 		
-		public void AddEnchantmentRecipe(EnchantmentRecipe ae)
+		public void AddEnchantmentRecipe(EnchantmentRecipe recipe)
 		{
             if (EnchantmentRecipes == null)
                 EnchantmentRecipes = new List<EnchantmentRecipe>();
             
             // Sets the recipe's owner to this item before adding it.
-            ae.Owner = this;
-            EnchantmentRecipes.Add(ae);
+            recipe.Owner = this;
+            EnchantmentRecipes.Add(recipe);
 		}
 		
 		public void Enchant(MagicAttribute magicAttribute)
@@ -110,7 +110,7 @@ namespace Battlepaths.Items
 
                 // Lower weight raises the price more. Example: weight 100 gives x1.25; weight 12.5
                 // gives x2.5.
-                double priceMultiplyer = 1.25 * Math.Pow((100.0 / magicAttribute.Weight), 1.0 / 3.0);
+                double priceMultiplyer = Constants.PriceMagicAttributeBaseModifier * Math.Pow((100.0 / magicAttribute.Weight), 1.0 / 3.0);
                 Price = (int)(Price * priceMultiplyer);
             }
             else if (magicAttribute.Position == MAPosition.Postfix)

@@ -229,12 +229,12 @@ namespace Battlepaths.Items
 		{
 			// Base price is 150 per item level. Example: level 10 gives 1500; as body armor, 2250;
 			// as a weapon, 1950; as an amulet, 3000.
-			item.Price = (int)(item.ItemLevel * 150f);
+			item.Price = (int)(item.ItemLevel * Constants.PricePerLevel);
 
 			if (item.Slot == EquipableItemSlot.Body)
-				item.Price = (int)(item.Price * 1.5f);
+				item.Price = (int)(item.Price * Constants.PriceArmorModifer);
 			else if (item.Type == ItemType.Weapon)
-				item.Price = (int)(item.Price * 1.3f);
+				item.Price = (int)(item.Price * Constants.PriceWeaponModifier);
 			else if (item.Type == ItemType.Amulet)
 			{
 				// Amulets have their Id reassigned here, so the returned amulet no longer carries
@@ -244,7 +244,7 @@ namespace Battlepaths.Items
 				else
 					item.Id = 160 + BpRandom.GetRandomInteger(1, 5);
 
-				item.Price = (int)(item.Price * 2.0f);
+				item.Price = (int)(item.Price * Constants.PriceAmuletModifier);
 			}
 		}
 
@@ -335,8 +335,7 @@ namespace Battlepaths.Items
 			{
 				if (potion.ItemLevel == highestPotionLevel)
 				{
-					SingleUseItem r = new SingleUseItem(potion);
-					return r;
+					return new SingleUseItem(potion);
 				}
 			}
 
@@ -425,27 +424,27 @@ namespace Battlepaths.Items
 			{
 						// 10% improvement
 					case ItemQuality.Enhanced:
-						qualityFactor = 0.1f;
+						qualityFactor = Constants.EnhancedBonus;
 						itemQualityString = "Enhanced ";
 						item.Rarity = ItemRarity.Enhanced;
 						item.AddDescriptionString("[prime]Improved Quality", false);
-						item.Price = (int)(item.Price * 1.1f);
+						item.Price = (int)(item.Price * Constants.PriceEnhancedModifier);
 						break;
 					// 20% improvement
 					case ItemQuality.Superior:
-						qualityFactor = 0.2f;
+						qualityFactor = Constants.SuperiorBonus;
 						itemQualityString = "Superior ";
 						item.Rarity = ItemRarity.Enhanced;
 						item.AddDescriptionString("[prime]Prime Quality", false);
-						item.Price = (int)(item.Price * 1.2f);
+						item.Price = (int)(item.Price * Constants.PriceSuperiorModifier);
 						break;
 					// 33% improvement
 					case ItemQuality.Masterpiece:
-						qualityFactor = 0.33f;
+						qualityFactor = Constants.MasterpieceBonus;
 						itemQualityString = "Master's ";
 						item.Rarity = ItemRarity.Masterpiece;
 						item.AddDescriptionString("[prime]Masterpiece", false);
-						item.Price = (int)(item.Price * 1.33f);
+						item.Price = (int)(item.Price * Constants.PriceMasterpieceModifier);
 						break;
 					case ItemQuality.Normal:
 					default:
@@ -500,23 +499,23 @@ namespace Battlepaths.Items
 		/// <returns></returns>
 		private static EquipableItem PickRandomBaseItem(int itemLevel)
 		{
-			List<EquipableItem> baseItems_ = new List<EquipableItem>();
+			List<EquipableItem> baseItems = new List<EquipableItem>();
 
 			// Pick only dropable, non-unique items that match the item level.
 			foreach (EquipableItem item in EquipableItemPool)
 			{
 				if (item.ItemLevel == itemLevel && item.Rarity != ItemRarity.Unique && item.IsDropable)
-					baseItems_.Add(item);
+					baseItems.Add(item);
 			}
 
 
 			int randomBaseItemIndex;
 
-			if (baseItems_.Count > 0)
+			if (baseItems.Count > 0)
 			{
 				// The random range here is 1 to Count, then shifted to a zero-based index.
-				randomBaseItemIndex = BpRandom.GetRandomInteger(1, baseItems_.Count) - 1;
-				return new EquipableItem(baseItems_[randomBaseItemIndex]);
+				randomBaseItemIndex = BpRandom.GetRandomInteger(1, baseItems.Count) - 1;
+				return new EquipableItem(baseItems[randomBaseItemIndex]);
 			}
 			else
 			{
@@ -540,7 +539,7 @@ namespace Battlepaths.Items
 				result = BpRandom.PickFromWeightedList(weightedLevels) - 4;	// Simulates a bell curve
 				itemLevel = baseLevel + result;
 			}
-			while (itemLevel < 1 || itemLevel > 54);
+			while (itemLevel < 1 || itemLevel > Constants.MaxItemDropLevel);
 
 			return itemLevel;
 		}
@@ -597,7 +596,7 @@ namespace Battlepaths.Items
 		/// <returns></returns>
 		private static EquipableItem PickRandomUniqueItem(int dropLevel)
 		{
-			List<EquipableItem> availableItems_ = new List<EquipableItem>();
+			List<EquipableItem> availableItems = new List<EquipableItem>();
 			int minDropLevel = Math.Max(1, dropLevel - 3);
 			int maxDropLevel = dropLevel + 3;
 
@@ -607,29 +606,29 @@ namespace Battlepaths.Items
 					item.ItemLevel <= maxDropLevel &&
 					item.IsDropable)
 				{
-					availableItems_.Add(item);
+					availableItems.Add(item);
 				}
 			}
 
-			if (availableItems_.Count == 0)
+			if (availableItems.Count == 0)
 				return null;
 
-			int randomUniqueIndex = BpRandom.GetRandomInteger(0, availableItems_.Count - 1);
+			int randomUniqueIndex = BpRandom.GetRandomInteger(0, availableItems.Count - 1);
 
 
-			EquipableItem item2 = availableItems_[randomUniqueIndex];
+			EquipableItem uniqueItem = availableItems[randomUniqueIndex];
 			// Price is written onto the shared pool entry before it is copied, so the pool item's
 			// Price is overwritten each time. Example: level 10 gives 107750, or 161625 as body
 			// armor.
-			item2.Price = (int)(item2.ItemLevel * 10775f);
-			if (item2.Slot == EquipableItemSlot.Body)
-				item2.Price = (int)(item2.Price * 1.5f);
-			else if (item2.Type == ItemType.Weapon)
-				item2.Price = (int)(item2.Price * 1.3f);
-			else if (item2.Type == ItemType.Amulet)
-				item2.Price = (int)(item2.Price * 2.0f);
+			uniqueItem.Price = (int)(uniqueItem.ItemLevel * Constants.PriceUniqueBase);
+			if (uniqueItem.Slot == EquipableItemSlot.Body)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceArmorModifer);
+			else if (uniqueItem.Type == ItemType.Weapon)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceWeaponModifier);
+			else if (uniqueItem.Type == ItemType.Amulet)
+				uniqueItem.Price = (int)(uniqueItem.Price * Constants.PriceAmuletModifier);
 
-			return new EquipableItem(availableItems_[randomUniqueIndex]);
+			return new EquipableItem(availableItems[randomUniqueIndex]);
 		}
 
 		#endregion // Private Methods
