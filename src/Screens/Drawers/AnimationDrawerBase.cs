@@ -15,9 +15,9 @@ namespace Battlepaths.Screens.Drawers
     {
         protected int DrawAnimationSprite(Animatable a, Rectangle destRect, SpriteEffects se, Color color)
         {
-            Texture2D sprite_spritesheet;
+            Texture2D spritesheet;
 
-            sprite_spritesheet = Parent.Engine.Content.Load<Texture2D>(a.SpriteSheet);
+            spritesheet = Parent.Engine.Content.Load<Texture2D>(a.SpriteSheet);
 
             int spriteIndex = GetSpriteIndex(a);
 
@@ -27,11 +27,11 @@ namespace Battlepaths.Screens.Drawers
                 return spriteIndex;
 
             Rectangle sourceRect =
-                GetRectangleInSpritesheet(sprite_spritesheet, spriteIndex, 1 + Math.Abs(a.ExpandY));
+                GetRectangleInSpritesheet(spritesheet, spriteIndex, 1 + Math.Abs(a.ExpandY));
 
             if (a.FloatVector == null)
             {
-                SpriteBatch.Draw(sprite_spritesheet,
+                SpriteBatch.Draw(spritesheet,
                                 destRect,
                                 sourceRect,
                                 color,
@@ -53,7 +53,7 @@ namespace Battlepaths.Screens.Drawers
                     destRectFloat.X += 40;
                     destRectFloat.Y += 40;
 
-                    SpriteBatch.Draw(sprite_spritesheet,
+                    SpriteBatch.Draw(spritesheet,
                                     destRectFloat,
                                     sourceRect,
                                     color,
@@ -66,7 +66,7 @@ namespace Battlepaths.Screens.Drawers
                 {
                     
 
-                    SpriteBatch.Draw(sprite_spritesheet,
+                    SpriteBatch.Draw(spritesheet,
                                      destRectFloat,
                                      sourceRect,
                                      color,
@@ -175,18 +175,18 @@ namespace Battlepaths.Screens.Drawers
 
             position.Y -= moveY;
 
-            bool bold = false;
+            bool isText = false;
 
             int value;
 
             // Numbers such as damage use the bold font. Any other text uses the regular font.
             if (!int.TryParse(text, out value))
-                bold = true;
+                isText = true;
 
-            SpriteFont boldFont = Parent.Engine.Content.Load<SpriteFont>("Fonts/BoldFontLarge");
+            SpriteFont font = Parent.Engine.Content.Load<SpriteFont>("Fonts/BoldFontLarge");
 
-            if (bold)
-                boldFont =
+            if (isText)
+                font =
                 Parent.Engine.Content.Load<SpriteFont>("Fonts/FontLarge");
        
             // Past the halfway point the colour is scaled by 1.4 - Progress, which is
@@ -196,18 +196,18 @@ namespace Battlepaths.Screens.Drawers
             {
                 float factor = 1.4f - a.Progress;
 
-                color.A = (byte)((float)color.A * factor);
-                color.B = (byte)((float)color.B * factor);
-                color.G = (byte)((float)color.G * factor);
-                color.R = (byte)((float)color.R * factor);
+                color.A = (byte)(color.A * factor);
+                color.B = (byte)(color.B * factor);
+                color.G = (byte)(color.G * factor);
+                color.R = (byte)(color.R * factor);
 
-                black.A = (byte)((float)black.A * factor);
-                black.B = (byte)((float)black.B * factor);
-                black.G = (byte)((float)black.G * factor);
-                black.R = (byte)((float)black.R * factor);
+                black.A = (byte)(black.A * factor);
+                black.B = (byte)(black.B * factor);
+                black.G = (byte)(black.G * factor);
+                black.R = (byte)(black.R * factor);
             }
 
-            DrawCenteredText(boldFont, text.ToString(), (int)position.X, (int)position.Y, color, black, false);
+            DrawCenteredText(font, text, (int)position.X, (int)position.Y, color, black, false);
 
             return GetSpriteIndex(a);
         }
