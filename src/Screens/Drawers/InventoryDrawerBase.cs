@@ -501,7 +501,7 @@ namespace Battlepaths.Screens.Drawers
 
             // The double-click window is 500 ms. Once it lapses, the next click counts as a first
             // click again.
-            if (doubleClickStart_ + 500 < Parent.Engine.GameTime.TotalGameTime.TotalMilliseconds)
+            if (doubleClickStart_ + Constants.DoubleClickTime < Parent.Engine.GameTime.TotalGameTime.TotalMilliseconds)
                 clickCount_ = 0;
 
             //If the mouse has moved, check to see if it is over a slot.
@@ -547,7 +547,7 @@ namespace Battlepaths.Screens.Drawers
                 {
                     // While a direction is held, one step is taken every 200 ms or more. The first
                     // hold event only starts the clock and does not move.
-                    if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+                    if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
                     {
                         Navigate(direction);
                         startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -567,19 +567,19 @@ namespace Battlepaths.Screens.Drawers
         public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
             //D-PAD
-            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Up);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Down);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Left);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Right);
             }
@@ -711,7 +711,7 @@ namespace Battlepaths.Screens.Drawers
                     {
                         // A second click inside 500 ms uses the item, or sells it with Shift held.
                         // A late second click instead restarts the timer as a new first click.
-                        if (doubleClickStart_ + 500 > Parent.Engine.GameTime.TotalGameTime.TotalMilliseconds)
+                        if (doubleClickStart_ + Constants.DoubleClickTime > Parent.Engine.GameTime.TotalGameTime.TotalMilliseconds)
                         {
                             if (draggedItem_ == null)
                             {

@@ -304,7 +304,7 @@ namespace Battlepaths.Screens.Drawers
             if (keyHoldClocking_)
             {
                 TimeSpan keyHoldTime = Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_;
-                if (keyHoldTime.TotalMilliseconds > 200)
+                if (keyHoldTime.TotalMilliseconds > Constants.KeyRepeatInterval)
                 {
                     Navigate(direction);
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -323,11 +323,11 @@ namespace Battlepaths.Screens.Drawers
         public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
             // A stick deflection beyond 0.4 counts as a direction. Up is tested first.
-            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Up);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Down);
             }

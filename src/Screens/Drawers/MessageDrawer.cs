@@ -73,7 +73,7 @@ namespace Battlepaths.Screens.Drawers
 
         public void QueueGameMessage(string message)
         {
-            QueueGameMessage(message, 3);
+            QueueGameMessage(message, Constants.MessageDuration);
         }
 
         public void QueueGameMessage(string message, int duration)

@@ -219,7 +219,7 @@ namespace Battlepaths.Screens.Drawers
         {
             if (keyHoldClocking_)
             {
-                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
                 {
                     Navigate(direction);
                     // The restart reads GameState.GameTime, but the check above reads
@@ -237,11 +237,11 @@ namespace Battlepaths.Screens.Drawers
         public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
             // The thumbstick has a 0.4 dead zone, so small drift does not scroll the list.
-            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Up);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Down);
             }

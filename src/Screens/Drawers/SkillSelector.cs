@@ -371,7 +371,7 @@ namespace Battlepaths.Screens.Drawers
 				this.keyHoldClocking_ = true;
 			} else {
 				// Time is up?
-				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).TotalMilliseconds > 200) {
+				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval) {
 					this.Navigate(direction);
 					this.startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
 				}
@@ -381,9 +381,9 @@ namespace Battlepaths.Screens.Drawers
 		#region Input detectors
 		public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e) {
 			// A stick tilt beyond 0.4 counts the same as the d-pad.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 				this.CheckCommandTiming(Direction.Up);
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 				this.CheckCommandTiming(Direction.Down);
 		}
 

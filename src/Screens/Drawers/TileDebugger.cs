@@ -446,7 +446,7 @@ namespace Battlepaths.Screens.Drawers
 		{
 			if (keyHoldClocking_)
 			{
-				if ((this.Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+				if ((this.Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
 				{
 					Navigate(direction);
 					startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -468,19 +468,19 @@ namespace Battlepaths.Screens.Drawers
 		{
 			// The stick counts only past 0.4 in either direction, which keeps small drift from
 			// moving the selection.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Up);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Down);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Left);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Right);
 			}

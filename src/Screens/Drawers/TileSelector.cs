@@ -326,7 +326,7 @@ namespace Battlepaths.Screens.Drawers
 				TimeSpan diff = Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_;
 
 				// Echo Delay
-				if (diff.TotalMilliseconds > 200)
+				if (diff.TotalMilliseconds > Constants.KeyRepeatInterval)
 				{
 					Navigate(direction);
 					startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -343,19 +343,19 @@ namespace Battlepaths.Screens.Drawers
 		{
 			// The stick counts beyond 0.4 deflection. Only one direction is taken per event, in
 			// the order up, down, left, right.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Up);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Down);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Left);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Right);
 			}
