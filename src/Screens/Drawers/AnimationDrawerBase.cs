@@ -216,7 +216,7 @@ namespace Battlepaths.Screens.Drawers
         {
             IntTupel t = tile.GetTilePositionOnRenderTarget();
 
-            return new Rectangle(t.X * 80, t.Y * 80, 80, 80);
+            return new Rectangle(t.X * Constants.TileSize, t.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace Battlepaths.Screens.Drawers
             {
                 IntTupel t = tile.GetTilePositionOnRenderTarget();
 
-                return new Rectangle((t.X - 1) * 80, (t.Y - 1) * 80, 240, 160);
+                return new Rectangle((t.X - 1) * Constants.TileSize, (t.Y - 1) * Constants.TileSize, 240, 160);
             }
 
             return GetRectangleOnRenderTarget(tile);

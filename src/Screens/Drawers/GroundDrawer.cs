@@ -44,7 +44,7 @@ namespace Battlepaths.Screens.Drawers
                         var tileSprite = GetRectangleInSpritesheet(GroundSprites, tile.GroundLayer);
                         // Each tile covers 80x80 pixels on the render target. Example: tile
                         // position (2, 3) is drawn at pixel (160, 240).
-                        var targetRect = new Rectangle(pos.X * 80, pos.Y * 80, 80, 80);
+                        var targetRect = new Rectangle(pos.X * Constants.TileSize, pos.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
                         SpriteBatch.Draw(GroundSprites, targetRect, tileSprite, Color.White);
                     }
 

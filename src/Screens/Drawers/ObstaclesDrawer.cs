@@ -42,7 +42,7 @@ namespace Battlepaths.Screens.Drawers
             foreach (Tile t in tileList)
             {
                 IntTupel pos = t.GetTilePositionOnRenderTarget();
-                Rectangle dst = new Rectangle(pos.X * 80, pos.Y * 80, 80, 80);
+                Rectangle dst = new Rectangle(pos.X * Constants.TileSize, pos.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
 
                 if (t.WallLayers != null)
                     foreach (int spriteId in t.WallLayers)

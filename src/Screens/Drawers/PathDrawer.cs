@@ -75,10 +75,10 @@ namespace Battlepaths.Screens.Drawers
 			IntTupel position = visibleMapPart_.Tiles[selectedCell_.Y][selectedCell_.X].GetTilePositionOnRenderTarget();
 
 			Rectangle newRect = new Rectangle(
-				position.X * 80,
-				position.Y * 80,
-				80,
-				80);
+				position.X * Constants.TileSize,
+				position.Y * Constants.TileSize,
+				Constants.TileSize,
+				Constants.TileSize);
 
 			if (validTile_)
 			{
@@ -126,7 +126,7 @@ namespace Battlepaths.Screens.Drawers
 									string distance = tileLocations_[i, j].distance.ToString();
 									// Adding 40 puts the text at the tile centre. Tile x = 3 gives
 									// 3 * 80 + 40 = 280.
-									textPosition = new IntTupel((startX + i) * 80 + 40, (startY + j) * 80 + 40);
+									textPosition = new IntTupel((startX + i) * Constants.TileSize + 40, (startY + j) * Constants.TileSize + 40);
 
 									if (tileLocations_[i, j].isOnPath)
 									{
@@ -210,7 +210,7 @@ namespace Battlepaths.Screens.Drawers
 			}
 			else if (e.State.IsButtonDown(Buttons.DPadDown))
 			{
-				if (selectedCell_.Y + 1 < 9)
+				if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 				{
 					selectedCell_.Y++;
 				}
@@ -228,7 +228,7 @@ namespace Battlepaths.Screens.Drawers
 			}
 			else if (e.State.IsButtonDown(Buttons.DPadRight))
 			{
-				if (selectedCell_.X + 1 < 13)
+				if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 				{
 					selectedCell_.X++;
 				}
@@ -258,7 +258,7 @@ namespace Battlepaths.Screens.Drawers
 			}
 			else if (e.State.IsKeyDown(Keys.Down))
 			{
-				if (selectedCell_.Y + 1 < 9)
+				if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 				{
 					selectedCell_.Y++;
 				}
@@ -276,7 +276,7 @@ namespace Battlepaths.Screens.Drawers
 			}
 			else if (e.State.IsKeyDown(Keys.Right))
 			{
-				if (selectedCell_.X + 1 < 13)
+				if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 				{
 					selectedCell_.X++;
 				}

@@ -32,7 +32,7 @@ namespace Battlepaths.Screens.Drawers
         {
             var tilePos = destinationTile_.GetTilePositionOnRenderTarget();
             // Tile coordinates are multiplied by 80 to get pixels, so this assumes 80-pixel tiles.
-            DrawItemAnnotationList(new IntTupel((int)tilePos.X * 80, (int)tilePos.Y * 80), itemList_);
+            DrawItemAnnotationList(new IntTupel(tilePos.X * Constants.TileSize, tilePos.Y * Constants.TileSize), itemList_);
         }
 
         private void DrawItemAnnotationList(IntTupel screenPosition, List<Item> items)

@@ -140,7 +140,7 @@ namespace Battlepaths.Screens.Drawers
 			IntTupel tileOnViewPort = selectedTile_.GetTilePositionOnViewport();
 			// Tiles are drawn as 80 x 80 pixels in the virtual resolution, so viewport cell (2, 3)
 			// becomes the rectangle at (160, 240).
-			Rectangle greenRect = new Rectangle(tileOnViewPort.X * 80, tileOnViewPort.Y * 80, 80, 80);
+			Rectangle greenRect = new Rectangle(tileOnViewPort.X * Constants.TileSize, tileOnViewPort.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
 
 			DrawCenteredText(font, "Tile Debugger", 520, 20, Color.White);
 
@@ -356,7 +356,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Down:
-					if (selectedCell_.Y + 1 < 9)
+					if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 					{
 						selectedCell_.Y++;
 					}
@@ -368,7 +368,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Right:
-					if (selectedCell_.X + 1 < 13)
+					if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 					{
 						selectedCell_.X++;
 					}

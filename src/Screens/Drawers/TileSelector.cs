@@ -123,7 +123,7 @@ namespace Battlepaths.Screens.Drawers
 			y = (int)Math.Floor(unprojectedMousePosition.Y / Constants.TileSize);
 			
 			// These 13 x 9 bounds must match the limits used in Navigate.
-			if (0 <= x && x < 13 && 0 <= y && y < 9)
+			if (0 <= x && x < Constants.ViewportTileWidth && 0 <= y && y < Constants.ViewportTileHeight)
 			{
 				return true;
 			}
@@ -147,7 +147,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Down:
-					if (selectedCell_.Y + 1 < 9)
+					if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 					{
 						selectedCell_.Y++;
 					}
@@ -159,7 +159,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Right:
-					if (selectedCell_.X + 1 < 13)
+					if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 					{
 						selectedCell_.X++;
 					}
