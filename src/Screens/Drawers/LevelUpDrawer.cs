@@ -67,8 +67,8 @@ namespace Battlepaths.Screens.Drawers
             
             // Centres the box in a 1040 by 720 area. A 600 by 400 box lands at (220, 160).
             screenTopLeft_ = new Vector2(
-                (1040 - background_.Width) / 2,
-                (720 - background_.Height) / 2);
+                (Constants.ViewportWidth - background_.Width) / 2,
+                (Constants.ViewportHeight - background_.Height) / 2);
         }
 
         public override void Draw()

@@ -93,11 +93,9 @@ namespace Battlepaths.Screens.Drawers
 			
 			scroll_ = Parent.Engine.Content.Load<Texture2D>("screens/scroll");
 			
-			int w = scroll_.Width;
-			
 			// Centres the scroll horizontally on a 1040-wide virtual screen, e.g. an 800-wide
 			// scroll sits at X 120.
-			scrollPosition_.X = (1040 - w) / 2;
+			scrollPosition_.X = (Constants.ViewportWidth - scroll_.Width) / 2;
 			scrollPosition_.Y = 10;
 		}
 		

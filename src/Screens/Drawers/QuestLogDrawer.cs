@@ -34,7 +34,7 @@ namespace Battlepaths.Screens.Drawers
             captionFont_ = Parent.Engine.Content.Load<SpriteFont>("fonts/BoldFontXL");
             // Centers the background on a 1040x720 virtual screen. A 900x600 background lands at
             // (70, 60). Integer division drops odd remainders.
-            screenTopLeft_ = new Vector2((1040 - background_.Width) / 2, (720 - background_.Height) / 2);
+            screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width) / 2, (Constants.ViewportHeight - background_.Height) / 2);
             textLeft_ = screenTopLeft_.X + 55;
         }
 

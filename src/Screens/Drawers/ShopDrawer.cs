@@ -75,7 +75,7 @@ namespace Battlepaths.Screens.Drawers
             base.Load();
             background = Parent.Engine.Content.Load<Texture2D>("Screens/smithBackground");
             // Centres the background on a 1040x720 canvas, e.g. a 900x600 image starts at (70,60).
-            screenTopLeft_ = new Vector2((1040 - background.Width) / 2, (720 - background.Height) / 2);
+            screenTopLeft_ = new Vector2((Constants.ViewportWidth - background.Width) / 2, (Constants.ViewportHeight - background.Height) / 2);
             buttonA = Parent.Engine.Content.Load<Texture2D>("Graphics/Buttons/xboxControllerButtonA");
             buttonB = Parent.Engine.Content.Load<Texture2D>("Graphics/Buttons/xboxControllerButtonB");
             buttonY = Parent.Engine.Content.Load<Texture2D>("Graphics/Buttons/xboxControllerButtonY");

@@ -145,7 +145,7 @@ namespace Battlepaths.Screens.Drawers {
         private void SetupPositions() {
             // Centers the background on a 1040x720 virtual screen. For example, a 400 px wide
             // background gets x = (1040 - 400) / 2 = 320.
-            screenTopLeft_ = new Vector2((1040 - background_.Width) / 2, (720 - background_.Height) / 2);
+            screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width) / 2, (Constants.ViewportHeight - background_.Height) / 2);
             centerY_ = (int)screenTopLeft_.Y + background_.Height / 2;
             centerX_ = (int)screenTopLeft_.X + background_.Width / 2;
             borderLeft_ = (int)screenTopLeft_.X;

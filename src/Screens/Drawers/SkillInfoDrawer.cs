@@ -56,7 +56,7 @@ namespace Battlepaths.Screens.Drawers
                skillCaptionFont_ = Parent.Engine.Content.Load<SpriteFont>("fonts/FontLarge");
                skillSprites_ = Parent.Engine.Content.Load<Texture2D>("spritesheets/skills");
                // Centers the background on a 1040x720 virtual screen.
-               screenTopLeft_ = new Vector2((1040 - background_.Width ) / 2, (720 - background_.Height)/2);
+               screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width ) / 2, (Constants.ViewportHeight - background_.Height)/2);
                textLeft_ = screenTopLeft_.X + 55;
           }
 

@@ -104,7 +104,7 @@ namespace Battlepaths.Screens.Drawers
 			
 			// Centres the background in a 1040 by 720 virtual screen; an 800-wide background
 			// starts at X=120.
-			screenTopLeft_ = new Vector2((1040 - background_.Width) / 2, (720 - background_.Height) / 2);
+			screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width) / 2, (Constants.ViewportHeight - background_.Height) / 2);
 			specialSpritesLeft_ = (int)screenTopLeft_.X + 50;
 			specialTextLeft_ = specialSpritesLeft_ + 100;
 			arrowsLeft_ = (int)screenTopLeft_.X + 50;

@@ -75,7 +75,7 @@ namespace Battlepaths.Screens.Drawers
       this.background = this.Parent.Engine.Content.Load<Texture2D>("Screens/inventoryBackground");
       // Centres the background on the 1040x720 virtual screen; a 900x600 image gets its top left
       // at (70,60).
-      this.screenTopLeft_ = new Vector2((1040 - this.background.Width) / 2, (720 - this.background.Height) / 2);
+      this.screenTopLeft_ = new Vector2((Constants.ViewportWidth - this.background.Width) / 2, (Constants.ViewportHeight - this.background.Height) / 2);
 
       this.buttonA = this.Parent.Engine.Content.Load<Texture2D>("Graphics/Buttons/xboxControllerButtonA");
       this.buttonB = this.Parent.Engine.Content.Load<Texture2D>("Graphics/Buttons/xboxControllerButtonB");

@@ -37,8 +37,8 @@ namespace Battlepaths.Screens.Drawers
         new Rectangle(
           viewportTopLeft_.X,
           viewportTopLeft_.Y,
-          1040,
-          720
+          Constants.ViewportWidth,
+          Constants.ViewportHeight
         ),
         Color.White
       );
@@ -79,9 +79,9 @@ namespace Battlepaths.Screens.Drawers
         }
         // Clamped so the window never reads past the render target's right edge; with a 1200-wide
         // target the largest X is 160.
-        if (viewportTopLeft_.X > source_.Width - 1040)
+        if (viewportTopLeft_.X > source_.Width - Constants.ViewportWidth)
         {
-          viewportTopLeft_.X = source_.Width - 1040;
+          viewportTopLeft_.X = source_.Width - Constants.ViewportWidth;
         }
       }
       else
@@ -100,9 +100,9 @@ namespace Battlepaths.Screens.Drawers
         {
           viewportTopLeft_.Y = 0; 
         }
-        if (viewportTopLeft_.Y > source_.Height - 720)
+        if (viewportTopLeft_.Y > source_.Height - Constants.ViewportHeight)
         {
-          viewportTopLeft_.Y = source_.Height - 720;
+          viewportTopLeft_.Y = source_.Height - Constants.ViewportHeight;
         }
       }
       else

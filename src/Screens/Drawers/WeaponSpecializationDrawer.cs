@@ -33,7 +33,7 @@ namespace Battlepaths.Screens.Drawers
 
             // Centres the background on a 1040x720 virtual screen; a 900x600 background gives a
             // top left of (70, 60).
-            screenTopLeft_ = new Vector2((1040 - background_.Width) / 2, (720 - background_.Height) / 2);
+            screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width) / 2, (Constants.ViewportHeight - background_.Height) / 2);
             textLeft_ = screenTopLeft_.X + 55;
         }
 
