@@ -248,18 +248,18 @@ namespace Battlepaths.Screens.Drawers
 
                 // Converts the pixel offset to a 1-based column. An offset of 185 gives 185 / 90 +
                 // 1 = 3.
-                int i = mouseXOffset / XBoxSpread + 1;
+                int mouseColumn = mouseXOffset / XBoxSpread + 1;
 
-                if (i > 0)
+                if (mouseColumn > 0)
                 {
-                    column = i;
+                    column = mouseColumn;
                 }
 
-                int x = mouseYOffset / YBoxSpread + 1;
+                int mouseRow = mouseYOffset / YBoxSpread + 1;
 
-                if (x > 0)
+                if (mouseRow > 0)
                 {
-                    row = x;
+                    row = mouseRow;
                 }
 
                 return true;
