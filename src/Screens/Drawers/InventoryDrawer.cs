@@ -336,9 +336,9 @@ namespace Battlepaths.Screens.Drawers
 
             // first the ordinary inventory
             if ( mousePos.X > firstBoxPosition_.X &&
-                 mousePos.X < firstBoxPosition_.X + maxColumns_ * 90 &&
+                 mousePos.X < firstBoxPosition_.X + maxColumns_ * XBoxSpread &&
                  mousePos.Y > firstBoxPosition_.Y &&
-                 mousePos.Y < firstBoxPosition_.Y + maxRows_ * 90 )
+                 mousePos.Y < firstBoxPosition_.Y + maxRows_ * YBoxSpread )
             {
                 // calculate position in inventory grid
                 int diffX = (int)mousePos.X - (int)firstBoxPosition_.X;
@@ -347,13 +347,13 @@ namespace Battlepaths.Screens.Drawers
                 int diffY = (int)mousePos.Y - (int)firstBoxPosition_.Y;
 
                 // temporary integer casting required to make it work...
-                int selC = (diffX / 90) + 1;
+                int selC = (diffX / XBoxSpread) + 1;
                 if ( selC > 0 )
                 {
                     column = selC;
                 }
 
-                int selR = (diffY / 90) + 1;
+                int selR = (diffY / YBoxSpread) + 1;
                 if ( selR > 0 )
                 {
                     row = selR;
@@ -1016,8 +1016,8 @@ namespace Battlepaths.Screens.Drawers
             {
                 // Bag slots are 90 pixels apart. The point is 5 pixels in from the left and 95
                 // pixels down, which is the bottom edge plus 5.
-                return new Vector2( firstBoxPosition_.X + 90 * (selectedColumn_ - 1) + 5,
-                                    firstBoxPosition_.Y + 90 * (selectedRow_ - 1) + 95 );
+                return new Vector2( firstBoxPosition_.X + XBoxSpread * (selectedColumn_ - 1) + 5,
+                                    firstBoxPosition_.Y + YBoxSpread * (selectedRow_ - 1) + 95 );
             }
 
             Vector2 borderOffset = new Vector2( 5, 95 );
