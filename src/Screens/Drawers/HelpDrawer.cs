@@ -48,7 +48,7 @@ namespace Battlepaths.Screens.Drawers
             // content is loaded only changes page state or exits, and touches no textures.
             GameState.Keyboard.KeyPressed +=
                 new InputEventHandler<Microsoft.Xna.Framework.Input.Keys, KeyboardState>
-                (KeyPressDetectedInventoryScreen);
+                (KeyPressDetected);
 
             GameState.Gamepad.ButtonPressed +=
                 new InputEventHandler<Microsoft.Xna.Framework.Input.Buttons, GamePadState>
@@ -186,7 +186,7 @@ namespace Battlepaths.Screens.Drawers
             // constructor added.
             GameState.Keyboard.KeyPressed -=
                 new InputEventHandler<Microsoft.Xna.Framework.Input.Keys, KeyboardState>
-                (KeyPressDetectedInventoryScreen);
+                (KeyPressDetected);
             GameState.Gamepad.ButtonPressed -=
                 new InputEventHandler<Microsoft.Xna.Framework.Input.Buttons, GamePadState>
                 (ButtonPressDetected);
@@ -604,10 +604,9 @@ namespace Battlepaths.Screens.Drawers
         }
 
         /// <summary>
-        /// Escape and Enter close the screen and Tab pages forward. The handler name does not match
-        /// this screen, but the constructor and OnRemove must keep using the same name.
+        /// Escape and Enter close the screen and Tab pages forward.
         /// </summary>
-        public void KeyPressDetectedInventoryScreen(object sender, InputDeviceEventArgs<Microsoft.Xna.Framework.Input.Keys, KeyboardState> e)
+        public void KeyPressDetected(object sender, InputDeviceEventArgs<Microsoft.Xna.Framework.Input.Keys, KeyboardState> e)
         {
             var device = (KeyboardDevice)sender;
 
