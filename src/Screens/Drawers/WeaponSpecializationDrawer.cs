@@ -14,9 +14,9 @@ namespace Battlepaths.Screens.Drawers
 {
     class WeaponSpecializationDrawer : Component
     {
-        public WeaponSpecializationDrawer(WeaponSpecializer questManager)
+        public WeaponSpecializationDrawer(WeaponSpecializer weaponSpecializer)
         {
-            weaponSpecializer_ = questManager;
+            weaponSpecializer_ = weaponSpecializer;
         }
 
         protected override void Load()
@@ -62,23 +62,23 @@ namespace Battlepaths.Screens.Drawers
 
         private void DrawCaptions()
         {
-            var swordLevel_ = weaponSpecializer_.GetLevel(WeaponCategory.Sword);
-            string swordStr = "Sword - Level " + swordLevel_.ToString();
+            var swordLevel = weaponSpecializer_.GetLevel(WeaponCategory.Sword);
+            string swordStr = "Sword - Level " + swordLevel.ToString();
             if (weaponSpecializer_.SpecializedCategory == WeaponCategory.Sword)
                 swordStr = swordStr + " (specialized)";
 
-            var axeLevel_ = weaponSpecializer_.GetLevel(WeaponCategory.Axe);
-            string axeStr = "Axe - Level " + axeLevel_.ToString();
+            var axeLevel = weaponSpecializer_.GetLevel(WeaponCategory.Axe);
+            string axeStr = "Axe - Level " + axeLevel.ToString();
             if (weaponSpecializer_.SpecializedCategory == WeaponCategory.Axe)
                 axeStr = axeStr + " (specialized)";
 
-            var bludgeonLevel_ = weaponSpecializer_.GetLevel(WeaponCategory.Bludgeon);
-            string bludgeonStr = "Bludgeon - Level " + bludgeonLevel_.ToString();
+            var bludgeonLevel = weaponSpecializer_.GetLevel(WeaponCategory.Bludgeon);
+            string bludgeonStr = "Bludgeon - Level " + bludgeonLevel.ToString();
             if (weaponSpecializer_.SpecializedCategory == WeaponCategory.Bludgeon)
                 bludgeonStr = bludgeonStr + " (specialized)";
 
-            var piercingLevel_ = weaponSpecializer_.GetLevel(WeaponCategory.Piercing);
-            string piercingStr = "Piercing - Level " + piercingLevel_.ToString();
+            var piercingLevel = weaponSpecializer_.GetLevel(WeaponCategory.Piercing);
+            string piercingStr = "Piercing - Level " + piercingLevel.ToString();
             if (weaponSpecializer_.SpecializedCategory == WeaponCategory.Piercing)
                 piercingStr = piercingStr + " (specialized)";
 
