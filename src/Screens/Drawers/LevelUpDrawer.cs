@@ -30,8 +30,8 @@ namespace Battlepaths.Screens.Drawers
         int selected_ = 1;
 
         Texture2D background_;
-        SpriteFont BoldFontSmall;
-        SpriteFont FontNormal;
+        SpriteFont boldFont;
+        SpriteFont font;
         SpriteFont bigfont;
         SpriteFont hugefont;
 
@@ -59,8 +59,8 @@ namespace Battlepaths.Screens.Drawers
         {
             base.Load();
             background_= Parent.Engine.Content.Load<Texture2D>(Pathes.Screens + "LevelUpBox");
-            BoldFontSmall = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts + "BoldFontNormal");
-            FontNormal = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts +  "FontLarge");
+            boldFont = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts + "BoldFontNormal");
+            font = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts +  "FontLarge");
             bigfont = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts +"BoldFontLarge");
             hugefont = Parent.Engine.Content.Load<SpriteFont>(Pathes.Fonts +"BoldFontXL");
 
@@ -102,23 +102,23 @@ namespace Battlepaths.Screens.Drawers
         private void DrawBackground()
         {
             SpriteBatch.Draw(background_, new Rectangle((int)screenTopLeft_.X, (int)screenTopLeft_.Y, background_.Width, background_.Height), Color.White);
-            DrawCenteredText(FontNormal, "Increase which Attribute?", 420, 300, Color.Lavender, true);
+            DrawCenteredText(font, "Increase which Attribute?", 420, 300, Color.Lavender, true);
             DrawCenteredText(hugefont, "Level UP!", 520, 250, Color.Khaki);
 
             
             SpriteBatch.DrawString(bigfont, "Current Stats", new Vector2(595, 298), Color.White);
-            SpriteBatch.DrawString(FontNormal, "Strength", new Vector2(595, 330), Color.White);
-            SpriteBatch.DrawString(FontNormal, "Endurance", new Vector2(595, 350), Color.White);
-            SpriteBatch.DrawString(FontNormal, "Dexterity", new Vector2(595, 370), Color.White);
-            SpriteBatch.DrawString(FontNormal, "Speed", new Vector2(595, 390), Color.White);
-            SpriteBatch.DrawString(FontNormal, "Willpower", new Vector2(595, 410), Color.White);
+            SpriteBatch.DrawString(font, "Strength", new Vector2(595, 330), Color.White);
+            SpriteBatch.DrawString(font, "Endurance", new Vector2(595, 350), Color.White);
+            SpriteBatch.DrawString(font, "Dexterity", new Vector2(595, 370), Color.White);
+            SpriteBatch.DrawString(font, "Speed", new Vector2(595, 390), Color.White);
+            SpriteBatch.DrawString(font, "Willpower", new Vector2(595, 410), Color.White);
 
             // Shows base values, the same ones checked against the cap of 20.
-            DrawCenteredText(FontNormal, Convert.ToString(player_.BaseAttributes.Strength), 695, 330, Color.White, true);
-            DrawCenteredText(FontNormal, Convert.ToString(player_.BaseAttributes.Endurance), 695, 350, Color.White, true);
-            DrawCenteredText(FontNormal, Convert.ToString(player_.BaseAttributes.Dexterity), 695, 370, Color.White, true);
-            DrawCenteredText(FontNormal,Convert.ToString(player_.BaseAttributes.Speed), 695, 390, Color.White, true);
-            DrawCenteredText(FontNormal, Convert.ToString(player_.BaseAttributes.Willpower), 695, 410, Color.White, true);
+            DrawCenteredText(font, Convert.ToString(player_.BaseAttributes.Strength), 695, 330, Color.White, true);
+            DrawCenteredText(font, Convert.ToString(player_.BaseAttributes.Endurance), 695, 350, Color.White, true);
+            DrawCenteredText(font, Convert.ToString(player_.BaseAttributes.Dexterity), 695, 370, Color.White, true);
+            DrawCenteredText(font,Convert.ToString(player_.BaseAttributes.Speed), 695, 390, Color.White, true);
+            DrawCenteredText(font, Convert.ToString(player_.BaseAttributes.Willpower), 695, 410, Color.White, true);
         }
 
         private void DrawHint(int index)
@@ -144,7 +144,7 @@ namespace Battlepaths.Screens.Drawers
                     text = "Willpower reduces regeneration time of specials";
                     break;
             }
-            DrawCenteredText(BoldFontSmall, text, 520, 463, Color.Khaki);
+            DrawCenteredText(boldFont, text, 520, 463, Color.Khaki);
         }
 
         private Color GetColor(int a)
