@@ -197,12 +197,12 @@ namespace Battlepaths.Screens.Drawers
             if (alpha_ > 0)
             {
                 SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, BpEngine.Resolution.GetTransformationMatrix());
-                DrawActiveCreaturesList();
+                DrawBattleInfo();
                 SpriteBatch.End();
             }
         }
 
-        void DrawActiveCreaturesList()
+        void DrawBattleInfo()
         {
             Creature creature = PlayfieldManager.ActivePlayfield.CreatureManager.CreatureOnTurn;
 
