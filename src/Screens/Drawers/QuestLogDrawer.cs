@@ -98,8 +98,8 @@ namespace Battlepaths.Screens.Drawers
             // rows.
             for (var i = 0; i < quests.Count; i++)
             {
-                var cnt = quests.Count - i - 1;
-                var quest = quests[cnt];
+                var index = quests.Count - i - 1;
+                var quest = quests[index];
                 SpriteBatch.DrawString(font_, quest.FinishedText, new Vector2(textLeft_, top + margin*j), Color.Gray);
 
                 j++;
