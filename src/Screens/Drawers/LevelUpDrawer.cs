@@ -147,9 +147,9 @@ namespace Battlepaths.Screens.Drawers
             DrawCenteredText(boldFont, text, 520, 463, Color.Khaki);
         }
 
-        private Color GetColor(int a)
+        private Color GetColor(int index)
         {
-            if (a == selected_)
+            if (index == selected_)
                 return Color.Gold;
             return Color.Lavender;
         }
