@@ -32,7 +32,7 @@ namespace Battlepaths.Screens.Drawers
         {
             var tilePos = destinationTile_.GetTilePositionOnRenderTarget();
             // Tile coordinates are multiplied by 80 to get pixels, so this assumes 80-pixel tiles.
-            DrawItemAnnotationList(new IntTupel((int)tilePos.X * 80, (int)tilePos.Y * 80), itemList_);
+            DrawItemAnnotationList(new IntTupel(tilePos.X * Constants.TileSize, tilePos.Y * Constants.TileSize), itemList_);
         }
 
         private void DrawItemAnnotationList(IntTupel screenPosition, List<Item> items)
@@ -219,7 +219,7 @@ namespace Battlepaths.Screens.Drawers
         {
             if (keyHoldClocking_)
             {
-                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
                 {
                     Navigate(direction);
                     // The restart reads GameState.GameTime, but the check above reads
@@ -237,11 +237,11 @@ namespace Battlepaths.Screens.Drawers
         public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e)
         {
             // The thumbstick has a 0.4 dead zone, so small drift does not scroll the list.
-            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Up);
             }
-            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+            else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Down);
             }

@@ -104,7 +104,7 @@ namespace Battlepaths.Screens.Drawers
 			
 			// Centres the background in a 1040 by 720 virtual screen; an 800-wide background
 			// starts at X=120.
-			screenTopLeft_ = new Vector2((1040 - background_.Width) / 2, (720 - background_.Height) / 2);
+			screenTopLeft_ = new Vector2((Constants.ViewportWidth - background_.Width) / 2, (Constants.ViewportHeight - background_.Height) / 2);
 			specialSpritesLeft_ = (int)screenTopLeft_.X + 50;
 			specialTextLeft_ = specialSpritesLeft_ + 100;
 			arrowsLeft_ = (int)screenTopLeft_.X + 50;
@@ -371,7 +371,7 @@ namespace Battlepaths.Screens.Drawers
 				this.keyHoldClocking_ = true;
 			} else {
 				// Time is up?
-				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).TotalMilliseconds > 200) {
+				if ((this.Parent.Engine.GameTime.TotalGameTime - this.startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval) {
 					this.Navigate(direction);
 					this.startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
 				}
@@ -381,9 +381,9 @@ namespace Battlepaths.Screens.Drawers
 		#region Input detectors
 		public void ButtonHoldDetected(object sender, InputDeviceEventArgs<Buttons, GamePadState> e) {
 			// A stick tilt beyond 0.4 counts the same as the d-pad.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 				this.CheckCommandTiming(Direction.Up);
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 				this.CheckCommandTiming(Direction.Down);
 		}
 

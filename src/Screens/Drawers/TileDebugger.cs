@@ -140,7 +140,7 @@ namespace Battlepaths.Screens.Drawers
 			IntTupel tileOnViewPort = selectedTile_.GetTilePositionOnViewport();
 			// Tiles are drawn as 80 x 80 pixels in the virtual resolution, so viewport cell (2, 3)
 			// becomes the rectangle at (160, 240).
-			Rectangle greenRect = new Rectangle(tileOnViewPort.X * 80, tileOnViewPort.Y * 80, 80, 80);
+			Rectangle greenRect = new Rectangle(tileOnViewPort.X * Constants.TileSize, tileOnViewPort.Y * Constants.TileSize, Constants.TileSize, Constants.TileSize);
 
 			DrawCenteredText(font, "Tile Debugger", 520, 20, Color.White);
 
@@ -356,7 +356,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Down:
-					if (selectedCell_.Y + 1 < 9)
+					if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 					{
 						selectedCell_.Y++;
 					}
@@ -368,7 +368,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Right:
-					if (selectedCell_.X + 1 < 13)
+					if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 					{
 						selectedCell_.X++;
 					}
@@ -446,7 +446,7 @@ namespace Battlepaths.Screens.Drawers
 		{
 			if (keyHoldClocking_)
 			{
-				if ((this.Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+				if ((this.Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
 				{
 					Navigate(direction);
 					startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -468,19 +468,19 @@ namespace Battlepaths.Screens.Drawers
 		{
 			// The stick counts only past 0.4 in either direction, which keeps small drift from
 			// moving the selection.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Up);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Down);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Left);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Right);
 			}

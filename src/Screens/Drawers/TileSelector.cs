@@ -123,7 +123,7 @@ namespace Battlepaths.Screens.Drawers
 			y = (int)Math.Floor(unprojectedMousePosition.Y / Constants.TileSize);
 			
 			// These 13 x 9 bounds must match the limits used in Navigate.
-			if (0 <= x && x < 13 && 0 <= y && y < 9)
+			if (0 <= x && x < Constants.ViewportTileWidth && 0 <= y && y < Constants.ViewportTileHeight)
 			{
 				return true;
 			}
@@ -147,7 +147,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Down:
-					if (selectedCell_.Y + 1 < 9)
+					if (selectedCell_.Y + 1 < Constants.ViewportTileHeight)
 					{
 						selectedCell_.Y++;
 					}
@@ -159,7 +159,7 @@ namespace Battlepaths.Screens.Drawers
 					}
 					break;
 				case Direction.Right:
-					if (selectedCell_.X + 1 < 13)
+					if (selectedCell_.X + 1 < Constants.ViewportTileWidth)
 					{
 						selectedCell_.X++;
 					}
@@ -326,7 +326,7 @@ namespace Battlepaths.Screens.Drawers
 				TimeSpan diff = Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_;
 
 				// Echo Delay
-				if (diff.TotalMilliseconds > 200)
+				if (diff.TotalMilliseconds > Constants.KeyRepeatInterval)
 				{
 					Navigate(direction);
 					startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -343,19 +343,19 @@ namespace Battlepaths.Screens.Drawers
 		{
 			// The stick counts beyond 0.4 deflection. Only one direction is taken per event, in
 			// the order up, down, left, right.
-			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+			if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Up);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Down);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Left);
 			}
-			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f)
+			else if (e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold)
 			{
 				CheckCommandTiming(Direction.Right);
 			}
