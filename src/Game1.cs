@@ -327,7 +327,7 @@ namespace Battlepaths
             // The playfield screen is built once and reused across later starts.
             if(GameState.PlayfieldScreen==null)
             {
-                GameState.PlayfieldScreen=new PlayfieldScreen(13,9,80,PlayerState.Player);
+                GameState.PlayfieldScreen=new PlayfieldScreen(Constants.ViewportTileWidth,Constants.ViewportTileHeight,Constants.TileSize,PlayerState.Player);
             }
 
             PlayerState.Player = PlayerState.Player;
@@ -347,7 +347,7 @@ namespace Battlepaths
 
         private static void InstantLevelUpCheat()
         {
-            if(PlayerState.Player.HasTurn && PlayerState.Player.Attributes.Level < 34)
+            if(PlayerState.Player.HasTurn && PlayerState.Player.Attributes.Level < Constants.MaxCharacterLevel)
             {
                 PlayerState.LevelUpPending=true;
 

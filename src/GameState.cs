@@ -305,7 +305,7 @@ namespace Battlepaths
 			// negative and indexing the tiles fails.
 			if (playerPosition.X >= levelMapSizeDelta.X - vpDeltaX)
 			{
-				xPos = levelMapSizeDelta.X - 13;
+				xPos = levelMapSizeDelta.X - Constants.ViewportTileWidth;
 			}
 			int vpDeltaY = 4;
 			int yPos = playerPosition.Y - vpDeltaY;
@@ -315,7 +315,7 @@ namespace Battlepaths
 			}
 			if (playerPosition.Y >= levelMapSizeDelta.Y - vpDeltaY)
 			{
-				yPos = levelMapSizeDelta.Y - 9;
+				yPos = levelMapSizeDelta.Y - Constants.ViewportTileHeight;
 			}
 
 			// Tiles are indexed by row first, then column.

@@ -128,13 +128,13 @@ namespace Battlepaths
 			{
 				// Tiles are 80 pixels wide; the ray runs from the center of tile a toward the
 				// center of tile b. Example: a=(1,1), b=(4,1) gives a length of 240 pixels.
-				Vector2 dir = new Vector2((b.X - a.X) * 80, (b.Y - a.Y) * 80);
+				Vector2 dir = new Vector2((b.X - a.X) * Constants.TileSize, (b.Y - a.Y) * Constants.TileSize);
 				float len = dir.Length();
 				// When a equals b the length is zero; the loop still checks the start tile once
 				// before the length test ends it.
 				dir.Normalize();
 
-				Vector2 start = new Vector2(a.X * 80 + 40, a.Y * 80 + 40);
+				Vector2 start = new Vector2(a.X * Constants.TileSize + 40, a.Y * Constants.TileSize + 40);
 				Vector2 here = new Vector2(0, 0);
 
 				float x = 0;
@@ -149,8 +149,8 @@ namespace Battlepaths
 					y = start.Y + here.Y;
 
 					// Current tile
-					tileX = (int)(x / 80);
-					tileY = (int)(y / 80);
+					tileX = (int)(x / Constants.TileSize);
+					tileY = (int)(y / Constants.TileSize);
 
 					// Check transparency of current tile
 					if (!this.Map.Tiles[tileY][tileX].IsTransparent)

@@ -352,15 +352,15 @@ namespace Battlepaths
 			if (doLootGeneration)
 			{
 				// special key
-				if (currentDataValue == 17)
+				if (currentDataValue == Constants.TreasureKeyFlag)
 				{
 					currentTile.Playfield.ItemManager.AddItem(ItemGenerator.GenerateTreasureKey(), currentTile.Position);
 				}
-				else if (currentDataValue >= 91) // quest items
+				else if (currentDataValue >= Constants.ActionFigureFirstFlag) // quest items
 				{
 					// Flag values of 91 and above are quest items whose item id is the flag plus
 					// 80, for example 91 gives item 171.
-					EquipableItem item = (EquipableItem)ItemGenerator.GetItemById(currentDataValue + 80);
+					EquipableItem item = (EquipableItem)ItemGenerator.GetItemById(currentDataValue + Constants.ActionFigureFlagIdOffset);
 					currentTile.Playfield.ItemManager.AddItem(item, currentTile.Position);
 				}
 				else

@@ -205,9 +205,8 @@ namespace Battlepaths
 
 		public static void InstantLevelChange(LevelChangeInfo lci, Player player)
 		{
-			// Monsters on the level being left regain 0.3 of their health. The 0.3 is passed to
-			// HealAllMonsters, which is not shown here.
-			activePlayfield_.CreatureManager.HealAllMonsters(0.3f);
+			// Monsters on the level being left regain part of their health.
+			activePlayfield_.CreatureManager.HealAllMonsters(Constants.HealingPercentageOnPlayerLeave);
 
 			if (lci.Teleporter == null && lci.WormholeTravel == false)
 			{

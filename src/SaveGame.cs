@@ -463,7 +463,7 @@ namespace Battlepaths
         {
             string stashFileName = "stash";
 
-            Inventory stash = new Inventory(45);
+            Inventory stash = new Inventory(Constants.StashSize);
 
             try
             {
@@ -496,7 +496,7 @@ namespace Battlepaths
 
         private static Inventory LoadEncryptedStash(StashType type)
         {
-            Inventory stash = new Inventory(45);
+            Inventory stash = new Inventory(Constants.StashSize);
 
             try
             {

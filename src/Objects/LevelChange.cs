@@ -35,7 +35,7 @@ namespace Battlepaths.Objects
             {
                 double now = GameState.GameTime.TotalGameTime.TotalMilliseconds;
 
-                if (PlayerState.LastLevelChangeTimePoint + 750 < now)
+                if (PlayerState.LastLevelChangeTimePoint + Constants.LevelChangeLocktime < now)
                 {
                     GameState.LevelChangeInfo =
                         new LevelChangeInfo(Playfield.Realm.Name, Playfield.MapInfo.MapId, Flag, null, false);
