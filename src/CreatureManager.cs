@@ -88,10 +88,10 @@ namespace Battlepaths
 
         private void CheckMonsters()
         {
-            foreach (Monster d in this.CreaturesOnMap)
+            foreach (Monster monster in this.CreaturesOnMap)
             {
-                string name = d.CreatureName;
-                List<Enchantment> nhcs = d.Enchantments;
+                string name = monster.CreatureName;
+                List<Enchantment> enchantments = monster.Enchantments;
             }
         }
 

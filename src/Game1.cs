@@ -31,7 +31,7 @@ namespace Battlepaths
         /// with menus pushed on top; flags below hand work from input callbacks to the next Update.
         /// </summary>
         GraphicsDeviceManager graphicsDeviceManager_;
-        RealmLoadingScreen helpScreen_;
+        RealmLoadingScreen realmLoadingScreen_;
         bool inputHandlingInitialized_;
         InventoryScreen inventoryScreen_;
         MenuScreen menuScreen_;
@@ -337,8 +337,8 @@ namespace Battlepaths
             GameState.GameEngine.PopGameScreen();
             GameState.GameEngine.PopGameScreen();
 
-            helpScreen_=new RealmLoadingScreen(RealmLoadingCallback);
-            GameState.GameEngine.PushGameScreen(helpScreen_);
+            realmLoadingScreen_=new RealmLoadingScreen(RealmLoadingCallback);
+            GameState.GameEngine.PushGameScreen(realmLoadingScreen_);
 
             // Blocks menu parameter handling and death checks until RealmLoadingCallback clears
             // it.

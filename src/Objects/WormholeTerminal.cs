@@ -32,12 +32,12 @@ namespace Battlepaths.Objects
 		{
 			// Each activation takes a random value between 100 and 150 for the animation, so
 			// several terminals do not animate in step.
-			int i = BpRandom.GetRandomInteger(100, 150);
+			int delay = BpRandom.GetRandomInteger(100, 150);
 
 			if (this.Animation == null)
-				this.Animation = new Animatable(0, i, 3, 137, objectSpriteSheet, false);
+				this.Animation = new Animatable(0, delay, 3, 137, objectSpriteSheet, false);
 			else
-				this.Animation.Change(0, i, 3, 137, objectSpriteSheet, false);
+				this.Animation.Change(0, delay, 3, 137, objectSpriteSheet, false);
 
 			this.isActivated_ = true;
 		}

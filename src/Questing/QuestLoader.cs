@@ -28,9 +28,9 @@ namespace Battlepaths.Questing
                 while (reader.ReadToFollowing("QuestSeries"))
                 {
                     List<Quest> qList = new List<Quest>();
-                    int qId = int.Parse(reader.GetAttribute("id"));
+                    int seriesId = int.Parse(reader.GetAttribute("id"));
                     int realmId = int.Parse(reader.GetAttribute("realmId"));
-                    qList = ReadQuestSeries(reader.ReadSubtree(), qId);
+                    qList = ReadQuestSeries(reader.ReadSubtree(), seriesId);
                     foreach (Quest q in qList)
                     {
                         // The realm is set on the series element, and every quest in it gets that
