@@ -141,7 +141,7 @@ namespace Battlepaths
 
                     if (flag >= 10)
                     {
-                        int strength = (int)(flag / 10);
+                        int strength = flag / 10;
 
                         if (strength == 1)
                             m.CreatureName = "Strong " + m.CreatureName;
@@ -264,9 +264,7 @@ namespace Battlepaths
                 return PlayerState.Player;
             }
 
-            Monster m = PlayfieldManager.ActivePlayfield.CreatureManager.GetMonsterOnTurn(currentTU_);
-
-            return m;
+            return PlayfieldManager.ActivePlayfield.CreatureManager.GetMonsterOnTurn(currentTU_);
         }
 
         public void HealAllMonsters(float percentage)

@@ -43,7 +43,7 @@ namespace Battlepaths
 
         public override void Draw()
         {
-            float alpha = (float)MathHelper.Clamp((float)(timePassed_ / FadeDuration), 0f, 1f);
+            float alpha = MathHelper.Clamp((float)(timePassed_ / FadeDuration), 0f, 1f);
 
             SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Resolution.GetTransformationMatrix());
 

@@ -120,9 +120,7 @@ namespace Battlepaths
       // tile lands at (7,5).
       int screenUpperLeftX = this.Playfield.ScreenCenter.X - 7;
       int screenUpperLeftY = this.Playfield.ScreenCenter.Y - 5;
-      IntTupel result = new IntTupel(this.Position.X - screenUpperLeftX, this.Position.Y - screenUpperLeftY);
-
-      return result;
+      return new IntTupel(this.Position.X - screenUpperLeftX, this.Position.Y - screenUpperLeftY);
     }
 
     // Returns this tile's (x,y) on current screen.
@@ -133,9 +131,7 @@ namespace Battlepaths
       // the extra border.
       Tile tl = GameState.GetTopLeftVisibleTile();
 
-      IntTupel result = new IntTupel(this.Position.X - tl.Position.X, this.Position.Y - tl.Position.Y);
-
-      return result;
+      return new IntTupel(this.Position.X - tl.Position.X, this.Position.Y - tl.Position.Y);
     }
 
     // Returns whether tile is visible on current screen.
