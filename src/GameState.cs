@@ -71,7 +71,7 @@ namespace Battlepaths
 		private static List<object> blockingAnimations_ = new List<object>();
 
 		/// <summary>
-		/// The stash of the current game.
+		/// The running info of the current game.
 		/// </summary>
 		private static GameInfo gameInfo_ = new GameInfo();
 
@@ -224,7 +224,7 @@ namespace Battlepaths
 			get
 			{
 				// Shifts the top-left tile by 6 and 4 to the center of the 13x9 view. GetMapPart
-				// seems to take the center plus half sizes 6 and 4, which covers 13x9.
+				// takes the center plus half sizes 6 and 4, which covers 13x9.
 				IntTupel topLeftTile = new IntTupel(GetTopLeftVisibleTile()
 					.Position);
 				topLeftTile.X += 6;
