@@ -31,7 +31,7 @@ namespace Battlepaths
         /// with menus pushed on top; flags below hand work from input callbacks to the next Update.
         /// </summary>
         GraphicsDeviceManager graphicsDeviceManager_;
-        RealmLoadingScreen helpScreen_;
+        RealmLoadingScreen realmLoadingScreen_;
         bool inputHandlingInitialized_;
         InventoryScreen inventoryScreen_;
         MenuScreen menuScreen_;
@@ -327,7 +327,7 @@ namespace Battlepaths
             // The playfield screen is built once and reused across later starts.
             if(GameState.PlayfieldScreen==null)
             {
-                GameState.PlayfieldScreen=new PlayfieldScreen(13,9,80,PlayerState.Player);
+                GameState.PlayfieldScreen=new PlayfieldScreen(Constants.ViewportTileWidth,Constants.ViewportTileHeight,Constants.TileSize,PlayerState.Player);
             }
 
             PlayerState.Player = PlayerState.Player;
@@ -337,8 +337,8 @@ namespace Battlepaths
             GameState.GameEngine.PopGameScreen();
             GameState.GameEngine.PopGameScreen();
 
-            helpScreen_=new RealmLoadingScreen(RealmLoadingCallback);
-            GameState.GameEngine.PushGameScreen(helpScreen_);
+            realmLoadingScreen_=new RealmLoadingScreen(RealmLoadingCallback);
+            GameState.GameEngine.PushGameScreen(realmLoadingScreen_);
 
             // Blocks menu parameter handling and death checks until RealmLoadingCallback clears
             // it.
@@ -347,7 +347,7 @@ namespace Battlepaths
 
         private static void InstantLevelUpCheat()
         {
-            if(PlayerState.Player.HasTurn && PlayerState.Player.Attributes.Level < 34)
+            if(PlayerState.Player.HasTurn && PlayerState.Player.Attributes.Level < Constants.MaxCharacterLevel)
             {
                 PlayerState.LevelUpPending=true;
 
