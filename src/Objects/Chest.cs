@@ -39,19 +39,19 @@ namespace Battlepaths.Objects
             {
                 Type = ObjectType.Chest;
                 baseSpriteId_ = 27;
-                dropStats_ = new DropStats(1, 3, 50, 15, 0, 7);
+                dropStats_ = new DropStats(1, 3, 50, Constants.ChanceMagicChest, 0, 7);
             }
             else if (quality == 6)
             {
                 Type = ObjectType.ChallengeTreasure;
                 baseSpriteId_ = 81;
-                dropStats_ = new DropStats(3, 4, 50, 33, 0, 6);
+                dropStats_ = new DropStats(3, 4, 50, Constants.ChanceMagicChallengeTreasure, 0, 6);
             }
             else if (quality == 5)
             {
                 Type = ObjectType.Treasure;
                 baseSpriteId_ = 30;
-                dropStats_ = new DropStats(3, 5, 50, 50, 0, 5);
+                dropStats_ = new DropStats(3, 5, 50, Constants.ChanceMagicTreasure, 0, 5);
             }
             
 
