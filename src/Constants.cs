@@ -119,7 +119,7 @@ namespace Battlepaths
         public const int ButtonSize = 30; // size of buttons on skillbar
         public const int DoubleClickTime = 500; // ms
         public const int InventorySlotSize = 90; // size of slot on battle screen inventory
-        public const int KeyRepeatInterval = 200; // no of gamecycles to check for up and down
+        public const int KeyRepeatInterval = 200; // ms a direction must be held before the selection steps again
         public const int LevelChangeLocktime = 750; // ms
         public const int MessageDuration = 3; // seconds
         public const int MusicMasterUpdateFrequency = 10; // once per second it has been decided by commitee
