@@ -63,7 +63,6 @@ namespace Battlepaths.Screens.Drawers
               GameParameters.GridSize
             );
             Rectangle sourceArea = this.GetRectangleInSpritesheet(this.overgrowSprites_, t.Overgrow);
-            sourceArea = this.GetRectangleInSpritesheet(this.overgrowSprites_, t.Overgrow);
             SpriteBatch.Draw(overgrowSprites_, destinationArea, sourceArea, Color.White);            
           }
 
