@@ -155,19 +155,19 @@ namespace Battlepaths.Screens
 
 			// Selected Item Drawer. Ensure that the item details box is on the screen
 			int newItemBoxWidth, newItemBoxHeight;
-			itemDetailsDrawer_.SetItem(selectedItem, out newItemBoxHeight, out newItemBoxWidth);
+			itemDetailsDrawer_.SetItem(selectedItem, out newItemBoxWidth, out newItemBoxHeight);
 			// A single box is used when nothing is equipped in that slot or the highlighted item
 			// is the equipped one.
 			if (compareItem == null ||
 			    selectedItem == compareItem)
 			{		
-				if (selectedItemSlotBottomLeftPosition.Y + newItemBoxWidth > GameState.FieldHeight)
+				if (selectedItemSlotBottomLeftPosition.Y + newItemBoxHeight > GameState.FieldHeight)
 				{
-					selectedItemSlotBottomLeftPosition.Y = GameState.FieldHeight - newItemBoxWidth;
+					selectedItemSlotBottomLeftPosition.Y = GameState.FieldHeight - newItemBoxHeight;
 				}
-				if (selectedItemSlotBottomLeftPosition.X + newItemBoxHeight > GameState.FieldWidth)
+				if (selectedItemSlotBottomLeftPosition.X + newItemBoxWidth > GameState.FieldWidth)
 				{
-					selectedItemSlotBottomLeftPosition.X = selectedItemSlotBottomLeftPosition.X - (newItemBoxHeight - 90);
+					selectedItemSlotBottomLeftPosition.X = selectedItemSlotBottomLeftPosition.X - (newItemBoxWidth - Constants.InventorySlotSize);
 				}
 				// Clearing the compare drawer stops the previous comparison from staying on
 				// screen.
@@ -179,11 +179,11 @@ namespace Battlepaths.Screens
 			{
 				// Compared Item Drawer
 				int currentItemBoxWidth, currentItemBoxHeight;
-				compareItemDetailsDrawer_.SetItem(compareItem, out currentItemBoxHeight, out currentItemBoxWidth);
+				compareItemDetailsDrawer_.SetItem(compareItem, out currentItemBoxWidth, out currentItemBoxHeight);
 				// The two boxes sit side by side with a 5 px gap. For example, boxes of 200 and
 				// 180 give a combined extent of 385.
-				int totalItemBoxWidth = newItemBoxHeight + 5 + currentItemBoxHeight;
-				int maxItemBoxHeight = Math.Max(newItemBoxWidth, currentItemBoxWidth);
+				int totalItemBoxWidth = newItemBoxWidth + 5 + currentItemBoxWidth;
+				int maxItemBoxHeight = Math.Max(newItemBoxHeight, currentItemBoxHeight);
 			
 				// Both boxes share one Y, so the larger of the two decides how far they are pushed
 				// up to fit the field.
@@ -197,7 +197,7 @@ namespace Battlepaths.Screens
 				}
 
 				Vector2 comparedItemSlotBottomLeftCorner = selectedItemSlotBottomLeftPosition;
-				comparedItemSlotBottomLeftCorner.X = selectedItemSlotBottomLeftPosition.X + newItemBoxHeight + 5;
+				comparedItemSlotBottomLeftCorner.X = selectedItemSlotBottomLeftPosition.X + newItemBoxWidth + 5;
 				comparedItemSlotBottomLeftCorner.Y = selectedItemSlotBottomLeftPosition.Y;
 	
 				compareItemDetailsDrawer_.TopLeft = comparedItemSlotBottomLeftCorner;
