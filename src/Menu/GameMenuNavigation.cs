@@ -304,7 +304,7 @@ namespace Battlepaths.Menu
         {            
             List<int> slots = SaveGame.GetAvailableSlots();
             
-            int i = slots.Count;
+            int usedSlotCount = slots.Count;
             
             GameMenu menu = new GameMenu("Select Savegame Slot", MenuIds.SLOT_SELECTION_MENU, MenuIds.MAIN_MENU, false, this);
             
@@ -312,7 +312,7 @@ namespace Battlepaths.Menu
             for (int slot = 1; slot <= 5; slot++)
             {
                 // Occupied slot
-                if (i > 0 && SaveGame.GetAvailableSlots().Contains(slot))
+                if (usedSlotCount > 0 && SaveGame.GetAvailableSlots().Contains(slot))
                 {
                     string description = SaveGame.GetSaveGameInfo(slot);
                     GameMenuEntry e = new GameMenuEntry("Overwrite Slot " + slot, description, MenuIds.REALM_SELECTION_MENU, MenuParameter.Slot, "" + slot, slotSelectionCallback_);
@@ -380,14 +380,14 @@ namespace Battlepaths.Menu
         /// <summary>
         /// Called with canSave_, so a true argument enables saving.
         /// </summary>
-        private GameMenu CreateInGameMenu(bool hostilesAround)
+        private GameMenu CreateInGameMenu(bool canSave)
         {
             GameMenu menu = new GameMenu("Options", MenuIds.INGAME_MENU, 0, true, this);
             
             menu.AddGameMenuEntry(new GameMenuEntry("Show Help", 0, MenuParameter.ShowHelp, ""));
             menu.AddGameMenuEntry(new GameMenuEntry("Settings", MenuIds.SETTINGS_MENU, MenuParameter.None, ""));
             
-            if (hostilesAround)
+            if (canSave)
             {
                 menu.AddGameMenuEntry(new GameMenuEntry("Save and Quit", 0, MenuParameter.SaveAndQuit, ""));
             }
