@@ -25,7 +25,7 @@ namespace Battlepaths.Screens
         const int pauseTime_ = 800; // ms from level up graphics appearance till attribute selection display comes up
 
         LevelUpDrawer levelUpDrawer_;
-        SkillSelector SkillSelector_;
+        SkillSelector skillSelector_;
 
         Player player_;
 
@@ -51,13 +51,13 @@ namespace Battlepaths.Screens
             {
                 if (Constants.SkillLearningLevels.Contains( player_.Attributes.Level ) )
                 {
-                    SkillSelector_ = new SkillSelector(player_);
-                    AddComponent(SkillSelector_);
+                    skillSelector_ = new SkillSelector(player_);
+                    AddComponent(skillSelector_);
                 }
                 else
                     Exit();
             }
-            else if (c == SkillSelector_)
+            else if (c == skillSelector_)
                 Exit();
 
         }
