@@ -31,9 +31,9 @@ namespace Battlepaths.Screens
         private bool keyHoldClocking_;
         private TimeSpan startHoldKeyTime_;
 
-        public PlayfieldScreen(int width, int height, int t, Player p)
+        public PlayfieldScreen(int width, int height, int tileSize, Player p)
             {
-            if( width < 1 || height < 1 || t < 1 )
+            if( width < 1 || height < 1 || tileSize < 1 )
                 {
                 throw new Exception("PlayfieldDrawer: wrong playfield dimensions.");
                 }
@@ -287,9 +287,9 @@ namespace Battlepaths.Screens
                 // The progress runs from 0 toward 1 over 200 ms; after 50 ms it is 0.25. In the
                 // frame that ends the slide it can go past 1, for example 216 ms gives 1.08, and
                 // it stays there until the next slide sets it back to 0.
-                GameState.TileTransitionProgress = tileTransitionTimePassed_ / 200.0;
+                GameState.TileTransitionProgress = tileTransitionTimePassed_ / Constants.TileTransitionTime;
 
-                if( tileTransitionTimePassed_ > 200.0 )
+                if( tileTransitionTimePassed_ > Constants.TileTransitionTime )
                     {
                     tileTransitionTimePassed_ = 0.0;
                     GameState.InTileTransition = false;
@@ -584,9 +584,9 @@ namespace Battlepaths.Screens
                 }
             if(Tutor.IsRunning)
                 {
-                var tutoralDrawer = new TutorialDrawer();
-                tutoralDrawer.DrawOrder = 5;
-                AddComponent(tutoralDrawer);
+                var tutorialDrawer = new TutorialDrawer();
+                tutorialDrawer.DrawOrder = 5;
+                AddComponent(tutorialDrawer);
                 }
 
             // Both positions are reset so that nothing from the previous map carries into the
@@ -692,7 +692,7 @@ namespace Battlepaths.Screens
             {
             if( keyHoldClocking_ )
                 {
-                if( (Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200 )
+                if( (Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval )
                     {
                     PlayerState.Player.NextActionCommand = command;
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -844,22 +844,22 @@ namespace Battlepaths.Screens
 
             // A stick deflection beyond 0.4 counts as a direction. Up is checked first, so a
             // diagonal resolves to the vertical direction.
-            if( e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f )
+            if( e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold )
                 {
                 newCommand = "moveUp";
                 CheckCommandTiming(newCommand);
                 }
-            else if( e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f )
+            else if( e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold )
                 {
                 newCommand = "moveDown";
                 CheckCommandTiming(newCommand);
                 }
-            else if( e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -0.4f )
+            else if( e.State.IsButtonDown(Buttons.DPadLeft) || e.State.ThumbSticks.Left.X < -Constants.ThumbstickThreshold )
                 {
                 newCommand = "moveLeft";
                 CheckCommandTiming(newCommand);
                 }
-            else if( e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > 0.4f )
+            else if( e.State.IsButtonDown(Buttons.DPadRight) || e.State.ThumbSticks.Left.X > Constants.ThumbstickThreshold )
                 {
                 newCommand = "moveRight";
                 CheckCommandTiming(newCommand);
