@@ -171,11 +171,11 @@ namespace Battlepaths.Screens
 
             // Bars start at y 260 and repeat every 50 pixels, a 40-pixel bar plus a 10-pixel gap.
             // GetMouseSelectedIndex uses the same numbers for hit-testing.
-            int ybase = 260;
+            int ybase = MENUITEMS_TOP;
             int menuvspace = 50;
 
             SpriteBatch.Draw(menuBars_, new Vector2(
-            (float)MENUBAR_LEFT, (float)(ybase + (menuvspace) * (index - 1))), sourceMenuBar, Color.White);
+            MENUBAR_LEFT, ybase + (menuvspace) * (index - 1)), sourceMenuBar, Color.White);
 
             // The caption sits 20 pixels below the bar top, which centres it vertically in the
             // 40-pixel bar.
@@ -248,9 +248,9 @@ namespace Battlepaths.Screens
             var state = Mouse.GetState();
             Vector2 worldPos = Resolution.Unproject(new Vector2(state.X, Mouse.GetState().Y));
 
-            if (worldPos.X > 520 && worldPos.X < 520 + 245)
+            if (worldPos.X > MENUBAR_LEFT && worldPos.X < MENUBAR_LEFT + MENUBAR_WIDTH)
             {
-                int ybase = 260;
+                int ybase = MENUITEMS_TOP;
                 int menuvspace = 50;
 
                 int yrel = (int)worldPos.Y - ybase;
@@ -273,7 +273,7 @@ namespace Battlepaths.Screens
             {
                 // Repeats a held direction about every 200 ms. The first hold event only starts
                 // the clock, so a short press does not move twice.
-                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > 200)
+                if ((Parent.Engine.GameTime.TotalGameTime - startHoldKeyTime_).TotalMilliseconds > Constants.KeyRepeatInterval)
                 {
                     Navigate(direction);
                     startHoldKeyTime_ = GameState.GameTime.TotalGameTime;
@@ -290,13 +290,13 @@ namespace Battlepaths.Screens
         {
             // A thumbstick pushed past 0.4 counts as a D-pad press, so small stick drift does not
             // scroll the menu.
-            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > 0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadUp) || e.State.ThumbSticks.Left.Y > Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Up);
                 return;
             }
 
-            if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -0.4f)
+            if (e.State.IsButtonDown(Buttons.DPadDown) || e.State.ThumbSticks.Left.Y < -Constants.ThumbstickThreshold)
             {
                 CheckCommandTiming(Direction.Down);
                 return;
