@@ -30,9 +30,9 @@ namespace Battlepaths.Util
         /// Screen-anchored form. There is no tile and no offset, so the frame is centered on
         /// screenPosition.
         /// </summary>
-        public Animation(String spriteSheet, IntTupel frameSize, IntTupel screenPosition, int id,
+        public Animation(String spriteSheet, IntTupel frameSize, IntTupel screenPosition, int firstFrame,
            int duration, int frameDuration, int frameCount, bool blocking, dCallbackFunction callback)
-            : this(spriteSheet, frameSize, screenPosition, null, null, id, duration, frameDuration,
+            : this(spriteSheet, frameSize, screenPosition, null, null, firstFrame, duration, frameDuration,
             frameCount, blocking, callback)
         { }
 
@@ -40,9 +40,9 @@ namespace Battlepaths.Util
         /// Tile-anchored form. There is no screen position, and offset shifts the frame away from
         /// the tile center.
         /// </summary>
-        public Animation(String spriteSheet, IntTupel frameSize, Tile correspondingTile, IntTupel offset, int id,
+        public Animation(String spriteSheet, IntTupel frameSize, Tile correspondingTile, IntTupel offset, int firstFrame,
            int duration, int frameDuration, int frameCount, bool blocking, dCallbackFunction callback)
-            : this(spriteSheet, frameSize, null, correspondingTile, offset, id, duration, frameDuration,
+            : this(spriteSheet, frameSize, null, correspondingTile, offset, firstFrame, duration, frameDuration,
             frameCount, blocking, callback)
         { }
 
@@ -51,7 +51,7 @@ namespace Battlepaths.Util
         /// duration ends, so an animation with duration 0 stays registered.
         /// </summary>
         public Animation(String spriteSheet, IntTupel frameSize, IntTupel screenPosition, Tile correspondingTile,
-            IntTupel offset, int id, int duration, int frameDuration, int frameCount, bool blocking,
+            IntTupel offset, int firstFrame, int duration, int frameDuration, int frameCount, bool blocking,
             dCallbackFunction callback)
         {
             callbackFunction_ = callback;
@@ -64,7 +64,7 @@ namespace Battlepaths.Util
                 + (GameState.GameTime.TotalGameTime.Milliseconds);
             frameCount_ = frameCount;
             frameDuration_ = frameDuration;
-            frameOffset_ = id;
+            frameOffset_ = firstFrame;
             frameSize_ = frameSize;
             spriteSheetFilename_ = spriteSheet;
 
@@ -107,11 +107,11 @@ namespace Battlepaths.Util
         public override void Draw()
         {
             // The index cycles through frameCount_ frames of frameDuration_ ms each, then shifts
-            // by the id given at construction. Example: 250 ms, 100 ms frames, 3 frames and id 10
+            // by the first frame given. Example: 250 ms, 100 ms frames, 3 frames and first frame 10
             // give (2 % 3) + 10 = 12. Both values must be nonzero.
-            int id = (int)(timePassed_ / frameDuration_) % frameCount_;
-            id += frameOffset_;
-            Rectangle frameRect = GetFrameRectangleInTexture(id, frameSize_, spriteSheet_);
+            int frame = (int)(timePassed_ / frameDuration_) % frameCount_;
+            frame += frameOffset_;
+            Rectangle frameRect = GetFrameRectangleInTexture(frame, frameSize_, spriteSheet_);
             Rectangle drawRect = new Rectangle();
 
             if (correspondingTile_ == null)
@@ -125,8 +125,8 @@ namespace Battlepaths.Util
                 // Example: tile (2,3) becomes (200,280).
                 IntTupel tilePosition = correspondingTile_.GetTilePositionOnRenderTarget();
 
-                tilePosition.X = tilePosition.X * 80 + 40;
-                tilePosition.Y = tilePosition.Y * 80 + 40;
+                tilePosition.X = tilePosition.X * Constants.TileSize + Constants.TileSize / 2;
+                tilePosition.Y = tilePosition.Y * Constants.TileSize + Constants.TileSize / 2;
 
                 drawRect = new Rectangle(tilePosition.X - frameSize_.X / 2 + offset_.X,
                     tilePosition.Y - frameSize_.Y / 2 + offset_.Y, frameSize_.X, frameSize_.Y);
