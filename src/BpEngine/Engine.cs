@@ -55,7 +55,7 @@ namespace BpEngine
         /// The width the screens over the playfield are centred in: the playfield view, left of the
         /// status panel.
         /// </summary>
-        public int VritualWidth
+        public int VirtualWidth
         {
             get { return Battlepaths.Constants.ViewportWidth; }
         }

@@ -102,7 +102,7 @@ namespace Battlepaths.Screens.Drawers
             base.Load();
 
             background = Parent.Engine.Content.Load<Texture2D>( "Screens/inventoryBackground" );
-            screenTopLeft_ = new Vector2( (Engine.VritualWidth - background.Width) / 2,
+            screenTopLeft_ = new Vector2( (Engine.VirtualWidth - background.Width) / 2,
                                           (Engine.VirtualHeight - background.Height) / 2 );
 
             buttonA = Parent.Engine.Content.Load<Texture2D>( "Graphics/Buttons/xboxControllerButtonA" );
@@ -184,7 +184,7 @@ namespace Battlepaths.Screens.Drawers
             IntTupel pos = new IntTupel( (int)screenTopLeft_.X + 30, 
                                          (int)screenTopLeft_.Y + 100 );
 
-            DrawCenteredText( hugefont, "Your Character", Engine.VritualWidth / 2, 
+            DrawCenteredText( hugefont, "Your Character", Engine.VirtualWidth / 2, 
                               (int)screenTopLeft_.Y + 40, captionColor_ );
 
             s.DrawString( bigfont, "Level", new Vector2( pos.X, pos.Y ), captionColor_ );
