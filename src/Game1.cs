@@ -366,7 +366,7 @@ namespace Battlepaths
               !PlayerState.PlayerBusy && 
               !PlayerState.PlayerSelectingTile &&
               !PlayerState.PlayerInMenu &&
-              !GameState.GameEngine.gameScreens.Contains(inventoryScreen_) && 
+              !GameState.GameEngine.GameScreens.Contains(inventoryScreen_) && 
               !PlayerState.LevelUpPending)
             {
                 GameState.GameEngine.PushGameScreen(inventoryScreen_);

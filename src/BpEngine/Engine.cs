@@ -39,14 +39,9 @@ namespace BpEngine
         public SpriteBatch SpriteBatch { get; set; }
 
         /// <summary>
-        /// The screen stack, bottom first. gameScreens is the same list.
+        /// The screen stack, bottom first.
         /// </summary>
         public List<GameScreen> GameScreens
-        {
-            get { return gameScreens_; }
-        }
-
-        public List<GameScreen> gameScreens
         {
             get { return gameScreens_; }
         }
