@@ -37,7 +37,7 @@ namespace Battlepaths.Util
 		/// Holds the last hint picked in Update; it is not cleared when the task becomes None, so
 		/// the old hint stays drawable during the fade-out.
 		/// </summary>
-		private TutorialMessageDrawingFunction DrawTutorialHint_;
+		private TutorialMessageDrawingFunction drawTutorialHint_;
 		private Color textColor_;
 		private TutorialTask lastTask_ = TutorialTask.None;
 		private long timePassed_;
@@ -53,7 +53,7 @@ namespace Battlepaths.Util
 		{
 			// Draws while a task is active, and also for up to 2000 ms after it ends so the banner
 			// can fade out.
-			if (DrawTutorialHint_ != null
+			if (drawTutorialHint_ != null
 				&& (Tutor.CurrentTask != TutorialTask.None
 					|| fadeOutTimePassed_ > 0))
 			{
@@ -70,7 +70,7 @@ namespace Battlepaths.Util
 
 				// The hint functions draw into the batch begun above, so they must only be called
 				// between Begin and End.
-				DrawTutorialHint_();
+				drawTutorialHint_();
 
 				if (GameState.PlayerUsesGamepad)
 				{
@@ -148,31 +148,31 @@ namespace Battlepaths.Util
 			switch (Tutor.CurrentTask)
 			{
 				case TutorialTask.OpenInventory:
-					DrawTutorialHint_ = DrawOpenInventoryHint;
+					drawTutorialHint_ = DrawOpenInventoryHint;
 					break;
 				case TutorialTask.VisitShop:
-					DrawTutorialHint_ = DrawVisitShopKeeperHint;
+					drawTutorialHint_ = DrawVisitShopKeeperHint;
 					break;
 				case TutorialTask.GetQuest:
-					DrawTutorialHint_ = DrawGetQuestsHint;
+					drawTutorialHint_ = DrawGetQuestsHint;
 					break;
 				case TutorialTask.ViewQuestLog:
-					DrawTutorialHint_ = DrawViewQuestLogHint;
+					drawTutorialHint_ = DrawViewQuestLogHint;
 					break;
 				case TutorialTask.OpenRealmMap:
-					DrawTutorialHint_ = DrawOpenRealmMapHint;
+					drawTutorialHint_ = DrawOpenRealmMapHint;
 					break;
 				case TutorialTask.VisitStorehouse:
-					DrawTutorialHint_ = DrawVisitStorehouseHint;
+					drawTutorialHint_ = DrawVisitStorehouseHint;
 					break;
 				case TutorialTask.SkipTurn:
-					DrawTutorialHint_ = DrawSkipTurnHint;
+					drawTutorialHint_ = DrawSkipTurnHint;
 					break;
 				case TutorialTask.PickUpItems:
-					DrawTutorialHint_ = DrawPickUpItemHint;
+					drawTutorialHint_ = DrawPickUpItemHint;
 					break;
 				case TutorialTask.ShowSpecialSelection:
-					DrawTutorialHint_ = DrawShowSpecialSelectionHint;
+					drawTutorialHint_ = DrawShowSpecialSelectionHint;
 					break;
 			}
 
