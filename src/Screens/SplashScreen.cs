@@ -26,7 +26,7 @@ namespace Battlepaths.Screens
 
         #region Properties
         /// <summary>
-        /// Title screen that waits for the player to press start.
+        /// True while this screen is on top; the start prompt is then drawn when blink_ is set.
         /// </summary>
         bool showPressStart_ { get; set; }
         bool blink_;
