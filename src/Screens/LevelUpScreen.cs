@@ -95,9 +95,9 @@ namespace Battlepaths.Screens
                      introAnimationPlaying_ = true;
                     Animation a = new Animation(Pathes.Screens  + "level-up", 
                         new IntTupel(320,320), player_.Tile, null, 
-                        0, // burst count
-                        900, // intervall in ms
-                        100, // shiftInterval
+                        0, // first frame
+                        900, // duration in ms
+                        100, // frame duration in ms
                         9, // frames
                         false, null); // not blocking, no callback
                     GameState.PlayfieldScreen.PlayAnimation(a);
