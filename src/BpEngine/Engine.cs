@@ -39,14 +39,9 @@ namespace BpEngine
         public SpriteBatch SpriteBatch { get; set; }
 
         /// <summary>
-        /// The screen stack, bottom first. gameScreens is the same list.
+        /// The screen stack, bottom first.
         /// </summary>
         public List<GameScreen> GameScreens
-        {
-            get { return gameScreens_; }
-        }
-
-        public List<GameScreen> gameScreens
         {
             get { return gameScreens_; }
         }
@@ -55,7 +50,7 @@ namespace BpEngine
         /// The width the screens over the playfield are centred in: the playfield view, left of the
         /// status panel.
         /// </summary>
-        public int VritualWidth
+        public int VirtualWidth
         {
             get { return Battlepaths.Constants.ViewportWidth; }
         }

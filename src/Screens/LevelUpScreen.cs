@@ -25,7 +25,7 @@ namespace Battlepaths.Screens
         const int pauseTime_ = 800; // ms from level up graphics appearance till attribute selection display comes up
 
         LevelUpDrawer levelUpDrawer_;
-        SkillSelector SkillSelector_;
+        SkillSelector skillSelector_;
 
         Player player_;
 
@@ -51,13 +51,13 @@ namespace Battlepaths.Screens
             {
                 if (Constants.SkillLearningLevels.Contains( player_.Attributes.Level ) )
                 {
-                    SkillSelector_ = new SkillSelector(player_);
-                    AddComponent(SkillSelector_);
+                    skillSelector_ = new SkillSelector(player_);
+                    AddComponent(skillSelector_);
                 }
                 else
                     Exit();
             }
-            else if (c == SkillSelector_)
+            else if (c == skillSelector_)
                 Exit();
 
         }
@@ -95,9 +95,9 @@ namespace Battlepaths.Screens
                      introAnimationPlaying_ = true;
                     Animation a = new Animation(Pathes.Screens  + "level-up", 
                         new IntTupel(320,320), player_.Tile, null, 
-                        0, // burst count
-                        900, // intervall in ms
-                        100, // shiftInterval
+                        0, // first frame
+                        900, // duration in ms
+                        100, // frame duration in ms
                         9, // frames
                         false, null); // not blocking, no callback
                     GameState.PlayfieldScreen.PlayAnimation(a);
